@@ -299,6 +299,25 @@ namespace DllMediaMan
             return -1;
         }
 
+        // the statuses the device reports in its object list
+        public unsafe void UpdateObjects(xns_objects_tag* pXnsObjs)
+        {
+            byte[] btOID = new byte[10];
+            lock (m_lstUnit)
+            {
+                for (int j = 0; j < pXnsObjs->m_nCount; j++)
+                {
+                    xns_object_tag* pXnsObj = pXnsObjs->objs + j;
+                    Marshal.Copy((IntPtr)pXnsObj->oid, btOID, 0, 10);
+                    Unit unit = GetObject(btOID);
+                    if (null != unit)
+                    {
+                        unit.m_nStatus = pXnsObj->m_nStatus;
+                    }
+                }
+            }
+        }
+
         //MARSHAL IF
         [return: MarshalAsAttribute(UnmanagedType.U1)]
         public unsafe bool IsIpcam(xns_objects_tag* pXnsObjs)
@@ -310,9 +329,9 @@ namespace DllMediaMan
             xns_object_tag* pXnsObjTemp;
 
             j = 0;
-            if (0 < pXnsObjs->count)
+            if (0 < pXnsObjs->m_nCount)
             {
-                for (i = 0, j = 0; j < pXnsObjs->count; i += 816, j++)
+                for (i = 0, j = 0; j < pXnsObjs->m_nCount; i += 816, j++)
                 {
                     pXnsObjTemp = (xns_object_tag*)((byte*)pXnsObjs->objs + i);
                     Marshal.Copy((IntPtr)pXnsObjTemp->oid, btOID, 0, 10);

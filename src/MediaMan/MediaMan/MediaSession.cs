@@ -171,6 +171,13 @@ namespace DllMediaMan
             return CalibrateRecTime(nRecTime, nTimeStamp, ref nRecTimeHigh, ref nRecTimeLow, uid, mediaType, replaySequencePre, replaySequence, false);
         }
 
+        // PLACEHOLDER (issue of group D): replaced when that issue lands.
+        public bool CalibrateRecTime(uint nRecTime, uint nTimeStamp, ref uint nRecTimeHigh, ref uint nRecTimeLow,
+                                        uint uid, MEDIA_TYPE mediaType, uint replaySequencePre, uint replaySequence, bool bReplay)
+        {
+            return false;
+        }
+
         //MARSHAL IF
         [return: MarshalAs(UnmanagedType.U1)]
         public bool CalibrateRecTimeMeta(uint nTimeStamp, ref uint nRecTimeHigh, ref uint nRecTimeLow, uint uid)

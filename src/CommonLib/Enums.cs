@@ -1,0 +1,184 @@
+namespace CommonLib
+{
+    public enum MAN_TYPE
+    {
+        UNDEFINED = 0,
+        SYSTEM_MAN = 1,
+        SYSTEM = SYSTEM_MAN,
+        RSMAN = 2,
+        MEDIA_MAN = 3,
+    }
+
+    public enum REQ_TYPE
+    {
+        ADD_OBJECT = 1,
+        DELETE_OBJECT,
+        UPDATE_OBJECT,
+        GET_OBJECT,
+        HEART_BEAT,
+        REQ_SERVICE_START,
+        REQ_SERVICE_RESTART,
+        REQ_SERVICE_STOP,
+        REQ_DEVICE_CONNECT,
+        REQ_DEVICE_CONTROL,
+        REQ_DEVICE_DISCONNECT,
+        REQ_DEVICE_AUTOSCAN,
+        REQ_DEVICE_INSTALL,
+        REQ_MEDIA_OPEN,
+        REQ_MEDIA_OPEN_FORCE,
+        REQ_MEDIA_CLOSE,
+        REQ_MEDIA_CLOSE_FORCE,
+        REQ_MEDIA_CONTROL,
+        REQ_MEDIA_TALK_CONTROL,
+        REQ_MEDIA_TALK_SEND,
+        REQ_DIGITAL_AUTO_TRACKING_SET,
+        REQ_SEARCH_CALENDAR,
+        REQ_SEARCH_TIMERECORD,
+        REQ_SEARCH_OVERLAPTRACK,
+        REQ_SEARCH_AUTHORITY,
+        REQ_IV_RULE_INFO,
+        REQ_PTZ_CONTROL,
+        REQ_PTZ_GET_POSITION,
+        REQ_PTZ_SET_POSITION,
+        REQ_PTZ_GET_POSSPEED,
+        REQ_PTZ_SET_POSSPEED,
+        REQ_PTZ_GET_POSITION_NORMALIZE,
+        REQ_PTZ_SET_POSITION_NORMALIZE,
+        REQ_PTZIMAGE_GET,
+        REQ_PTZIMAGE_SET,
+        REQ_ALARM_OUT,
+        REQ_ALARM_OUT_SETUP,
+        REQ_RESTART_DEVICE_POWER,
+        REQ_SW_UPLOAD,
+        REQ_CONFIG_IMPORT,
+        REQ_CONFIG_EXPORT,
+        REQ_SEARCH_EXTERNAL_CONTROL,
+        REQ_EXTERNAL_CONTROL,
+        REQ_TIMESYNC_GET,
+        REQ_TIMESYNC_SET,
+        REQ_DAYNIGHT_GET,
+        REQ_DAYNIGHT_SET,
+        REQ_IMG_ENC_OPTIONS,
+        REQ_IMG_ENC_GET,
+        REQ_IMG_ENC_SET,
+        REQ_IMG_CAMERA_OPTIONS,
+        REQ_IMG_CAMERA_GET,
+        REQ_IMG_CAMERA_SET,
+        REQ_AUTOTRACKING_OPTIONS,
+        REQ_AUTOTRACKING_GET,
+        REQ_AUTOTRACKING_SET,
+        REQ_AUTOTRACKING_CONTROL,
+        REQ_FOCUS_OPTION,
+        REQ_FOCUS_CONTROL,
+        REQ_DEFOG,
+        ePING,
+        eMEDIA_LOOP_BACK_START,
+
+        // the names the answers use for the commands above
+        eUDEV_UPDATE = UPDATE_OBJECT,
+        eUDEV_DELETE = DELETE_OBJECT,
+        eUDEV_CONTROL = REQ_DEVICE_CONTROL,
+        eMEDIA_OPEN = REQ_MEDIA_OPEN,
+        eMEDIA_CLOSE = REQ_MEDIA_CLOSE,
+        eMEDIA_TALK = REQ_MEDIA_TALK_CONTROL,
+        eMEDIA_EXECUTE_TRACK = REQ_DIGITAL_AUTO_TRACKING_SET,
+        eMEDIA_SEARCH_AUTH = REQ_SEARCH_AUTHORITY,
+        ePTZ_EXECUTE = REQ_PTZ_CONTROL,
+        ePTZ_GET_POSITION = REQ_PTZ_GET_POSITION,
+        ePTZ_SET_POSITION = REQ_PTZ_SET_POSITION,
+        ePTZ_GET_POSITION_SPEED = REQ_PTZ_GET_POSSPEED,
+        ePTZ_SET_POSITION_SPEED = REQ_PTZ_SET_POSSPEED,
+        eUDEV_PTZ_GET_POS_NORMALIZE = REQ_PTZ_GET_POSITION_NORMALIZE,
+        eUDEV_PTZ_SET_POS_NORMALIZE = REQ_PTZ_SET_POSITION_NORMALIZE,
+        eUDEV_ALARM_OUT = REQ_ALARM_OUT,
+        eUDEV_RESTART_POWER = REQ_RESTART_DEVICE_POWER,
+        eCFG_IMPORT = REQ_CONFIG_IMPORT,
+        eCFG_EXPORT = REQ_CONFIG_EXPORT,
+        eUDEV_EXTERNAL_CTRL_GET = REQ_SEARCH_EXTERNAL_CONTROL,
+        eUDEV_EXTERNAL_CTRL = REQ_EXTERNAL_CONTROL,
+        eUDEV_TIMESYNC_SET = REQ_TIMESYNC_SET,
+        eVIDEO_DAY_NIGHT_GET = REQ_DAYNIGHT_GET,
+        eVIDEO_DAY_NIGHT = REQ_DAYNIGHT_SET,
+    }
+
+    public enum SUB_REQ_TYPE
+    {
+        NONE = 0,
+        SERVICE_ON,
+        CFG_UPLOAD,
+        XNAS_VIDEO_INFO,
+        eUDEV_DOWNLOAD_CANCEL,
+    }
+
+    public enum RES_CODE
+    {
+        CMD_OK = 0,
+        RES_INVALID_PARAM = 2,
+        ID_DEVOBJ_NOT_FOUND = 1026,
+        ID_NOT_CONNECTED = 1028,
+        ID_REJECTED = 1031,
+        CMD_MEDIA_LIMIT_ALREADY_SET = 1040,
+        RES_UNKNOWN = 0xFFFF,
+    }
+
+    public enum EVENT_TYPE
+    {
+        DEVICE_OBJECTS = 1,
+        DEVICE_DISCONNECT,
+        DEVICE_CONNECT_FAIL,
+        DEVICE_SCAN,
+        DEVICE_IPINSTALL,
+        DEVICE_ALARM,
+        DEVICE_ALARM_CHANGED,
+        DEVICE_PTZ_AREA_ZOOM,
+    }
+
+    public enum SERVICE_STATUS
+    {
+        SERVICE_STOP = 0,
+        SERVICE_RUNNING,
+        SERVICE_PAUSE,
+    }
+
+    public enum STREAM_TYPE
+    {
+        STREAM_TYPE_RTP_RTSP_TCP = 0,
+        VIDEO_STREAM,
+    }
+
+    public enum MEDIA_TYPE
+    {
+        VIDEO = 0,
+        AUDIO,
+        METADATA,
+    }
+
+    public enum FRAME_FLAGS
+    {
+        FRAME_FLAGS_I = 1,
+        FRAME_FLAGS_P = 2,
+        FRAME_FLAGS_D = 3,
+    }
+
+    public enum BANDWIDTH_TYPE
+    {
+        BANDWIDTH_HIGH = 0,
+    }
+
+    public enum VIDEO_SOURCE
+    {
+        NONE = 0,
+        VIDEO,
+    }
+
+    public enum EXTERNAL_AUX_STATUS
+    {
+        OFF = 0,
+        ON,
+    }
+
+    public enum EXTERNAL_CONTROL_TYPE
+    {
+        AUX = 0,
+    }
+}
