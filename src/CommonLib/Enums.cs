@@ -131,6 +131,10 @@ namespace CommonLib
         DEVICE_ALARM,
         DEVICE_ALARM_CHANGED,
         DEVICE_PTZ_AREA_ZOOM,
+        DEVICE_EVENT,
+        MEDIA_EVENT,
+        DEVICE_VIDEO_INFO,
+        DEVICE_IV_RULE_INFO,
     }
 
     public enum SERVICE_STATUS

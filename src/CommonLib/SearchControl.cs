@@ -1,0 +1,7 @@
+namespace CommonLib.Control
+{
+    public class SearchTime : BaseObj
+    {
+        public byte[] m_aCalendar = new byte[31];
+    }
+}
