@@ -82,7 +82,12 @@ internal unsafe partial class XnsDevice
         {
             foreach (XElement xPartDevice in XElement.Load(strPart).Elements("Device"))
             {
-                XElement xDevice = xRoot.Elements("Device").First(x => (string)x.Attribute("name") == (string)xPartDevice.Attribute("name"));
+                XElement xDevice = xRoot.Elements("Device").FirstOrDefault(x => (string)x.Attribute("name") == (string)xPartDevice.Attribute("name"));
+                if (xDevice == null)
+                {
+                    xRoot.Add(xPartDevice);
+                    continue;
+                }
                 foreach (XElement xChild in xPartDevice.Elements())
                 {
                     XElement xObject = xDevice.Elements("Object").FirstOrDefault(x => xChild.Name == "Object" && (string)x.Attribute("oid") == (string)xChild.Attribute("oid"));
