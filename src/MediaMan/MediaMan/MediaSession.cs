@@ -171,11 +171,65 @@ namespace DllMediaMan
             return CalibrateRecTime(nRecTime, nTimeStamp, ref nRecTimeHigh, ref nRecTimeLow, uid, mediaType, replaySequencePre, replaySequence, false);
         }
 
-        // PLACEHOLDER (issue of group D): replaced when that issue lands.
+        // nRecTime (time_t) and nTimeStamp (ms, the camera's clock) of a frame into its record time,
+        // nRecTimeHigh (s) and nRecTimeLow (ms): the start of the time base plus the time stamps since.
+        // Live starts at the PC's time (TimeChanged restarts it), replay at the recorded time. The base
+        // restarts at the first frame, when the time stamp goes back and when the replay sequence
+        // changes (a media control); a frame of an older replay sequence is dropped.
+        //MARSHAL IF
+        [return: MarshalAs(UnmanagedType.U1)]
         public bool CalibrateRecTime(uint nRecTime, uint nTimeStamp, ref uint nRecTimeHigh, ref uint nRecTimeLow,
                                         uint uid, MEDIA_TYPE mediaType, uint replaySequencePre, uint replaySequence, bool bReplay)
         {
-            return false;
+            long nValue;
+
+            lock (this)
+            {
+                if (bReplay && replaySequence != replaySequencePre)
+                {
+                    if (replaySequence < replaySequencePre)
+                    {
+                        m_bReplaySequenceErr = true;
+                        m_nReplaySequenceDropCnt++;
+                        return false;
+                    }
+                    if (replaySequence != replaySequencePre + 1)
+                    {
+                        m_nReplaySequenceSkipCnt++;
+                    }
+                    m_bReplaySequenceErr = false;
+                    m_nReplaySequencePre = replaySequence;
+                    m_nStartRecTime = 0;
+                }
+
+                if (m_nStartRecTime == 0 || m_nLastTimeStamp > nTimeStamp)
+                {
+                    if (m_nStartRecTime != 0)
+                    {
+                        m_bTimeReverse = true;
+                        m_nTimeReverseCnt++;
+                    }
+                    m_nStartRecTime = bReplay ? nRecTime : (uint)DateTimeOffset.Now.ToUnixTimeSeconds();
+                    m_nStartCamTimeStamp = nRecTime;
+                    m_nStartTimeStamp = nTimeStamp;
+                    m_nCalibrationValue = 0;
+                }
+
+                nValue = ((long)m_nStartRecTime * 1000) + nTimeStamp - m_nStartTimeStamp + m_nCalibrationValue;
+                nRecTimeHigh = (uint)(nValue / 1000);
+                nRecTimeLow = (uint)(nValue - ((long)nRecTimeHigh * 1000));
+                m_nLastTimeStamp = nTimeStamp;
+                if (mediaType == MEDIA_TYPE.VIDEO)
+                {
+                    m_nCurrentVideoRecTime = nRecTimeHigh;
+                    m_nVideoCnt++;
+                }
+                else
+                {
+                    m_nAudioCnt++;
+                }
+            }
+            return true;
         }
 
         //MARSHAL IF
