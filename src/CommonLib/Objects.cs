@@ -65,8 +65,6 @@ namespace CommonLib
         public ushort m_nFrameType;
         public ushort m_nSequence;
         public int m_nCodecType;
-        public ushort m_nWidth;
-        public ushort m_nHeight;
         public uint m_nRecTimeHigh;
         public uint m_nRecTimeLow;
         public byte[] m_btData;

@@ -2,13 +2,11 @@
 // media structures, and what a device does with them: an open stream sends video (I and P
 // frames in GOPs), audio and metadata from the SDK's thread until it is closed or the device
 // is gone; a replay follows media control; talk audio is taken while talk is on. Stream
-// rates and the stream limit come from the device's <Media> and its cameras' attributes
+// rates and the stream limit come from the device's <Media>, codecs from its cameras
 // (XnsDevices.Media.xml).
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Text;
-using System.Xml.Linq;
 
 public enum xns_codec_tag
 {
@@ -33,8 +31,6 @@ public unsafe struct xns_video_header2_tag
     public ushort m_nGOPSize;
     public ushort m_nPGroupCount;
     public ushort m_nCodecType;
-    public ushort m_nWidth;
-    public ushort m_nHeight;
     public uint m_nSequence;
     public uint m_nTimeStamp;       // ms, the camera's clock
     public uint m_nRecTime;         // time_t of the frame
@@ -204,12 +200,11 @@ internal unsafe partial class XnsDevice
         pStream.m_nReplaySequence++;
     }
 
-    // one tick of a stream: a video frame, every 2nd an audio frame, every 5th metadata
+    // one tick of a stream: a video frame (I, then P up to the GOP), every 2nd an audio frame, every 5th metadata
     private void SendFrames(XnsStream pStream)
     {
         int nFps = Media("fps", 15), nGOP = Media("gop", 15);
-        xns_video_header2_tag tVideo = new xns_video_header2_tag();
-        xns_audio_header2_tag tAudio = new xns_audio_header2_tag();
+        xns_video_header2_tag tVideo = new xns_video_header2_tag { m_nGOPSize = (ushort)nGOP, m_nPGroupCount = 1 };
         lock (Devices)
         {
             if (!m_lstStream.Contains(pStream) || pStream.m_nCnxID != m_nCnxID)
@@ -222,58 +217,41 @@ internal unsafe partial class XnsDevice
             {
                 return;
             }
-            XElement xCamera = pStream.m_pCamera.m_xData;
-            tVideo.m_nFrameType = (ushort)((pStream.m_nFrame % nGOP == 0) ? 1 : 2);
-            tVideo.m_nGOPSize = (ushort)nGOP;
-            tVideo.m_nPGroupCount = 1;
-            tVideo.m_nCodecType = (ushort)Codec(xCamera, "codec");
-            tVideo.m_nWidth = (ushort)((int?)xCamera.Attribute("width") ?? 0);
-            tVideo.m_nHeight = (ushort)((int?)xCamera.Attribute("height") ?? 0);
+            tVideo.m_nFrameType = (ushort)((pStream.m_nFrame++ % nGOP == 0) ? 1 : 2);
+            tVideo.m_nCodecType = Codec(pStream, "codec");
             tVideo.m_nSequence = ++pStream.m_nSequence;
             tVideo.m_nTimeStamp = pStream.m_nTimeStamp;
             tVideo.m_nRecTime = (uint)(pStream.m_nRecTimeMs / 1000);
             tVideo.m_nReplaySequence = pStream.m_nReplaySequence;
             tVideo.m_bReplay = (byte)(pStream.m_bReplay ? 1 : 0);
-            tAudio.m_nCodecType = (ushort)Codec(xCamera, "audioCodec");
-            tAudio.m_nTimeStamp = tVideo.m_nTimeStamp;
-            tAudio.m_nRecTime = tVideo.m_nRecTime;
-            tAudio.m_nReplaySequence = tVideo.m_nReplaySequence;
-            tAudio.m_bReplay = tVideo.m_bReplay;
             pStream.m_nTimeStamp += (uint)(1000 / nFps * pStream.m_nSpeed);
             pStream.m_nRecTimeMs += 1000 / nFps * pStream.m_nSpeed;
-            pStream.m_nFrame++;
         }
         byte[] aVideo = Encoding.ASCII.GetBytes(pStream.m_pCamera.m_strName + (tVideo.m_nFrameType == 1 ? " I " : " P ") + tVideo.m_nSequence);
-        fixed (byte* pVideo = aVideo)
+        byte[] aMeta = Encoding.ASCII.GetBytes("<Metadata seq=\"" + tVideo.m_nSequence + "\"/>");
+        fixed (byte* pVideo = aVideo, pAudio = new byte[160], pMeta = aMeta)
         {
             tVideo.m_pData = pVideo;
             tVideo.m_nDataSize = aVideo.Length;
             Module1.s_OnVideo?.Invoke(pStream.m_nMediaID, &tVideo);
-        }
-        if (tVideo.m_nSequence % 2 == 1)
-        {
-            fixed (byte* pAudio = new byte[160])
+            xns_audio_header2_tag tAudio = new xns_audio_header2_tag { m_nCodecType = Codec(pStream, "audioCodec"), m_nTimeStamp = tVideo.m_nTimeStamp, m_nRecTime = tVideo.m_nRecTime,
+                m_nReplaySequence = tVideo.m_nReplaySequence, m_bReplay = tVideo.m_bReplay, m_nDataSize = 160, m_pData = pAudio };
+            xns_metadata_header_tag tMeta = new xns_metadata_header_tag { m_nTimeStamp = tVideo.m_nTimeStamp, m_nDataSize = aMeta.Length, m_pData = pMeta };
+            if (tVideo.m_nSequence % 2 == 1)
             {
-                tAudio.m_pData = pAudio;
-                tAudio.m_nDataSize = 160;
                 Module1.s_OnAudio?.Invoke(pStream.m_nMediaID, &tAudio);
             }
-        }
-        if (tVideo.m_nSequence % 5 == 1)
-        {
-            byte[] aMeta = Encoding.ASCII.GetBytes("<Metadata seq=\"" + tVideo.m_nSequence + "\"/>");
-            fixed (byte* pMeta = aMeta)
+            if (tVideo.m_nSequence % 5 == 1)
             {
-                xns_metadata_header_tag tMeta = new xns_metadata_header_tag { m_nTimeStamp = tVideo.m_nTimeStamp, m_nDataSize = aMeta.Length, m_pData = pMeta };
                 Module1.s_OnMetaData?.Invoke(pStream.m_nMediaID, &tMeta);
             }
         }
     }
 
-    private static xns_codec_tag Codec(XElement xCamera, string strName)
+    private static ushort Codec(XnsStream pStream, string strName)
     {
-        string strCodec = (string)xCamera.Attribute(strName);
-        return (strCodec == null) ? xns_codec_tag.XNS_CODEC_NONE : (xns_codec_tag)Enum.Parse(typeof(xns_codec_tag), strCodec);
+        string strCodec = (string)pStream.m_pCamera.m_xData.Attribute(strName);
+        return (ushort)((strCodec == null) ? xns_codec_tag.XNS_CODEC_NONE : (xns_codec_tag)Enum.Parse(typeof(xns_codec_tag), strCodec));
     }
 
     // talk control turns talk on/off on the camera; talk send is taken while it is on

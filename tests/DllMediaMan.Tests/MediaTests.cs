@@ -59,7 +59,7 @@ public class MediaTests
         List<MediaObj> lst = Frames(pRes, MEDIA_TYPE.VIDEO, 5).Take(5).ToList();
         Assert.Equal(new ushort[] { 1, 2, 3, 4, 5 }, lst.Select(p => p.m_nSequence));
         Assert.Equal(new ushort[] { 1, 2, 2, 2, 2 }, lst.Select(p => p.m_nFrameType));
-        Assert.Equal(("CAM-1 I 1", pCam.m_nUID, 1, 1920), (Encoding.ASCII.GetString(lst[0].m_btData), lst[0].m_nUID, lst[0].m_nCodecType, (int)lst[0].m_nWidth));
+        Assert.Equal(("CAM-1 I 1", pCam.m_nUID, 1), (Encoding.ASCII.GetString(lst[0].m_btData), lst[0].m_nUID, lst[0].m_nCodecType));
         Assert.InRange(lst[0].m_nRecTimeHigh, DateTimeOffset.Now.ToUnixTimeSeconds() - 2, DateTimeOffset.Now.ToUnixTimeSeconds());
         Assert.True(Enumerable.Range(1, 4).All(i => Ms(lst[i]) > Ms(lst[i - 1])));
         Assert.Equal(RES_CODE.CMD_OK, Close(pRes));

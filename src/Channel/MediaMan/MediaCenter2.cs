@@ -37,8 +37,6 @@ namespace DllMediaMan
                 mobj.m_nFrameType = pVideo->m_nFrameType;
                 mobj.m_nSequence = ++pSession.m_nVideoSequence;
                 mobj.m_nCodecType = pVideo->m_nCodecType;
-                mobj.m_nWidth = pVideo->m_nWidth;
-                mobj.m_nHeight = pVideo->m_nHeight;
             }
             BMO.Clear();
             return mobj;

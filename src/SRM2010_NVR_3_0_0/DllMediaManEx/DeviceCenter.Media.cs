@@ -155,13 +155,12 @@ namespace DllMediaMan
             return XnsRequest(pCtrl.m_nParentUID, XNS_CMD.XNS_CMD_DIGITAL_AUTO_TRACKING, XNS_REQ_XET.XNS_REQ_SET, &tSet, ReqObj);
         }
 
-        // the SDK's media callbacks (its thread): the header and the frame are copied, as the SDK
-        // frees them when the callback returns, and queued for MediaCenter.SendMediaProc
+        // the SDK's media callbacks (its thread): its header and frame are copied, as it frees them
+        // when the callback returns, and queued for MediaCenter.SendMediaProc
         public int OnVideo(uint nMediaID, xns_video_header2_tag* pHeader)
         {
             MediaHeader BMO = new MediaHeader();
-            BMO.m_pVideo = (xns_video_header2_tag*)Marshal.AllocHGlobal(sizeof(xns_video_header2_tag));
-            *BMO.m_pVideo = *pHeader;
+            BMO.m_pVideo = CopyHeader(pHeader);
             BMO.m_pVideo->m_pData = null;
             return QueueMedia(BMO, nMediaID, pHeader->m_pData, pHeader->m_nDataSize);
         }
@@ -169,8 +168,7 @@ namespace DllMediaMan
         public int OnAudio(uint nMediaID, xns_audio_header2_tag* pHeader)
         {
             MediaHeader BMO = new MediaHeader();
-            BMO.m_pAudio = (xns_audio_header2_tag*)Marshal.AllocHGlobal(sizeof(xns_audio_header2_tag));
-            *BMO.m_pAudio = *pHeader;
+            BMO.m_pAudio = CopyHeader(pHeader);
             BMO.m_pAudio->m_pData = null;
             return QueueMedia(BMO, nMediaID, pHeader->m_pData, pHeader->m_nDataSize);
         }
@@ -178,10 +176,17 @@ namespace DllMediaMan
         public int OnMetaData(uint nMediaID, xns_metadata_header_tag* pHeader)
         {
             MediaHeader BMO = new MediaHeader();
-            BMO.m_pMetaData = (xns_metadata_header_tag*)Marshal.AllocHGlobal(sizeof(xns_metadata_header_tag));
-            *BMO.m_pMetaData = *pHeader;
+            BMO.m_pMetaData = CopyHeader(pHeader);
             BMO.m_pMetaData->m_pData = null;
             return QueueMedia(BMO, nMediaID, pHeader->m_pData, pHeader->m_nDataSize);
+        }
+
+        // freed by MediaHeader.Clear
+        private static T* CopyHeader<T>(T* pHeader) where T : unmanaged
+        {
+            T* pCopy = (T*)Marshal.AllocHGlobal(sizeof(T));
+            *pCopy = *pHeader;
+            return pCopy;
         }
 
         private int QueueMedia(MediaHeader BMO, uint nMediaID, byte* pData, int nDataSize)
