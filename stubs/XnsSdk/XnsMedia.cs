@@ -13,7 +13,6 @@ public enum xns_codec_tag
     XNS_CODEC_NONE = 0,
     XNS_CODEC_H264 = 1,
     XNS_CODEC_H265,
-    XNS_CODEC_MJPEG,
     XNS_CODEC_G711 = 20,
 }
 
