@@ -1,6 +1,7 @@
 // A short host of DllMediaMan, as the system manager of the NVR drives it: it hands
 // MediaMan its input, starts the service, connects a simulated device of the XNS SDK
-// replacement, prints what comes back, stops the service and disposes MediaMan.
+// replacement, opens a stream of its first camera, prints what comes back, stops the
+// service and disposes MediaMan.
 // Arguments: [address] [port] [user] [password]; by default the first device of XnsDevices.xml.
 using System;
 using System.Collections.Concurrent;
@@ -17,6 +18,7 @@ static class Program
 {
     static readonly BlockingCollection<RequestObj> s_quResponse = new BlockingCollection<RequestObj>();
     static readonly BlockingCollection<EventObj> s_quEvent = new BlockingCollection<EventObj>();
+    static readonly BlockingCollection<MediaObj> s_quMedia = new BlockingCollection<MediaObj>();
 
     static int Main(string[] args)
     {
@@ -29,7 +31,7 @@ static class Program
             ManType = MAN_TYPE.SYSTEM_MAN,
             OnResponse = ResObj => { s_quResponse.Add(ResObj); return 0; },
             OnEvent = EvtObj => { s_quEvent.Add(EvtObj); return 0; },
-            OnMedia = MedObj => 0,
+            OnMedia = MedObj => { s_quMedia.Add(MedObj); return 0; },
         };
         MediaMan pMediaMan = MediaMan.GetInstance();
         Console.WriteLine("AcceptInput: {0}", pMediaMan.AcceptInput(pInput));
@@ -47,6 +49,18 @@ static class Program
             Console.WriteLine("Event {0} UID[{1}]: {2}", pEvent.m_nCommand, pEvent.m_nUID,
                 string.Join(", ", pEvent.m_lstData.OfType<Unit>().Select(pUnit => pUnit.m_strName + " status " + pUnit.m_nStatus)));
         }
+
+        XElement xCamera = xDevice.Elements("Object").First(x => (string)x.Attribute("type") == "XNS_TYPE_CAMERA");
+        Send(pInput, REQ_TYPE.ADD_OBJECT, new Camera { m_nUID = 2, m_nParentPID = 1, m_strName = (string)xCamera.Attribute("name"), m_byteOID = ParseOID((string)xCamera.Attribute("oid")) });
+        MediaReq pMedia = new MediaReq { m_nParentUID = 1, m_nUID = 2, m_nVideoUID = 2, m_nStreamType = STREAM_TYPE.VIDEO_STREAM };
+        Send(pInput, REQ_TYPE.REQ_MEDIA_OPEN, pMedia);
+        MediaObj pFrame;
+        for (int i = 0; i < 5 && s_quMedia.TryTake(out pFrame, 2000); i++)
+        {
+            Console.WriteLine("Media {0} AMID[{1}] #{2} {3} bytes at {4}.{5:000}", pFrame.m_nMediaType, pFrame.m_nMediaID, pFrame.m_nSequence,
+                pFrame.m_btData.Length, DateTimeOffset.FromUnixTimeSeconds(pFrame.m_nRecTimeHigh).LocalDateTime, pFrame.m_nRecTimeLow);
+        }
+        Send(pInput, REQ_TYPE.REQ_MEDIA_CLOSE, pMedia);
 
         Send(pInput, REQ_TYPE.REQ_SERVICE_STOP, null);
         pMediaMan.Dispose();
