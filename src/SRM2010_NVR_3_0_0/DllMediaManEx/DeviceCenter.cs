@@ -301,7 +301,7 @@ namespace DllMediaMan
                 while (nIndex < astrVendorModel.Length)
                 {
                     strRes = astrVendorModel[nIndex];
-                    if (strRes == strModel)
+                    if (String.Compare(strRes, strModel, true) == 0)
                     {
                         strRegName = (("HKEY_LOCAL_MACHINE\\" + strRegName) + "\\") + strModel;
                         if ((int)Registry.GetValue(strRegName, "Device ID", 0) == 0)
@@ -353,7 +353,7 @@ namespace DllMediaMan
                 while (nIndex < astrVendorModel.Length)
                 {
                     strRegModel = astrVendorModel[nIndex];
-                    if (strRegModel == strDeviceName)
+                    if (String.Compare(strRegModel, strDeviceName, true) == 0)
                     {
                         return false;
                     }
