@@ -47,22 +47,30 @@ public static partial class Module1
         new object[] { "Samsung", "DVR", 2 },
         new object[] { "Samsung", "IPCAM", 3 },
     };
-    // ONVIF device names that Quavilor devices take and the SDK refuses
+    // the ONVIF device names listed under Quavilor (devices DllMediaMan leaves out of a scan)
     private static readonly string[] s_aQuavilor = { "QUAV-ONVIF" };
 
-    // the installation's registry keys (under Mono a folder that MONO_REGISTRY_PATH picks)
+    // the installation's registry keys (under Mono a folder that MONO_REGISTRY_PATH picks); a
+    // registry this process may not write keeps what the installation left there
     static partial void OnInit()
     {
-        foreach (object[] aModel in s_aSupported)
+        try
         {
-            using (RegistryKey regModel = Registry.LocalMachine.CreateSubKey(XNS_REG_SHORT_PATH + "\\Vendor\\" + aModel[0] + "\\" + aModel[1]))
+            foreach (object[] aModel in s_aSupported)
             {
-                regModel.SetValue("Device ID", aModel[2], RegistryValueKind.DWord);
+                using (RegistryKey regModel = Registry.LocalMachine.CreateSubKey(XNS_REG_SHORT_PATH + "\\Vendor\\" + aModel[0] + "\\" + aModel[1]))
+                {
+                    regModel.SetValue("Device ID", aModel[2], RegistryValueKind.DWord);
+                }
+            }
+            foreach (string strName in s_aQuavilor)
+            {
+                Registry.LocalMachine.CreateSubKey(XNS_REG_SHORT_PATH + "\\Vendor\\Quavilor\\" + strName).Close();
             }
         }
-        foreach (string strName in s_aQuavilor)
+        catch (Exception e)
         {
-            Registry.LocalMachine.CreateSubKey(XNS_REG_SHORT_PATH + "\\Vendor\\Quavilor\\" + strName).Close();
+            System.Diagnostics.Trace.WriteLine("[XnsSdk] registry: " + e.Message);
         }
     }
 }
