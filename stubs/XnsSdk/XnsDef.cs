@@ -25,6 +25,7 @@ public enum XNS_REQ_XET
     XNS_REQ_SET_PARTIAL,
     XNS_REQ_SET,
     XNS_REQ_EXECUTE,
+    XNS_REQ_OPTIONS,
 }
 
 public enum XNSSTATUS

@@ -125,6 +125,7 @@ internal unsafe partial class XnsDevice
         XElement xPreset = xData.Elements("Preset").FirstOrDefault(x => (int)x.Attribute("index") == pCtrl->m_nIndex);
         switch ((XNS_PTZ_CMD)pCtrl->m_nCommand)
         {
+        // a move goes by the steps given and ends there, so XNS_PTZ_STOP has nothing left to stop
         case XNS_PTZ_CMD.XNS_PTZ_MOVE:
             MoveTo(xData, IntAttr(xData, "pan") + pCtrl->m_nPan, IntAttr(xData, "tilt") + pCtrl->m_nTilt, IntAttr(xData, "zoom") + pCtrl->m_nZoom);
             break;
