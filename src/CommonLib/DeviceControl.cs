@@ -1,14 +1,26 @@
+using System;
 using System.Collections.Generic;
 
 namespace CommonLib.Control
 {
     public class CfgImport : BaseObj
     {
+        public uint m_nUID;
+        public string m_strFilePath;
         public uint m_nProgress;
     }
 
     public class CfgExport : BaseObj
     {
+        public uint m_nUID;
+        public string m_strFilePath;
+    }
+
+    public class SwUpload : BaseObj
+    {
+        public uint m_nUID;
+        public string m_strFilePath;
+        public uint m_nProgress;
     }
 
     public class ExternalControlUnit : BaseObj
@@ -26,5 +38,17 @@ namespace CommonLib.Control
         public uint m_nUID;
         public uint m_nCount;
         public List<ExternalControlUnit> m_list = new List<ExternalControlUnit>();
+    }
+
+    public class TimeSync : BaseObj
+    {
+        public uint m_nUID;
+        public DateTime m_tTime;
+    }
+
+    public class DayNight : BaseObj
+    {
+        public uint m_nUID;
+        public int m_nMode;
     }
 }

@@ -1847,6 +1847,7 @@ namespace DllMediaMan
             RequestObj pReqObj = PopXnsResData(pReq->m_nXnsSeqID);
             if ((pReqObj != null) && (pReqObj.m_nCommand == REQ_TYPE.eVIDEO_DAY_NIGHT_GET))
             {
+                ((DayNight)pReqObj.m_lstData[0]).m_nMode = ((xns_day_night_tag*)pReq->m_unResBody.ptr)->m_nMode;
                 pReqObj.m_nResCode = XnsErr2ResCode((uint)pReq->m_xnserr);
                 return MediaMan.GetInstance().OnResponse(pReqObj);
             }
