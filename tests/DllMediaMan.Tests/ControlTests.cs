@@ -103,6 +103,7 @@ public class ControlTests
         m_Host.Connect("NVR-1", 830);
         SwUpload pUpload = new SwUpload { m_nUID = 830, m_strFilePath = Path.GetTempFileName() };
         Assert.Equal(s_aRising, Progress(REQ_SW_UPLOAD, pUpload, () => pUpload.m_nProgress));
+        File.Delete(pUpload.m_strFilePath);
     }
 
     [Fact]
@@ -117,6 +118,7 @@ public class ControlTests
         File.Delete(strPath);
         Progress(REQ_CONFIG_EXPORT, new CfgExport { m_nUID = 840, m_strFilePath = strPath }, () => 0);
         Assert.Contains("language=\"Korean\"", File.ReadAllText(strPath));
+        File.Delete(strPath);
     }
 
     [Fact]
