@@ -1,6 +1,6 @@
 // Stand-in part of the XNS SDK replacement: device control and the device's events
 // (alarms, power, firmware, configuration, external controls, clock, day/night) of the
-// simulated devices. A device keeps what a set gives it in its data (XnsDevices.Control.xml).
+// simulated devices. A device keeps what a set gives it in its data (XnsDevices.xml).
 using System;
 using System.IO;
 using System.Linq;

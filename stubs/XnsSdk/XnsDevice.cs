@@ -78,30 +78,6 @@ internal unsafe partial class XnsDevice
     internal static List<XnsDevice> Load(string strPath)
     {
         XElement xRoot = XElement.Load(strPath);
-        foreach (string strPart in Directory.GetFiles(Path.GetDirectoryName(strPath), "XnsDevices.*.xml"))
-        {
-            foreach (XElement xPartDevice in XElement.Load(strPart).Elements("Device"))
-            {
-                XElement xDevice = xRoot.Elements("Device").FirstOrDefault(x => (string)x.Attribute("name") == (string)xPartDevice.Attribute("name"));
-                if (xDevice == null)
-                {
-                    xRoot.Add(xPartDevice);
-                    continue;
-                }
-                foreach (XElement xChild in xPartDevice.Elements())
-                {
-                    XElement xObject = xDevice.Elements("Object").FirstOrDefault(x => xChild.Name == "Object" && (string)x.Attribute("oid") == (string)xChild.Attribute("oid"));
-                    if (xObject != null)
-                    {
-                        xObject.Add(xChild.Attributes().Where(a => a.Name != "oid"), xChild.Elements());
-                    }
-                    else
-                    {
-                        xDevice.Add(xChild);
-                    }
-                }
-            }
-        }
         return xRoot.Elements("Device").Select(x => new XnsDevice
         {
             m_xData = x,

@@ -1,5 +1,5 @@
 // Stand-in part of the XNS SDK replacement: the image settings of the simulated cameras. Each
-// camera keeps its settings as attributes of its Object in the data (XnsDevices.Image.xml),
+// camera keeps its settings as attributes of its Object in the data (XnsDevices.xml),
 // which also gives its options (the ranges and choices it supports). Every body here is the
 // object's OID, then the settings, then the options: ints from offset 12.
 using System.Xml.Linq;

@@ -3,7 +3,7 @@
 // frames in GOPs), audio and metadata from the SDK's thread until it is closed or the device
 // is gone; a replay follows media control; talk audio is taken while talk is on. Stream
 // rates and the stream limit come from the device's <Media>, codecs from its cameras
-// (XnsDevices.Media.xml).
+// (XnsDevices.xml).
 using System;
 using System.Collections.Generic;
 using System.Text;

@@ -1,6 +1,6 @@
 // Stand-in part of the XNS SDK replacement: the PTZ of the simulated cameras. A PTZ camera
 // keeps its position, speed, PTZ image settings (attributes of its Object in the data,
-// XnsDevices.Ptz.xml) and presets (its <Preset> children); its normalised position is the
+// XnsDevices.xml) and presets (its <Preset> children); its normalised position is the
 // raw one over panMax, tiltMax, zoomMax.
 using System;
 using System.Linq;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using CommonLib;
 using CommonLib.Units;
 using DllMediaMan;
@@ -53,7 +54,7 @@ public class DeviceTests
     {
         List<Unit> lstUnit = m_Host.Connect("NVR-1", 230);
         Assert.Equal(RES_CODE.CMD_OK, m_Host.Send(REQ_TYPE.DELETE_OBJECT, lstUnit[0]).m_nResCode);
-        Assert.Null(DeviceCenter.GetInstance().GetDeviceSession(230));
+        Assert.True(SpinWait.SpinUntil(() => DeviceCenter.GetInstance().GetDeviceSession(230) == null, 2000));
         Assert.Null(XnsDevice.GetConnected(230));
     }
 

@@ -151,7 +151,7 @@ public class MediaTests
         lstOpen.Add(Open(new Camera { m_nUID = 599, m_nParentPID = 570 }));
         lstOpen.Add(Open(new Camera { m_nUID = 571, m_nParentPID = 598 }));
         Assert.Equal(new[] { RES_CODE.CMD_OK, RES_CODE.CMD_OK, RES_CODE.CMD_OK, RES_CODE.CMD_MEDIA_LIMIT_ALREADY_SET, RES_CODE.ID_DEVOBJ_NOT_FOUND, RES_CODE.ID_NOT_CONNECTED }, lstOpen.Select(p => p.m_nResCode).ToArray());
-        Assert.Empty(MediaCenter.GetInstance().m_lstMedia);
+        Assert.True(SpinWait.SpinUntil(() => MediaCenter.GetInstance().m_lstMedia.Count == 0, 2000));
     }
 
     [Fact]

@@ -1,27 +1,22 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using CommonLib;
 using CommonLib.Control;
 using CommonLib.Units;
 using Xunit;
 
-// E: search and analytics on the recorder NVR-S of XnsDevices.Search.xml (UID 400, cameras 401, 402)
+// E: search and analytics on the recorder NVR-S of XnsDevices.xml (UID 400, cameras 401, 402)
 [Collection("host")]
 public class SearchTests
 {
     private readonly Host m_Host;
+    private readonly List<Unit> m_lstUnit;
 
     public SearchTests(Host pHost)
     {
         m_Host = pHost;
-        Assert.Equal(RES_CODE.CMD_OK, m_Host.Send(REQ_TYPE.ADD_OBJECT, new Device { m_nUID = 400, m_strName = "NVR-S", m_strIPAddress = "127.0.0.1", m_nPort = 4540, m_strUserID = "admin", m_strPassword = "4321", m_strModelType = "NVR", m_byteOID = OID(0) },
-            new Camera { m_nUID = 401, m_nParentPID = 400, m_strName = "S-CAM-1", m_byteOID = OID(1) }, new Camera { m_nUID = 402, m_nParentPID = 400, m_strName = "S-CAM-2", m_byteOID = OID(2) }).m_nResCode);
-        Assert.NotNull(m_Host.WaitEvent(EVENT_TYPE.DEVICE_OBJECTS, 400));
-    }
-
-    private static byte[] OID(byte nCamera)
-    {
-        return new byte[] { 0x51, nCamera, 0, 0, 0, 0, 0, 0, 0, 0 };
+        m_lstUnit = m_Host.Connect("NVR-S", 400);
     }
 
     private RequestObj Search(REQ_TYPE nCommand, uint nUID, int nMonth, int nDay = 0)
@@ -74,7 +69,7 @@ public class SearchTests
     [Fact]
     public void VideoInfo_ComesAsAnEventPerCamera()
     {
-        Assert.Equal(RES_CODE.CMD_OK, m_Host.Send(REQ_TYPE.GET_OBJECT, SUB_REQ_TYPE.XNAS_VIDEO_INFO, new Camera { m_nUID = 401, m_nParentPID = 400, m_byteOID = OID(1) }).m_nResCode);
+        Assert.Equal(RES_CODE.CMD_OK, m_Host.Send(REQ_TYPE.GET_OBJECT, SUB_REQ_TYPE.XNAS_VIDEO_INFO, m_lstUnit[1]).m_nResCode);
         VideoInfo pInfo = (VideoInfo)m_Host.WaitEvent(EVENT_TYPE.DEVICE_VIDEO_INFO, 401).m_lstData[0];
         Assert.Equal(("H.264", 1920, 1080, 30), (pInfo.m_strCodec, pInfo.m_nWidth, pInfo.m_nHeight, pInfo.m_nFrameRate));
     }
@@ -82,7 +77,7 @@ public class SearchTests
     [Fact]
     public void IVRuleInfo_ComesAsAnEventPerCamera()
     {
-        Assert.Equal(RES_CODE.CMD_OK, m_Host.Send(REQ_TYPE.REQ_IV_RULE_INFO, new Device { m_nUID = 400, m_byteOID = OID(0) }).m_nResCode);
+        Assert.Equal(RES_CODE.CMD_OK, m_Host.Send(REQ_TYPE.REQ_IV_RULE_INFO, m_lstUnit[0]).m_nResCode);
         EventObj pEvt = m_Host.WaitEvent(EVENT_TYPE.DEVICE_IV_RULE_INFO, 401);
         Assert.Equal(new[] { (1, "Line crossing", true), (2, "Intrusion", false) }, pEvt.m_lstData.Cast<IVRule>().Select(r => (r.m_nIndex, r.m_strName, r.m_bEnable)));
         Assert.Empty(m_Host.WaitEvent(EVENT_TYPE.DEVICE_IV_RULE_INFO, 402).m_lstData);

@@ -1,9 +1,11 @@
 using System;
+using System.Runtime.InteropServices;
 using System.Threading;
 
 namespace DllMediaMan
 {
     using CommonLib;
+    using CommonLib.Control;
     using CommonLib.Units;
 
     unsafe partial class DeviceCenter
@@ -202,6 +204,957 @@ namespace DllMediaMan
         {
             Unit pDevice = (Unit)ReqObj.m_lstData[0];
             return XnsRequest(pDevice.m_nUID, XNS_CMD.XNS_CMD_OBJECT_LIST, XNS_REQ_XET.XNS_REQ_GET, null, null);
+        }
+
+        // the SDK scans on the NIC of XnsInit; each device found comes as event 107 (Evt_DeviceAutoScan)
+        public int Req_DeviceAutoScan(RequestObj ReqObj)
+        {
+            NVRUtil.OutputDebugString(5, this, Utility.NiwFormat("[REQ] DeviceCenter::Req_DeviceAutoScan() NIC[{0}]", new object[] { m_strNicAddress }));
+            return XnsRequest(0, XNS_CMD.XNS_CMD_DEVICE_AUTOSCAN, XNS_REQ_XET.XNS_REQ_EXECUTE, null, ReqObj);
+        }
+
+        // the device with that MAC gets the new settings; its result comes as event 108 (Evt_DeviceIPInstall)
+        public int Req_DeviceIpInstall(RequestObj ReqObj)
+        {
+            DeviceIpInstall pInstall = (DeviceIpInstall)ReqObj.m_lstData[0];
+            xns_device_ipinstall_tag tInstall = new xns_device_ipinstall_tag();
+            string[] astrMac = pInstall.m_strMACAddress.Split(':');
+            for (int n = 0; n < 6; n++)
+            {
+                tInstall.m_aMac[n] = Convert.ToByte(astrMac[n], 16);
+            }
+            StrCopy(pInstall.m_strVendorName, tInstall.m_strVendorName, 32);
+            StrCopy(pInstall.m_strModelName, tInstall.m_strModelName, 32);
+            StrCopy(pInstall.m_strDeviceName, tInstall.m_strDeviceName, 64);
+            StrCopy(pInstall.m_strIPAddress, tInstall.m_strIPAddress, 32);
+            StrCopy(pInstall.m_strSubnetMask, tInstall.m_strSubnetMask, 32);
+            StrCopy(pInstall.m_strGateway, tInstall.m_strGateway, 32);
+            StrCopy(pInstall.m_strPassword, tInstall.m_strPassword, 32);
+            tInstall.m_nPort = pInstall.m_nPort;
+            tInstall.m_nHttpPort = pInstall.m_nHttpPort;
+            NVRUtil.OutputDebugString(5, this, Utility.NiwFormat("[REQ] DeviceCenter::Req_DeviceIpInstall() MAC[{0}] {1}:{2}", new object[] { pInstall.m_strMACAddress, pInstall.m_strIPAddress, pInstall.m_nPort }));
+            return XnsRequest(0, XNS_CMD.XNS_CMD_DEVICE_IPINSTALL, XNS_REQ_XET.XNS_REQ_SET, &tInstall, ReqObj);
+        }
+
+        protected int m_nAgentMID;
+
+        public int Req_MediaOpen(RequestObj ReqObj)
+        {
+            // REQ_MEDIA_OPEN_FORCE opens as REQ_MEDIA_OPEN and is answered as one (Res_MediaOpen)
+            ReqObj.m_nCommand = REQ_TYPE.eMEDIA_OPEN;
+            MediaReq pMedia = (MediaReq)ReqObj.m_lstData[0];
+            pMedia.m_nAgentMID = (uint)Interlocked.Increment(ref m_nAgentMID);
+
+            MediaSession pSession = new MediaSession();
+            pSession.m_nMediaID = pMedia.m_nAgentMID;
+            pSession.m_nDeviceUID = pMedia.m_nParentUID;
+            pSession.m_nUID = pMedia.m_nUID;
+            pSession.m_nVideoUID = pMedia.m_nVideoUID;
+            pSession.m_nStreamType = pMedia.m_nStreamType;
+            Camera pCamera = GetUnitWithUID(pMedia.m_nUID) as Camera;
+            if (pCamera != null)
+            {
+                pSession.m_sName = pCamera.m_strName;
+                Buffer.BlockCopy(pCamera.m_byteOID, 0, pSession.m_aOID, 0, 10);
+                pSession.m_bCovert = pCamera.m_bCovert != 0;
+                pSession.m_bVideoOn = pCamera.m_bVideoOn != 0;
+                pSession.m_bAudioOn = pCamera.m_bAudioOn != 0;
+            }
+            MediaCenter pMediaCenter = MediaCenter.GetInstance();
+            Monitor.Enter(pMediaCenter.m_lstMedia);
+            pMediaCenter.m_lstMedia.Add(pSession);
+            Monitor.Exit(pMediaCenter.m_lstMedia);
+
+            xns_media_open_tag tOpen = new xns_media_open_tag();
+            GetCnxIDOfUnit(pMedia.m_nUID, tOpen.m_aOID);
+            tOpen.m_nMediaID = pMedia.m_nAgentMID;
+            tOpen.m_nStreamType = (int)pMedia.m_nStreamType;
+            tOpen.m_bReplay = (byte)(pMedia.m_bReplay ? 1 : 0);
+            tOpen.m_nStartTime = pMedia.m_nStartTime;
+            NVRUtil.OutputDebugString(3, this, Utility.NiwFormat("[REQ] DeviceCenter::Req_MediaOpen() UID[{0}],AMID[{1}],REPLAY[{2}]", new object[] { pMedia.m_nUID, pMedia.m_nAgentMID, pMedia.m_bReplay }));
+            int nErr = XnsRequest(pMedia.m_nParentUID, XNS_CMD.XNS_CMD_MEDIA_OPEN, XNS_REQ_XET.XNS_REQ_EXECUTE, &tOpen, ReqObj);
+            if (nErr != (int)XNSError.XNSE_OK)
+            {
+                pMediaCenter.DeleteMediaSession(pMedia.m_nAgentMID);
+            }
+            return nErr;
+        }
+
+        public int Req_MediaClose(RequestObj ReqObj)
+        {
+            // REQ_MEDIA_CLOSE_FORCE closes as REQ_MEDIA_CLOSE and is answered as one (Res_MediaClose)
+            ReqObj.m_nCommand = REQ_TYPE.eMEDIA_CLOSE;
+            MediaReq pMedia = (MediaReq)ReqObj.m_lstData[0];
+            MediaCenter.GetInstance().DeleteMediaSession(pMedia.m_nAgentMID);
+
+            xns_media_control_tag tClose = new xns_media_control_tag();
+            tClose.m_nMediaID = pMedia.m_nAgentMID;
+            NVRUtil.OutputDebugString(3, this, Utility.NiwFormat("[REQ] DeviceCenter::Req_MediaClose() UID[{0}],AMID[{1}]", new object[] { pMedia.m_nUID, pMedia.m_nAgentMID }));
+            return XnsRequest(pMedia.m_nParentUID, XNS_CMD.XNS_CMD_MEDIA_CLOSE, XNS_REQ_XET.XNS_REQ_EXECUTE, &tClose, ReqObj);
+        }
+
+        public int Req_MediaControl(RequestObj ReqObj)
+        {
+            MediaCtrl pCtrl = (MediaCtrl)ReqObj.m_lstData[0];
+            xns_media_control_tag tCtrl = new xns_media_control_tag();
+            tCtrl.m_nMediaID = pCtrl.m_nAgentMID;
+            tCtrl.m_nControl = (int)pCtrl.m_nControl;
+            tCtrl.m_nSpeed = pCtrl.m_nSpeed;
+            tCtrl.m_nTime = pCtrl.m_nTime;
+            NVRUtil.OutputDebugString(3, this, Utility.NiwFormat("[REQ] DeviceCenter::Req_MediaControl() AMID[{0}],CTRL[{1}],SPEED[{2}],TIME[{3}]", new object[] { pCtrl.m_nAgentMID, pCtrl.m_nControl, pCtrl.m_nSpeed, pCtrl.m_nTime }));
+            return XnsRequest(pCtrl.m_nParentUID, XNS_CMD.XNS_CMD_MEDIA_CONTROL, XNS_REQ_XET.XNS_REQ_EXECUTE, &tCtrl, ReqObj);
+        }
+
+        public int Res_MediaControl(xns_request_tag* pReq)
+        {
+            RequestObj pReqObj = PopXnsResData(pReq->m_nXnsSeqID);
+            if ((pReqObj != null) && (pReqObj.m_nCommand == REQ_TYPE.REQ_MEDIA_CONTROL))
+            {
+                pReqObj.m_nResCode = XnsErr2ResCode((uint)pReq->m_xnserr);
+                NVRUtil.OutputDebugString(3, this, Utility.NiwFormat("[RES] DeviceCenter::Res_MediaControl() SEQ[{0}],RES[{1}]", new object[] { pReqObj.m_nSeqID, pReqObj.m_nResCode }));
+                return MediaMan.GetInstance().OnResponse(pReqObj);
+            }
+            return -1;
+        }
+
+        public int Req_MediaTalkControl(RequestObj ReqObj)
+        {
+            MediaTalkCtrl pTalk = (MediaTalkCtrl)ReqObj.m_lstData[0];
+            xns_talk_tag tTalk = new xns_talk_tag();
+            GetCnxIDOfUnit(pTalk.m_nUID, tTalk.m_aOID);
+            tTalk.m_bStart = (byte)(pTalk.m_bStart ? 1 : 0);
+            return XnsRequest(pTalk.m_nParentUID, XNS_CMD.XNS_CMD_TALK_CONTROL, XNS_REQ_XET.XNS_REQ_EXECUTE, &tTalk, ReqObj);
+        }
+
+        // answered by Res_Default
+        public int Req_MediaTalkSend(RequestObj ReqObj)
+        {
+            MediaTalkCtrl pTalk = (MediaTalkCtrl)ReqObj.m_lstData[0];
+            xns_talk_tag tTalk = new xns_talk_tag();
+            GetCnxIDOfUnit(pTalk.m_nUID, tTalk.m_aOID);
+            fixed (byte* pData = pTalk.m_btData)
+            {
+                tTalk.m_pData = pData;
+                tTalk.m_nDataSize = pTalk.m_btData.Length;
+                return XnsRequest(pTalk.m_nParentUID, XNS_CMD.XNS_CMD_TALK_SEND, XNS_REQ_XET.XNS_REQ_EXECUTE, &tTalk, ReqObj);
+            }
+        }
+
+        // answered by Res_Default
+        public int Req_MediaMultiTalkSend(RequestObj ReqObj)
+        {
+            MediaMultiTalkCtrl pTalk = (MediaMultiTalkCtrl)ReqObj.m_lstData[0];
+            xns_multi_talk_tag tTalk = new xns_multi_talk_tag();
+            byte[] aOIDs = new byte[pTalk.m_lstUID.Count * 10];
+            fixed (byte* pOIDs = aOIDs, pData = pTalk.m_btData)
+            {
+                for (int i = 0; i < pTalk.m_lstUID.Count; i++)
+                {
+                    GetCnxIDOfUnit(pTalk.m_lstUID[i], pOIDs + i * 10);
+                }
+                tTalk.m_nCount = pTalk.m_lstUID.Count;
+                tTalk.m_pOIDs = pOIDs;
+                tTalk.m_pData = pData;
+                tTalk.m_nDataSize = pTalk.m_btData.Length;
+                return XnsRequest(pTalk.m_nParentUID, XNS_CMD.XNS_CMD_MULTI_TALK_SEND, XNS_REQ_XET.XNS_REQ_EXECUTE, &tTalk, ReqObj);
+            }
+        }
+
+        public int Req_SetDigitalAutoTracking(RequestObj ReqObj)
+        {
+            // REQ_MEDIA_TALK_SEND's third branch comes here too and is answered as this (Res_SetDigitalAutoTracking)
+            ReqObj.m_nCommand = REQ_TYPE.eMEDIA_EXECUTE_TRACK;
+            DigitalAutoTrackingCtrl pCtrl = (DigitalAutoTrackingCtrl)ReqObj.m_lstData[0];
+            xns_digital_auto_tracking_tag tSet = new xns_digital_auto_tracking_tag();
+            GetCnxIDOfUnit(pCtrl.m_nUID, tSet.m_aOID);
+            tSet.m_bEnable = (byte)(pCtrl.m_bEnable ? 1 : 0);
+            return XnsRequest(pCtrl.m_nParentUID, XNS_CMD.XNS_CMD_DIGITAL_AUTO_TRACKING, XNS_REQ_XET.XNS_REQ_SET, &tSet, ReqObj);
+        }
+
+        // the SDK's media callbacks (its thread): its header and frame are copied, as it frees them
+        // when the callback returns, and queued for MediaCenter.SendMediaProc
+        public int OnVideo(uint nMediaID, xns_video_header2_tag* pHeader)
+        {
+            MediaHeader BMO = new MediaHeader();
+            BMO.m_pVideo = CopyHeader(pHeader);
+            BMO.m_pVideo->m_pData = null;
+            return QueueMedia(BMO, nMediaID, pHeader->m_pData, pHeader->m_nDataSize);
+        }
+
+        public int OnAudio(uint nMediaID, xns_audio_header2_tag* pHeader)
+        {
+            MediaHeader BMO = new MediaHeader();
+            BMO.m_pAudio = CopyHeader(pHeader);
+            BMO.m_pAudio->m_pData = null;
+            return QueueMedia(BMO, nMediaID, pHeader->m_pData, pHeader->m_nDataSize);
+        }
+
+        public int OnMetaData(uint nMediaID, xns_metadata_header_tag* pHeader)
+        {
+            MediaHeader BMO = new MediaHeader();
+            BMO.m_pMetaData = CopyHeader(pHeader);
+            BMO.m_pMetaData->m_pData = null;
+            return QueueMedia(BMO, nMediaID, pHeader->m_pData, pHeader->m_nDataSize);
+        }
+
+        // freed by MediaHeader.Clear
+        private static T* CopyHeader<T>(T* pHeader) where T : unmanaged
+        {
+            T* pCopy = (T*)Marshal.AllocHGlobal(sizeof(T));
+            *pCopy = *pHeader;
+            return pCopy;
+        }
+
+        private int QueueMedia(MediaHeader BMO, uint nMediaID, byte* pData, int nDataSize)
+        {
+            BMO.m_nMID = nMediaID;
+            BMO.m_btFrameData = new byte[nDataSize];
+            Marshal.Copy((IntPtr)pData, BMO.m_btFrameData, 0, nDataSize);
+            MediaCenter pMediaCenter = MediaCenter.GetInstance();
+            Monitor.Enter(pMediaCenter.m_lstMediaObj);
+            pMediaCenter.m_lstMediaObj.Enqueue(BMO);
+            Monitor.Exit(pMediaCenter.m_lstMediaObj);
+            return 0;
+        }
+
+        // a search of the SearchTime's camera (its OID) on its device's connection
+        protected int Req_Search(RequestObj ReqObj, XNS_CMD nCmd)
+        {
+            SearchTime pSearch = (SearchTime)ReqObj.m_lstData[0];
+            xns_search_query_tag tQuery = new xns_search_query_tag();
+            uint nCnxID = GetCnxIDOfUnit(pSearch.m_nUID, tQuery.m_aOID);
+            tQuery.m_nYear = pSearch.m_nYear;
+            tQuery.m_nMonth = pSearch.m_nMonth;
+            tQuery.m_nDay = pSearch.m_nDay;
+            NVRUtil.OutputDebugString(5, this, Utility.NiwFormat("[REQ] DeviceCenter::Req_Search() CMD[{0}] UID[{1}] {2}-{3}-{4}", new object[] { ReqObj.m_nCommand, pSearch.m_nUID, pSearch.m_nYear, pSearch.m_nMonth, pSearch.m_nDay }));
+            return XnsRequest(nCnxID, nCmd, XNS_REQ_XET.XNS_REQ_GET, &tQuery, ReqObj);
+        }
+
+        // a request for the unit's camera(s) (a camera, or a device's cameras); the data comes as events
+        protected int Req_CameraInfo(RequestObj ReqObj, XNS_CMD nCmd)
+        {
+            Unit pUnit = (Unit)ReqObj.m_lstData[0];
+            xns_taget_tag tTarget = new xns_taget_tag();
+            NVRUtil.OutputDebugString(5, this, Utility.NiwFormat("[REQ] DeviceCenter::Req_CameraInfo() CMD[{0}] UID[{1}]", new object[] { nCmd, pUnit.m_nUID }));
+            return XnsRequest(GetCnxIDOfUnit(pUnit.m_nUID, tTarget.m_aOID), nCmd, XNS_REQ_XET.XNS_REQ_GET, &tTarget, ReqObj);
+        }
+
+        public int Req_SearchCalendar(RequestObj ReqObj)
+        {
+            return Req_Search(ReqObj, XNS_CMD.XNS_CMD_SEARCH_CALENDAR);
+        }
+
+        public int Req_SearchTimeRecord(RequestObj ReqObj)
+        {
+            return Req_Search(ReqObj, XNS_CMD.XNS_CMD_SEARCH_TIMERECORD);
+        }
+
+        public int Req_SearchOverlapTrack(RequestObj ReqObj)
+        {
+            return Req_Search(ReqObj, XNS_CMD.XNS_CMD_SEARCH_OVERLAPTRACK);
+        }
+
+        // answered by its result alone: CMD_OK when the device's user may search the camera
+        public int Req_SearchAuthority(RequestObj ReqObj)
+        {
+            return Req_Search(ReqObj, XNS_CMD.XNS_CMD_SEARCH_AUTHORITY);
+        }
+
+        // GET_OBJECT/UPDATE_OBJECT with XNAS_VIDEO_INFO; each camera's info comes as event 110
+        public int Req2_VideoInfo(RequestObj ReqObj)
+        {
+            return Req_CameraInfo(ReqObj, XNS_CMD.XNS_CMD_VIDEO_INFO);
+        }
+
+        // each camera's IV rules come as event 111
+        public int Req_IVRuleInfo(RequestObj ReqObj)
+        {
+            return Req_CameraInfo(ReqObj, XNS_CMD.XNS_CMD_IV_RULE_INFO);
+        }
+
+        public int Res_SearchTimeRecord(xns_request_tag* pReq)
+        {
+            RequestObj pReqObj = PopXnsResData(pReq->m_nXnsSeqID);
+            if (pReqObj == null)
+            {
+                return -1;
+            }
+            var pXnsRes = (xns_search_query_tag*)(pReq->m_unResBody.ptr);
+            var pSearchTime = (SearchTime)(pReqObj.m_lstData[0]);
+            for (int n = 0; n < pXnsRes->m_unResults.timerecords.m_nCount; n++)
+            {
+                xns_search_timerecord_tag* pRecord = pXnsRes->m_unResults.timerecords.m_pRecords + n;
+                pSearchTime.m_lstRecord.Add(new TimeRecord { m_nTrackID = pRecord->m_nTrackID, m_tStart = new DateTime(1970, 1, 1).AddSeconds(pRecord->m_tStart), m_tEnd = new DateTime(1970, 1, 1).AddSeconds(pRecord->m_tEnd) });
+            }
+            pReqObj.m_nResCode = XnsErr2ResCode((uint)pReq->m_xnserr);
+            return MediaMan.GetInstance().OnResponse(pReqObj);
+        }
+
+        public int Res_SearchOverlapTrack(xns_request_tag* pReq)
+        {
+            RequestObj pReqObj = PopXnsResData(pReq->m_nXnsSeqID);
+            if (pReqObj == null)
+            {
+                return -1;
+            }
+            var pXnsRes = (xns_search_query_tag*)(pReq->m_unResBody.ptr);
+            var pSearchTime = (SearchTime)(pReqObj.m_lstData[0]);
+            for (int n = 0; n < pXnsRes->m_unResults.tracks.m_nCount; n++)
+            {
+                pSearchTime.m_lstTrack.Add(pXnsRes->m_unResults.tracks.m_pTrackIDs[n]);
+            }
+            pReqObj.m_nResCode = XnsErr2ResCode((uint)pReq->m_xnserr);
+            return MediaMan.GetInstance().OnResponse(pReqObj);
+        }
+
+        public int Evt_VideoInfo(xns_event_tag* pEvent)
+        {
+            var pXnsEvent = (xns_video_info_tag*)(pEvent->m_unEvtBody.ptr);
+            Unit pUnit = GetUnitWithOID2(pXnsEvent->m_aOID);
+            if (pUnit == null)
+            {
+                return -1;
+            }
+            var pInfo = new VideoInfo();
+            NVRUtil.ConvertCharToString(pXnsEvent->m_strCodec, ref pInfo.m_strCodec);
+            pInfo.m_nWidth = pXnsEvent->m_nWidth;
+            pInfo.m_nHeight = pXnsEvent->m_nHeight;
+            pInfo.m_nFrameRate = pXnsEvent->m_nFrameRate;
+            var pMyEvent = new EventObj();
+            pMyEvent.m_nCommand = EVENT_TYPE.DEVICE_VIDEO_INFO;
+            pMyEvent.m_nUID = pUnit.m_nUID;
+            pMyEvent.m_lstData.Add(pInfo);
+            return MediaMan.GetInstance().OnEventEx(pMyEvent);
+        }
+
+        public int Evt_IVRuleInfo(xns_event_tag* pEvent)
+        {
+            var pXnsEvent = (xns_iv_rule_info_tag*)(pEvent->m_unEvtBody.ptr);
+            Unit pUnit = GetUnitWithOID2(pXnsEvent->m_aOID);
+            if (pUnit == null)
+            {
+                return -1;
+            }
+            var pMyEvent = new EventObj();
+            pMyEvent.m_nCommand = EVENT_TYPE.DEVICE_IV_RULE_INFO;
+            pMyEvent.m_nUID = pUnit.m_nUID;
+            for (int n = 0; n < pXnsEvent->m_nCount; n++)
+            {
+                var pRule = new IVRule { m_nIndex = pXnsEvent->m_pRules[n].m_nIndex, m_bEnable = pXnsEvent->m_pRules[n].m_bEnable != 0 };
+                NVRUtil.ConvertCharToString(pXnsEvent->m_pRules[n].m_strName, ref pRule.m_strName);
+                pMyEvent.m_lstData.Add(pRule);
+            }
+            return MediaMan.GetInstance().OnEventEx(pMyEvent);
+        }
+
+        // the UID of the device whose connection reaches the unit nUID (a camera, or a video of
+        // one), and the unit's OID into pOID; 0 when no session has the unit, which the SDK
+        // refuses as not connected
+        public uint GetCnxIDOfUnit(uint nUID, byte* pOID)
+        {
+            Unit pUnit = GetUnitWithUID(nUID);
+            if (pUnit == null)
+            {
+                return 0;
+            }
+            Marshal.Copy(pUnit.m_byteOID, 0, (IntPtr)pOID, 10);
+            while (pUnit != null && pUnit.GetType() != typeof(Device))
+            {
+                pUnit = GetUnitWithUID(pUnit.m_nParentPID);
+            }
+            return (pUnit == null) ? 0 : pUnit.m_nUID;
+        }
+
+        public int Req_PtzControl(RequestObj ReqObj)
+        {
+            var pCtrl = (PtzCtrl)(ReqObj.m_lstData[0]);
+            xns_ptz_control_tag tCtrl = new xns_ptz_control_tag();
+            uint nCnxID = GetCnxIDOfUnit(pCtrl.m_nUID, tCtrl.m_aOID);
+            tCtrl.m_nCommand = (int)pCtrl.m_nCommand;
+            tCtrl.m_nPan = pCtrl.m_nPan;
+            tCtrl.m_nTilt = pCtrl.m_nTilt;
+            tCtrl.m_nZoom = pCtrl.m_nZoom;
+            tCtrl.m_nIndex = (int)pCtrl.m_nIndex;
+            StrCopy(pCtrl.m_strName, tCtrl.m_strName, 32);
+            NVRUtil.OutputDebugString(5, this, Utility.NiwFormat("[REQ] DeviceCenter::Req_PtzControl() UID[{0}] PTZ[{1}]", new object[] { pCtrl.m_nUID, pCtrl.m_nCommand }));
+            return XnsRequest(nCnxID, XNS_CMD.XNS_CMD_PTZ_CONTROL, XNS_REQ_XET.XNS_REQ_EXECUTE, &tCtrl, ReqObj);
+        }
+
+        protected int Req_PtzPos(RequestObj ReqObj, XNS_CMD nCmd, XNS_REQ_XET nReqType)
+        {
+            var pPos = (PtzPos)(ReqObj.m_lstData[0]);
+            xns_ptz_position_tag tPos = new xns_ptz_position_tag();
+            uint nCnxID = GetCnxIDOfUnit(pPos.m_nUID, tPos.m_aOID);
+            tPos.m_nPan = pPos.m_nPan;
+            tPos.m_nTilt = pPos.m_nTilt;
+            tPos.m_nZoom = pPos.m_nZoom;
+            tPos.m_nSpeed = pPos.m_nSpeed;
+            NVRUtil.OutputDebugString(5, this, Utility.NiwFormat("[REQ] DeviceCenter::Req_PtzPos() UID[{0}] XNS_CMD[{1}]", new object[] { pPos.m_nUID, nCmd }));
+            return XnsRequest(nCnxID, nCmd, nReqType, &tPos, ReqObj);
+        }
+
+        protected int Req_PtzPosNormalize(RequestObj ReqObj, XNS_CMD nCmd, XNS_REQ_XET nReqType)
+        {
+            var pPos = (PtzPosNormalize)(ReqObj.m_lstData[0]);
+            xns_ptz_position_normalize_tag tPos = new xns_ptz_position_normalize_tag();
+            uint nCnxID = GetCnxIDOfUnit(pPos.m_nUID, tPos.m_aOID);
+            tPos.m_nPan = pPos.m_nPan;
+            tPos.m_nTilt = pPos.m_nTilt;
+            tPos.m_nZoom = pPos.m_nZoom;
+            tPos.m_nSpeed = pPos.m_nSpeed;
+            NVRUtil.OutputDebugString(5, this, Utility.NiwFormat("[REQ] DeviceCenter::Req_PtzPosNormalize() UID[{0}] XNS_CMD[{1}]", new object[] { pPos.m_nUID, nCmd }));
+            return XnsRequest(nCnxID, nCmd, nReqType, &tPos, ReqObj);
+        }
+
+        public int Req_PtzGetPos(RequestObj ReqObj)
+        {
+            return Req_PtzPos(ReqObj, XNS_CMD.XNS_CMD_PTZ_GET_POSITION, XNS_REQ_XET.XNS_REQ_GET);
+        }
+
+        public int Req_PtzSetPos(RequestObj ReqObj)
+        {
+            return Req_PtzPos(ReqObj, XNS_CMD.XNS_CMD_PTZ_SET_POSITION, XNS_REQ_XET.XNS_REQ_SET);
+        }
+
+        public int Req_PtzGetPosSpeed(RequestObj ReqObj)
+        {
+            return Req_PtzPos(ReqObj, XNS_CMD.XNS_CMD_PTZ_GET_POSITION_SPEED, XNS_REQ_XET.XNS_REQ_GET);
+        }
+
+        public int Req_PtzSetPosSpeed(RequestObj ReqObj)
+        {
+            return Req_PtzPos(ReqObj, XNS_CMD.XNS_CMD_PTZ_SET_POSITION_SPEED, XNS_REQ_XET.XNS_REQ_SET);
+        }
+
+        public int Req_PtzGetPosNormalize(RequestObj ReqObj)
+        {
+            return Req_PtzPosNormalize(ReqObj, XNS_CMD.XNS_CMD_PTZ_GET_POSITION_NORMALIZE, XNS_REQ_XET.XNS_REQ_GET);
+        }
+
+        public int Req_PtzSetPosNormalize(RequestObj ReqObj)
+        {
+            return Req_PtzPosNormalize(ReqObj, XNS_CMD.XNS_CMD_PTZ_SET_POSITION_NORMALIZE, XNS_REQ_XET.XNS_REQ_SET);
+        }
+
+        // REQ_PTZIMAGE_GET and REQ_PTZIMAGE_SET
+        public int Req_PtzImageGet(RequestObj ReqObj)
+        {
+            var pImage = (PtzImage)(ReqObj.m_lstData[0]);
+            xns_ptz_image_tag tImage = new xns_ptz_image_tag();
+            uint nCnxID = GetCnxIDOfUnit(pImage.m_nUID, tImage.m_aOID);
+            XNS_REQ_XET nReqType = (ReqObj.m_nCommand == REQ_TYPE.REQ_PTZIMAGE_SET) ? XNS_REQ_XET.XNS_REQ_SET : XNS_REQ_XET.XNS_REQ_GET;
+            tImage.m_nFlip = pImage.m_nFlip;
+            tImage.m_nDigitalZoom = pImage.m_nDigitalZoom;
+            NVRUtil.OutputDebugString(5, this, Utility.NiwFormat("[REQ] DeviceCenter::Req_PtzImageGet() UID[{0}] {1}", new object[] { pImage.m_nUID, nReqType }));
+            return XnsRequest(nCnxID, XNS_CMD.XNS_CMD_PTZIMAGE, nReqType, &tImage, ReqObj);
+        }
+
+        public int Res_PtzImage(xns_request_tag* pReq)
+        {
+            RequestObj pReqObj = PopXnsResData(pReq->m_nXnsSeqID);
+            PtzImage pImage;
+            xns_ptz_image_tag* pXnsImage;
+
+            pXnsImage = (xns_ptz_image_tag*)(pReq->m_unResBody.ptr);
+            if ((pReqObj != null) && ((pReqObj.m_nCommand == REQ_TYPE.REQ_PTZIMAGE_GET) || (pReqObj.m_nCommand == REQ_TYPE.REQ_PTZIMAGE_SET)))
+            {
+                pImage = (PtzImage)(pReqObj.m_lstData[0]);
+                if (pXnsImage != null)
+                {
+                    pImage.m_nFlip = pXnsImage->m_nFlip;
+                    pImage.m_nDigitalZoom = pXnsImage->m_nDigitalZoom;
+                }
+                pReqObj.m_nResCode = XnsErr2ResCode((uint)pReq->m_xnserr);
+
+                return MediaMan.GetInstance().OnResponse(pReqObj);
+            }
+            return -1;
+        }
+
+        // device control and the device's events: alarm out, restart, firmware upload, config
+        // import/export, external controls, time sync, day/night, download cancel
+        private static readonly DateTime m_tTimeBase = new DateTime(1970, 1, 1);
+
+        // sends a request for the unit nUID to its device, with the unit's OID at the start of pBody
+        public int XnsCtrlRequest(uint nUID, XNS_CMD nCmd, XNS_REQ_XET nReqType, void* pBody, RequestObj ReqObj)
+        {
+            uint nCnxID = GetCnxIDOfUnit(nUID, (byte*)pBody);
+            NVRUtil.OutputDebugString(5, this, Utility.NiwFormat("[REQ] DeviceCenter::XnsCtrlRequest() CMD[{0}] UID[{1}] XNS_CMD[{2}]", new object[] { ReqObj.m_nCommand, nUID, nCmd }));
+            return XnsRequest(nCnxID, nCmd, nReqType, pBody, ReqObj);
+        }
+
+        // ReqObj.m_nParam: the status the alarm out takes
+        public int Req_AlarmOut(RequestObj ReqObj)
+        {
+            xns_alarm_out_tag tAlarmOut = new xns_alarm_out_tag();
+            tAlarmOut.m_nStatus = ReqObj.m_nParam;
+            return XnsCtrlRequest(((Unit)ReqObj.m_lstData[0]).m_nUID, XNS_CMD.XNS_CMD_ALARM_OUT, XNS_REQ_XET.XNS_REQ_SET, &tAlarmOut, ReqObj);
+        }
+
+        // ReqObj.m_nParam: the seconds the alarm out stays on once switched on (0: until switched off)
+        public int Req_AlarmOutSetup(RequestObj ReqObj)
+        {
+            xns_alarm_out_tag tAlarmOut = new xns_alarm_out_tag();
+            tAlarmOut.m_nDuration = ReqObj.m_nParam;
+            return XnsCtrlRequest(((Unit)ReqObj.m_lstData[0]).m_nUID, XNS_CMD.XNS_CMD_ALARM_OUT_SETUP, XNS_REQ_XET.XNS_REQ_SET, &tAlarmOut, ReqObj);
+        }
+
+        public int Req_RestartDevicePower(RequestObj ReqObj)
+        {
+            xns_taget_tag tTarget = new xns_taget_tag();
+            return XnsCtrlRequest(((Device)ReqObj.m_lstData[0]).m_nUID, XNS_CMD.XNS_CMD_RESTART_POWER, XNS_REQ_XET.XNS_REQ_EXECUTE, &tTarget, ReqObj);
+        }
+
+        public int Req_SwUpload(RequestObj ReqObj)
+        {
+            SwUpload pUpload = (SwUpload)ReqObj.m_lstData[0];
+            return Req_Transfer(pUpload.m_nUID, pUpload.m_strFilePath, XNS_CMD.XNS_CMD_SW_UPLOAD, XNS_REQ_XET.XNS_REQ_EXECUTE, ReqObj);
+        }
+
+        public int Req_ConfigImport(RequestObj ReqObj)
+        {
+            CfgImport pImport = (CfgImport)ReqObj.m_lstData[0];
+            return Req_Transfer(pImport.m_nUID, pImport.m_strFilePath, XNS_CMD.XNS_CMD_CFG_IMPORT, XNS_REQ_XET.XNS_REQ_SET, ReqObj);
+        }
+
+        public int Req_ConfigExport(RequestObj ReqObj)
+        {
+            CfgExport pExport = (CfgExport)ReqObj.m_lstData[0];
+            return Req_Transfer(pExport.m_nUID, pExport.m_strFilePath, XNS_CMD.XNS_CMD_CFG_EXPORT, XNS_REQ_XET.XNS_REQ_GET, ReqObj);
+        }
+
+        private int Req_Transfer(uint nUID, string strFilePath, XNS_CMD nCmd, XNS_REQ_XET nReqType, RequestObj ReqObj)
+        {
+            xns_cfg_import tTransfer = new xns_cfg_import();
+            StrCopy(strFilePath, tTransfer.m_strFilePath, 260);
+            return XnsCtrlRequest(nUID, nCmd, nReqType, &tTransfer, ReqObj);
+        }
+
+        public int Req_GetExternalControlInfo(RequestObj ReqObj)
+        {
+            xns_taget_tag tTarget = new xns_taget_tag();
+            return XnsCtrlRequest(((ExternalControlList)ReqObj.m_lstData[0]).m_nUID, XNS_CMD.XNS_CMD_EXTERNAL_CONTROL_LIST, XNS_REQ_XET.XNS_REQ_GET, &tTarget, ReqObj);
+        }
+
+        public int Req_ExternalControl(RequestObj ReqObj)
+        {
+            ExternalControlUnit pCtrl = (ExternalControlUnit)ReqObj.m_lstData[0];
+            xns_external_control_unit tCtrl = new xns_external_control_unit();
+            tCtrl.m_nIndex = pCtrl.m_nIndex;
+            tCtrl.m_nStatus = (int)pCtrl.m_nStatus;
+            tCtrl.m_nTypeEx = (int)pCtrl.m_nType;
+            StrCopy(pCtrl.m_strName, tCtrl.m_strName, 56);
+            return XnsCtrlRequest(pCtrl.m_nUID, XNS_CMD.XNS_CMD_EXTERNAL_CONTROL, XNS_REQ_XET.XNS_REQ_SET, &tCtrl, ReqObj);
+        }
+
+        // REQ_TIMESYNC_GET and REQ_TIMESYNC_SET (eUDEV_TIMESYNC_SET)
+        public int Req_TimeSyncGet(RequestObj ReqObj)
+        {
+            TimeSync pTimeSync = (TimeSync)ReqObj.m_lstData[0];
+            xns_timesync_tag tTime = new xns_timesync_tag();
+            XNS_REQ_XET nReqType = XNS_REQ_XET.XNS_REQ_GET;
+            if (ReqObj.m_nCommand == REQ_TYPE.eUDEV_TIMESYNC_SET)
+            {
+                tTime.m_nTime = (uint)(pTimeSync.m_tTime - m_tTimeBase).TotalSeconds;
+                nReqType = XNS_REQ_XET.XNS_REQ_SET;
+            }
+            return XnsCtrlRequest(pTimeSync.m_nUID, XNS_CMD.XNS_CMD_TIMESYNC, nReqType, &tTime, ReqObj);
+        }
+
+        public int Req_DayNight_Get(RequestObj ReqObj)
+        {
+            xns_day_night_tag tDayNight = new xns_day_night_tag();
+            return XnsCtrlRequest(((DayNight)ReqObj.m_lstData[0]).m_nUID, XNS_CMD.XNS_CMD_DAY_NIGHT_GET, XNS_REQ_XET.XNS_REQ_GET, &tDayNight, ReqObj);
+        }
+
+        public int Req_DayNight_Set(RequestObj ReqObj)
+        {
+            DayNight pDayNight = (DayNight)ReqObj.m_lstData[0];
+            xns_day_night_tag tDayNight = new xns_day_night_tag();
+            tDayNight.m_nMode = pDayNight.m_nMode;
+            return XnsCtrlRequest(pDayNight.m_nUID, XNS_CMD.XNS_CMD_DAY_NIGHT_SET, XNS_REQ_XET.XNS_REQ_SET, &tDayNight, ReqObj);
+        }
+
+        // REQ_DEVICE_CONTROL (eUDEV_CONTROL) with a Device, from Req_DeviceConnect; a download
+        // cancel is never answered by the device: Proc_ResDataTimeOut answers it after 40 s
+        public int Req_DeviceControl(RequestObj ReqObj)
+        {
+            xns_taget_tag tTarget = new xns_taget_tag();
+            switch (ReqObj.m_nSubCommand)
+            {
+            case SUB_REQ_TYPE.eUDEV_DOWNLOAD_CANCEL:
+                return XnsCtrlRequest(((Device)ReqObj.m_lstData[0]).m_nUID, XNS_CMD.XNS_CMD_DOWNLOAD_CANCEL, XNS_REQ_XET.XNS_REQ_EXECUTE, &tTarget, ReqObj);
+            default:
+                MediaMan.GetInstance().OnResponse(ReqObj);
+                return -1;
+            }
+        }
+
+        // answers with XNSE_DATA_NOT_EXIST97 are progress: the request stays, the host gets a copy
+        public int Res_SwUpload(xns_request_tag* pReq)
+        {
+            RequestObj pReqObj;
+            bool bProgress = (pReq->m_xnserr == (int)XNSError.XNSE_DATA_NOT_EXIST97);
+            pReqObj = bProgress ? PeekXnsResData(pReq->m_nXnsSeqID) : PopXnsResData(pReq->m_nXnsSeqID);
+            if ((pReqObj != null) && (pReqObj.m_nCommand == REQ_TYPE.REQ_SW_UPLOAD))
+            {
+                ((SwUpload)pReqObj.m_lstData[0]).m_nProgress = (uint)((xns_cfg_import*)pReq->m_unResBody.ptr)->m_nProgress;
+                pReqObj.m_nResCode = XnsErr2ResCode((uint)pReq->m_xnserr);
+                return MediaMan.GetInstance().OnResponse(bProgress ? pReqObj.Copy() : pReqObj);
+            }
+            return -1;
+        }
+
+        // a get carries the device clock to the host; a set is answered by Res_TimeSyncSet
+        public int Res_TimeSync(xns_request_tag* pReq)
+        {
+            if (pReq->m_nReqType == (int)XNS_REQ_XET.XNS_REQ_SET)
+            {
+                return Res_TimeSyncSet(pReq);
+            }
+            RequestObj pReqObj = PopXnsResData(pReq->m_nXnsSeqID);
+            if ((pReqObj != null) && (pReqObj.m_nCommand == REQ_TYPE.REQ_TIMESYNC_GET))
+            {
+                ((TimeSync)pReqObj.m_lstData[0]).m_tTime = m_tTimeBase.AddSeconds(((xns_timesync_tag*)pReq->m_unResBody.ptr)->m_nTime);
+                pReqObj.m_nResCode = XnsErr2ResCode((uint)pReq->m_xnserr);
+                return MediaMan.GetInstance().OnResponse(pReqObj);
+            }
+            return -1;
+        }
+
+        public int Evt_DeviceEvent(xns_event_tag* pEvent)
+        {
+            return Evt_UnitEvent(pEvent, EVENT_TYPE.DEVICE_EVENT);
+        }
+
+        public int Evt_MediaEvent(xns_event_tag* pEvent)
+        {
+            return Evt_UnitEvent(pEvent, EVENT_TYPE.MEDIA_EVENT);
+        }
+
+        // the event of the unit at +12 of xns_device_event_tag, with its event type
+        private int Evt_UnitEvent(xns_event_tag* pEvent, EVENT_TYPE nCommand)
+        {
+            var pMyEvent = new EventObj();
+            var pXnsEvent = (xns_device_event_tag*)(pEvent->m_unEvtBody.ptr);
+            Unit pUnit = GetUnitWithOID2((byte*)pXnsEvent + 12);
+            if (pUnit == null)
+            {
+                return -1;
+            }
+            pMyEvent.m_nUID = pUnit.m_nUID;
+            pMyEvent.m_nCommand = nCommand;
+            pMyEvent.m_nParam = pXnsEvent->m_nEventType;
+            return MediaMan.GetInstance().OnEventEx(pMyEvent);
+        }
+
+        // options, get and set of a camera's image settings: one XNS command a family, the
+        // request type telling which
+
+        protected int Req_ImageEnhancement(RequestObj ReqObj, XNS_REQ_XET nReqType)
+        {
+            var pImage = (ImageEnhancement)(ReqObj.m_lstData[0]);
+            xns_image_enhancement_tag tImage = new xns_image_enhancement_tag();
+            uint nCnxID = GetCnxIDOfUnit(pImage.m_nUID, tImage.m_aOID);
+            tImage.m_nContrast = pImage.m_nContrast;
+            tImage.m_nSharpness = pImage.m_nSharpness;
+            NVRUtil.OutputDebugString(5, this, Utility.NiwFormat("[REQ] DeviceCenter::Req_ImageEnhancement() UID[{0}] {1}", new object[] { pImage.m_nUID, nReqType }));
+            return XnsRequest(nCnxID, XNS_CMD.XNS_CMD_IMAGE_ENHANCEMENT, nReqType, &tImage, ReqObj);
+        }
+
+        public int Req_ImageEnhancementOptions(RequestObj ReqObj)
+        {
+            return Req_ImageEnhancement(ReqObj, XNS_REQ_XET.XNS_REQ_OPTIONS);
+        }
+
+        public int Req_ImageEnhancementGet(RequestObj ReqObj)
+        {
+            return Req_ImageEnhancement(ReqObj, XNS_REQ_XET.XNS_REQ_GET);
+        }
+
+        public int Req_ImageEnhancementSet(RequestObj ReqObj)
+        {
+            return Req_ImageEnhancement(ReqObj, XNS_REQ_XET.XNS_REQ_SET);
+        }
+
+        protected int Req_ImageCamera(RequestObj ReqObj, XNS_REQ_XET nReqType)
+        {
+            var pImage = (ImageCamera)(ReqObj.m_lstData[0]);
+            xns_image_camera_tag tImage = new xns_image_camera_tag();
+            uint nCnxID = GetCnxIDOfUnit(pImage.m_nUID, tImage.m_aOID);
+            tImage.m_nWhiteBalance = pImage.m_nWhiteBalance;
+            tImage.m_nShutter = pImage.m_nShutter;
+            NVRUtil.OutputDebugString(5, this, Utility.NiwFormat("[REQ] DeviceCenter::Req_ImageCamera() UID[{0}] {1}", new object[] { pImage.m_nUID, nReqType }));
+            return XnsRequest(nCnxID, XNS_CMD.XNS_CMD_IMAGE_CAMERA, nReqType, &tImage, ReqObj);
+        }
+
+        public int Req_ImageCameraOptions(RequestObj ReqObj)
+        {
+            return Req_ImageCamera(ReqObj, XNS_REQ_XET.XNS_REQ_OPTIONS);
+        }
+
+        public int Req_ImageCameraGet(RequestObj ReqObj)
+        {
+            return Req_ImageCamera(ReqObj, XNS_REQ_XET.XNS_REQ_GET);
+        }
+
+        public int Req_ImageCameraSet(RequestObj ReqObj)
+        {
+            return Req_ImageCamera(ReqObj, XNS_REQ_XET.XNS_REQ_SET);
+        }
+
+        protected int Req_Autotracking(RequestObj ReqObj, XNS_REQ_XET nReqType)
+        {
+            var pTracking = (Autotracking)(ReqObj.m_lstData[0]);
+            xns_autotracking_tag tTracking = new xns_autotracking_tag();
+            uint nCnxID = GetCnxIDOfUnit(pTracking.m_nUID, tTracking.m_aOID);
+            tTracking.m_nEnable = pTracking.m_nEnable;
+            tTracking.m_nSensitivity = pTracking.m_nSensitivity;
+            NVRUtil.OutputDebugString(5, this, Utility.NiwFormat("[REQ] DeviceCenter::Req_Autotracking() UID[{0}] {1}", new object[] { pTracking.m_nUID, nReqType }));
+            return XnsRequest(nCnxID, XNS_CMD.XNS_CMD_AUTOTRACKING, nReqType, &tTracking, ReqObj);
+        }
+
+        public int Req_AutotrackingOptions(RequestObj ReqObj)
+        {
+            return Req_Autotracking(ReqObj, XNS_REQ_XET.XNS_REQ_OPTIONS);
+        }
+
+        public int Req_AutotrackingGet(RequestObj ReqObj)
+        {
+            return Req_Autotracking(ReqObj, XNS_REQ_XET.XNS_REQ_GET);
+        }
+
+        public int Req_AutotrackingSet(RequestObj ReqObj)
+        {
+            return Req_Autotracking(ReqObj, XNS_REQ_XET.XNS_REQ_SET);
+        }
+
+        public int Req_AutotrackingControl(RequestObj ReqObj)
+        {
+            var pTracking = (Autotracking)(ReqObj.m_lstData[0]);
+            xns_autotracking_control_tag tControl = new xns_autotracking_control_tag();
+            uint nCnxID = GetCnxIDOfUnit(pTracking.m_nUID, tControl.m_aOID);
+            tControl.m_nControl = pTracking.m_nControl;
+            NVRUtil.OutputDebugString(5, this, Utility.NiwFormat("[REQ] DeviceCenter::Req_AutotrackingControl() UID[{0}] Control[{1}]", new object[] { pTracking.m_nUID, pTracking.m_nControl }));
+            return XnsRequest(nCnxID, XNS_CMD.XNS_CMD_AUTOTRACKING_CONTROL, XNS_REQ_XET.XNS_REQ_EXECUTE, &tControl, ReqObj);
+        }
+
+        protected int Req_ImageFocus(RequestObj ReqObj, XNS_REQ_XET nReqType)
+        {
+            var pFocus = (ImageFocus)(ReqObj.m_lstData[0]);
+            xns_image_focus_tag tFocus = new xns_image_focus_tag();
+            uint nCnxID = GetCnxIDOfUnit(pFocus.m_nUID, tFocus.m_aOID);
+            tFocus.m_nMode = pFocus.m_nMode;
+            tFocus.m_nPosition = pFocus.m_nPosition;
+            NVRUtil.OutputDebugString(5, this, Utility.NiwFormat("[REQ] DeviceCenter::Req_ImageFocus() UID[{0}] {1}", new object[] { pFocus.m_nUID, nReqType }));
+            return XnsRequest(nCnxID, XNS_CMD.XNS_CMD_IMAGE_FOCUS, nReqType, &tFocus, ReqObj);
+        }
+
+        public int Req_ImageFocusOptions(RequestObj ReqObj)
+        {
+            return Req_ImageFocus(ReqObj, XNS_REQ_XET.XNS_REQ_OPTIONS);
+        }
+
+        public int Req_ImageFocusControl(RequestObj ReqObj)
+        {
+            return Req_ImageFocus(ReqObj, XNS_REQ_XET.XNS_REQ_EXECUTE);
+        }
+
+        // DefogCtrl.m_bGet: get, else set
+        public int Req_Defog(RequestObj ReqObj)
+        {
+            var pCtrl = (DefogCtrl)(ReqObj.m_lstData[0]);
+            xns_defog_tag tDefog = new xns_defog_tag();
+            uint nCnxID = GetCnxIDOfUnit(pCtrl.m_nUID, tDefog.m_aOID);
+            tDefog.m_nMode = (int)pCtrl.m_nMode;
+            tDefog.m_nLevel = (int)pCtrl.m_nLevel;
+            NVRUtil.OutputDebugString(5, this, Utility.NiwFormat("[REQ] DeviceCenter::Req_Defog() UID[{0}] Get[{1}]", new object[] { pCtrl.m_nUID, pCtrl.m_bGet }));
+            return XnsRequest(nCnxID, XNS_CMD.XNS_CMD_DEFOG, pCtrl.m_bGet ? XNS_REQ_XET.XNS_REQ_GET : XNS_REQ_XET.XNS_REQ_SET, &tDefog, ReqObj);
+        }
+
+        public int Res_ImageEnhancement(xns_request_tag* pReq)
+        {
+            switch (pReq->m_nReqType)
+            {
+            case (int)XNS_REQ_XET.XNS_REQ_SET:
+                return Res_ImageEnhancementSet(pReq);
+            case (int)XNS_REQ_XET.XNS_REQ_OPTIONS:
+                return Res_ImageEnhancementOptions(pReq);
+            default:
+                return Res_ImageEnhancementGet(pReq);
+            }
+        }
+
+        public int Res_ImageEnhancementOptions(xns_request_tag* pReq)
+        {
+            RequestObj pReqObj = PopXnsResData(pReq->m_nXnsSeqID);
+            var pXnsRes = (xns_image_enhancement_tag*)(pReq->m_unResBody.ptr);
+            if (pReqObj == null)
+            {
+                NVRUtil.OutputDebugString("[ERROR] DeviceCenter::Res_ImageEnhancementOptions() - ResObj == nullptr");
+                return -1;
+            }
+            if (pXnsRes != null)
+            {
+                var pImage = (ImageEnhancement)(pReqObj.m_lstData[0]);
+                pImage.m_nLevelMin = pXnsRes->m_nLevelMin;
+                pImage.m_nLevelMax = pXnsRes->m_nLevelMax;
+            }
+            pReqObj.m_nResCode = XnsErr2ResCode((uint)pReq->m_xnserr);
+            return MediaMan.GetInstance().OnResponseEx(pReqObj);
+        }
+
+        public int Res_ImageEnhancementGet(xns_request_tag* pReq)
+        {
+            RequestObj pReqObj = PopXnsResData(pReq->m_nXnsSeqID);
+            var pXnsRes = (xns_image_enhancement_tag*)(pReq->m_unResBody.ptr);
+            if (pReqObj == null)
+            {
+                NVRUtil.OutputDebugString("[ERROR] DeviceCenter::Res_ImageEnhancementGet() - ResObj == nullptr");
+                return -1;
+            }
+            if (pXnsRes != null)
+            {
+                var pImage = (ImageEnhancement)(pReqObj.m_lstData[0]);
+                pImage.m_nContrast = pXnsRes->m_nContrast;
+                pImage.m_nSharpness = pXnsRes->m_nSharpness;
+            }
+            pReqObj.m_nResCode = XnsErr2ResCode((uint)pReq->m_xnserr);
+            return MediaMan.GetInstance().OnResponseEx(pReqObj);
+        }
+
+        public int Res_ImageCamera(xns_request_tag* pReq)
+        {
+            switch (pReq->m_nReqType)
+            {
+            case (int)XNS_REQ_XET.XNS_REQ_SET:
+                return Res_ImageCameraSet(pReq);
+            case (int)XNS_REQ_XET.XNS_REQ_OPTIONS:
+                return Res_ImageCameraOptions(pReq);
+            default:
+                return Res_ImageCameraGet(pReq);
+            }
+        }
+
+        public int Res_ImageCameraOptions(xns_request_tag* pReq)
+        {
+            RequestObj pReqObj = PopXnsResData(pReq->m_nXnsSeqID);
+            var pXnsRes = (xns_image_camera_tag*)(pReq->m_unResBody.ptr);
+            if (pReqObj == null)
+            {
+                NVRUtil.OutputDebugString("[ERROR] DeviceCenter::Res_ImageCameraOptions() - ResObj == nullptr");
+                return -1;
+            }
+            if (pXnsRes != null)
+            {
+                var pImage = (ImageCamera)(pReqObj.m_lstData[0]);
+                pImage.m_nWhiteBalanceModes = pXnsRes->m_nWhiteBalanceModes;
+                pImage.m_nShutterMin = pXnsRes->m_nShutterMin;
+                pImage.m_nShutterMax = pXnsRes->m_nShutterMax;
+            }
+            pReqObj.m_nResCode = XnsErr2ResCode((uint)pReq->m_xnserr);
+            return MediaMan.GetInstance().OnResponseEx(pReqObj);
+        }
+
+        public int Res_ImageCameraGet(xns_request_tag* pReq)
+        {
+            RequestObj pReqObj = PopXnsResData(pReq->m_nXnsSeqID);
+            var pXnsRes = (xns_image_camera_tag*)(pReq->m_unResBody.ptr);
+            if (pReqObj == null)
+            {
+                NVRUtil.OutputDebugString("[ERROR] DeviceCenter::Res_ImageCameraGet() - ResObj == nullptr");
+                return -1;
+            }
+            if (pXnsRes != null)
+            {
+                var pImage = (ImageCamera)(pReqObj.m_lstData[0]);
+                pImage.m_nWhiteBalance = pXnsRes->m_nWhiteBalance;
+                pImage.m_nShutter = pXnsRes->m_nShutter;
+            }
+            pReqObj.m_nResCode = XnsErr2ResCode((uint)pReq->m_xnserr);
+            return MediaMan.GetInstance().OnResponseEx(pReqObj);
+        }
+
+        public int Res_Autotracking(xns_request_tag* pReq)
+        {
+            switch (pReq->m_nReqType)
+            {
+            case (int)XNS_REQ_XET.XNS_REQ_SET:
+                return Res_AutotrackingSet(pReq);
+            case (int)XNS_REQ_XET.XNS_REQ_OPTIONS:
+                return Res_AutotrackingOptions(pReq);
+            default:
+                return Res_AutotrackingGet(pReq);
+            }
+        }
+
+        public int Res_AutotrackingOptions(xns_request_tag* pReq)
+        {
+            RequestObj pReqObj = PopXnsResData(pReq->m_nXnsSeqID);
+            var pXnsRes = (xns_autotracking_tag*)(pReq->m_unResBody.ptr);
+            if (pReqObj == null)
+            {
+                NVRUtil.OutputDebugString("[ERROR] DeviceCenter::Res_AutotrackingOptions() - ResObj == nullptr");
+                return -1;
+            }
+            if (pXnsRes != null)
+            {
+                var pTracking = (Autotracking)(pReqObj.m_lstData[0]);
+                pTracking.m_nSensitivityMin = pXnsRes->m_nSensitivityMin;
+                pTracking.m_nSensitivityMax = pXnsRes->m_nSensitivityMax;
+            }
+            pReqObj.m_nResCode = XnsErr2ResCode((uint)pReq->m_xnserr);
+            return MediaMan.GetInstance().OnResponseEx(pReqObj);
+        }
+
+        public int Res_AutotrackingGet(xns_request_tag* pReq)
+        {
+            RequestObj pReqObj = PopXnsResData(pReq->m_nXnsSeqID);
+            var pXnsRes = (xns_autotracking_tag*)(pReq->m_unResBody.ptr);
+            if (pReqObj == null)
+            {
+                NVRUtil.OutputDebugString("[ERROR] DeviceCenter::Res_AutotrackingGet() - ResObj == nullptr");
+                return -1;
+            }
+            if (pXnsRes != null)
+            {
+                var pTracking = (Autotracking)(pReqObj.m_lstData[0]);
+                pTracking.m_nEnable = pXnsRes->m_nEnable;
+                pTracking.m_nSensitivity = pXnsRes->m_nSensitivity;
+            }
+            pReqObj.m_nResCode = XnsErr2ResCode((uint)pReq->m_xnserr);
+            return MediaMan.GetInstance().OnResponseEx(pReqObj);
+        }
+
+        public int Res_ImageFocus(xns_request_tag* pReq)
+        {
+            switch (pReq->m_nReqType)
+            {
+            case (int)XNS_REQ_XET.XNS_REQ_OPTIONS:
+                return Res_ImageFocusOptions(pReq);
+            default:
+                return Res_ImageFocusControl(pReq);
+            }
+        }
+
+        public int Res_ImageFocusOptions(xns_request_tag* pReq)
+        {
+            RequestObj pReqObj = PopXnsResData(pReq->m_nXnsSeqID);
+            var pXnsRes = (xns_image_focus_tag*)(pReq->m_unResBody.ptr);
+            if (pReqObj == null)
+            {
+                NVRUtil.OutputDebugString("[ERROR] DeviceCenter::Res_ImageFocusOptions() - ResObj == nullptr");
+                return -1;
+            }
+            if (pXnsRes != null)
+            {
+                var pFocus = (ImageFocus)(pReqObj.m_lstData[0]);
+                pFocus.m_nModes = pXnsRes->m_nModes;
+                pFocus.m_nPositionMin = pXnsRes->m_nPositionMin;
+                pFocus.m_nPositionMax = pXnsRes->m_nPositionMax;
+            }
+            pReqObj.m_nResCode = XnsErr2ResCode((uint)pReq->m_xnserr);
+            return MediaMan.GetInstance().OnResponseEx(pReqObj);
         }
     }
 }
