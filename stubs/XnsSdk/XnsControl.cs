@@ -102,17 +102,6 @@ internal unsafe partial class XnsDevice
         }
     }
 
-    private XnsObject GetObject(byte* pOID, xns_type_tag nType, XnsPacket pRes)
-    {
-        XnsObject pObject = GetObject(pOID);
-        if (pObject == null || (nType != 0 && pObject.m_nType != nType))
-        {
-            pRes.m_nErr = (int)XNSError.XNSE_NOT_FOUND;
-            return null;
-        }
-        return pObject;
-    }
-
     private static void Cmd_AlarmOut(XnsDevice pDevice, xns_request_tag* pReq, XnsPacket pRes)
     {
         xns_alarm_out_tag* pBody = (xns_alarm_out_tag*)pReq->m_unReqBody.ptr;

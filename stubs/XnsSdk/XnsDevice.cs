@@ -145,6 +145,18 @@ internal unsafe partial class XnsDevice
         });
     }
 
+    // the object aOID of the device (of that type, unless 0); none: the answer is XNSE_NOT_FOUND
+    internal XnsObject GetObject(byte* pOID, xns_type_tag nType, XnsPacket pRes)
+    {
+        XnsObject pObject = GetObject(pOID);
+        if (pObject == null || (nType != 0 && pObject.m_nType != nType))
+        {
+            pRes.m_nErr = (int)XNSError.XNSE_NOT_FOUND;
+            return null;
+        }
+        return pObject;
+    }
+
     internal static void DisconnectAll()
     {
         lock (Devices)

@@ -77,7 +77,7 @@ internal unsafe partial class XnsDevice
             byte* pOut = (byte*)pRes.Alloc(12 + 4 * (astrSetting.Length + astrOption.Length));
             pRes.m_pBody = pOut;
             int* pValue = (int*)(pOut + 12);
-            XnsObject pObject = pDevice.ObjectOfBody(pReq->m_unReqBody.ptr, pRes);
+            XnsObject pObject = pDevice.GetObject((byte*)pReq->m_unReqBody.ptr, 0, pRes);
             if (pObject == null)
             {
                 return;

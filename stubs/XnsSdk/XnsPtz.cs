@@ -91,16 +91,6 @@ internal unsafe partial class XnsDevice
 
     // the object a request's body (OID first) names; null, and the answer XNSE_NOT_FOUND,
     // when the device has no such object
-    internal XnsObject ObjectOfBody(void* pBody, XnsPacket pRes)
-    {
-        XnsObject pObject = GetObject((byte*)pBody);
-        if (pObject == null)
-        {
-            pRes.m_nErr = (int)XNSError.XNSE_NOT_FOUND;
-        }
-        return pObject;
-    }
-
     internal static int IntAttr(XElement xData, string strName)
     {
         return (int?)xData.Attribute(strName) ?? 0;
@@ -116,7 +106,7 @@ internal unsafe partial class XnsDevice
     private static void Cmd_PtzControl(XnsDevice pDevice, xns_request_tag* pReq, XnsPacket pRes)
     {
         xns_ptz_control_tag* pCtrl = (xns_ptz_control_tag*)pReq->m_unReqBody.ptr;
-        XnsObject pObject = pDevice.ObjectOfBody(pCtrl, pRes);
+        XnsObject pObject = pDevice.GetObject((byte*)pCtrl, 0, pRes);
         if (pObject == null)
         {
             return;
@@ -182,7 +172,7 @@ internal unsafe partial class XnsDevice
         bool bNormalize = nCmd == XNS_CMD.XNS_CMD_PTZ_GET_POSITION_NORMALIZE || nCmd == XNS_CMD.XNS_CMD_PTZ_SET_POSITION_NORMALIZE;
         // the answer has a body even for an error, as the code reads it
         void* pOut = bNormalize ? (void*)pRes.Body<xns_ptz_position_normalize_tag>() : pRes.Body<xns_ptz_position_tag>();
-        XnsObject pObject = pDevice.ObjectOfBody(pReq->m_unReqBody.ptr, pRes);
+        XnsObject pObject = pDevice.GetObject((byte*)pReq->m_unReqBody.ptr, 0, pRes);
         if (pObject == null)
         {
             return;
@@ -225,7 +215,7 @@ internal unsafe partial class XnsDevice
     private static void Cmd_PtzImage(XnsDevice pDevice, xns_request_tag* pReq, XnsPacket pRes)
     {
         xns_ptz_image_tag* pIn = (xns_ptz_image_tag*)pReq->m_unReqBody.ptr;
-        XnsObject pObject = pDevice.ObjectOfBody(pIn, pRes);
+        XnsObject pObject = pDevice.GetObject((byte*)pIn, 0, pRes);
         if (pObject == null)
         {
             return;
