@@ -20,7 +20,6 @@ namespace CommonLib.Control
     {
         public uint m_nUID;
         public string m_strFilePath;
-        public uint m_nProgress;
     }
 
     public class ExternalControlUnit : BaseObj

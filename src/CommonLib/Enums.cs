@@ -166,13 +166,11 @@ namespace CommonLib
 
     public enum BANDWIDTH_TYPE
     {
-        BANDWIDTH_HIGH = 0,
     }
 
     public enum VIDEO_SOURCE
     {
         NONE = 0,
-        VIDEO,
     }
 
     public enum EXTERNAL_AUX_STATUS
@@ -183,6 +181,5 @@ namespace CommonLib
 
     public enum EXTERNAL_CONTROL_TYPE
     {
-        AUX = 0,
     }
 }

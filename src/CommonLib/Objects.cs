@@ -64,7 +64,6 @@ namespace CommonLib
         public MEDIA_TYPE m_nMediaType;
         public ushort m_nFrameType;
         public ushort m_nSequence;
-        public int m_nCodecType;
         public uint m_nRecTimeHigh;
         public uint m_nRecTimeLow;
         public byte[] m_btData;

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Net;
+using System.Text;
 using System.Threading;
 
 public static unsafe partial class Module1
@@ -95,6 +96,7 @@ public static unsafe partial class Module1
         pRes.m_nReqType = pReq->m_nReqType;
         pRes.m_nSeqID = pReq->m_nXnsSeqID;
         int nErr = XnsDevice.Execute(pReq, pRes);
+        Log(5, string.Format("xns_Request CMD[{0}] CNX[{1}] SEQ[{2}] ERR[{3}]", pReq->m_nCmd, pReq->m_nCnxID, pReq->m_nXnsSeqID, nErr));
         if (nErr != (int)XNSError.XNSE_OK)
         {
             pRes.Dispose();
@@ -122,6 +124,15 @@ public static unsafe partial class Module1
             }
         }
         return IPAddress.TryParse(strAddress, out _);
+    }
+
+    // what the SDK does, to the logger of xns_SetLogger
+    private static void Log(uint nLevel, string strLog)
+    {
+        fixed (byte* pModule = Encoding.ASCII.GetBytes("XnsSdk\0"), pLog = Encoding.ASCII.GetBytes(strLog + "\0"))
+        {
+            s_OnLog?.Invoke(nLevel, (sbyte*)pModule, (sbyte*)pLog);
+        }
     }
 
     // runs pWork on the SDK's thread, after nDelay ms

@@ -5,9 +5,10 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Xml;
 using System.Xml.Linq;
 
-// the body of firmware upload and config import/export (answers carry the progress)
+// the body of firmware upload and config import/export (config answers carry the progress)
 public unsafe struct xns_cfg_import
 {
     public fixed byte m_aOID[10];
@@ -155,7 +156,7 @@ internal unsafe partial class XnsDevice
         }, 500);
     }
 
-    // firmware upload, config import and export: the file is sent in four parts, each answered
+    // firmware upload, config import and export; a config is sent in four parts, each answered
     // with its progress (XNSE_DATA_NOT_EXIST97), the last with the end once the work is done
     private static void Cmd_Transfer(XnsDevice pDevice, xns_request_tag* pReq, XnsPacket pRes)
     {
@@ -174,12 +175,12 @@ internal unsafe partial class XnsDevice
         }
         else if (pReq->m_nCmd == (int)XNS_CMD.XNS_CMD_CFG_IMPORT)
         {
-            XElement xConfig = XElement.Load(strPath);
-            pEnd = () => pDevice.m_xData.Element("Config").ReplaceAttributes(xConfig.Attributes());
+            pEnd = () => pDevice.m_xData.Element("Config").ReplaceAttributes(XElement.Load(strPath).Attributes());
         }
         else
         {
-            pEnd = () => pDevice.m_xData.SetAttributeValue("firmware", Path.GetFileName(strPath));
+            pDevice.m_xData.SetAttributeValue("firmware", Path.GetFileName(strPath));
+            return;
         }
         Transfer(pRes, tBody, 0, pEnd);
     }
@@ -197,11 +198,19 @@ internal unsafe partial class XnsDevice
             {
                 lock (Devices)
                 {
-                    if (nProgress + 25 == 100)
-                    {
-                        pEnd();
-                    }
                     Transfer(pNext, tBody, nProgress + 25, pEnd);
+                    try
+                    {
+                        if (nProgress + 25 == 100)
+                        {
+                            pEnd();
+                        }
+                    }
+                    catch (Exception e) when (e is IOException || e is XmlException)
+                    {
+                        // a file the device cannot write or read ends the transfer with an error
+                        pNext.m_nErr = (int)((e is XmlException) ? XNSError.XNSE_NOT_SUPPORTED : XNSError.XNSE_NOT_FOUND);
+                    }
                 }
                 Module1.PostEvent(pNext);
             }, 20);

@@ -42,7 +42,6 @@ public enum xns_type_tag
     XNS_TYPE_XRN_410S,
     XNS_TYPE_DVRIP,
     XNS_TYPE_NVRIP,
-    XNS_TYPE_IPCAM,
     XNS_TYPE_CAMERA = 10,
     XNS_TYPE_VIDEO,
     XNS_TYPE_ALARM_IN,
@@ -170,5 +169,4 @@ public unsafe struct xns_object_tag
     [FieldOffset(8)] public fixed byte oid[10];
     [FieldOffset(18)] public fixed sbyte m_strName[64];
     [FieldOffset(82)] public sbyte type;
-    [FieldOffset(84)] public fixed byte m_aParentOID[10];
 }

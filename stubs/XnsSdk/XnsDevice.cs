@@ -229,10 +229,9 @@ internal unsafe partial class XnsDevice
         {
             XnsObject pObject = pDevice.m_lstObject[i];
             xns_object_tag* pXnsObj = pList->objs + i;
-            pXnsObj->m_nStatus = (int)XNSSTATUS.XNS_READY;
+            pXnsObj->m_nStatus = (int)Enum.Parse(typeof(XNSSTATUS), (string)pObject.m_xData.Attribute("objectStatus") ?? "XNS_READY");
             pXnsObj->type = (sbyte)pObject.m_nType;
             XnsPacket.CopyOID(pObject.m_aOID, pXnsObj->oid);
-            XnsPacket.CopyOID(pObject.m_aParentOID, pXnsObj->m_aParentOID);
             XnsPacket.CopyString(pObject.m_strName, pXnsObj->m_strName, 64);
         }
         pRes.m_lstFollow.Add(pEvent);

@@ -66,8 +66,7 @@ internal unsafe partial class XnsDevice
         & Register(XNS_CMD.XNS_CMD_DEFOG, ImageSettings(new[] { "defogMode", "defogLevel" }, new string[0]), true);
 
     // a family of settings kept in the attributes astrSetting: a set or an execute keeps what
-    // the request gives, the answer has what the camera holds, or with XNS_REQ_OPTIONS the
-    // options of the attributes astrOption
+    // the request gives; the answer has what the camera holds, then its options (astrOption)
     private static XnsHandler ImageSettings(string[] astrSetting, string[] astrOption)
     {
         return (pDevice, pReq, pRes) =>
@@ -84,14 +83,6 @@ internal unsafe partial class XnsDevice
             }
             XElement xData = pObject.m_xData;
             XnsPacket.CopyOID(pObject.m_aOID, pOut);
-            if (pReq->m_nReqType == (int)XNS_REQ_XET.XNS_REQ_OPTIONS)
-            {
-                for (int i = 0; i < astrOption.Length; i++)
-                {
-                    pValue[astrSetting.Length + i] = IntAttr(xData, astrOption[i]);
-                }
-                return;
-            }
             for (int i = 0; i < astrSetting.Length; i++)
             {
                 if (pReq->m_nReqType == (int)XNS_REQ_XET.XNS_REQ_SET || pReq->m_nReqType == (int)XNS_REQ_XET.XNS_REQ_EXECUTE)
@@ -99,6 +90,10 @@ internal unsafe partial class XnsDevice
                     xData.SetAttributeValue(astrSetting[i], pIn[i]);
                 }
                 pValue[i] = IntAttr(xData, astrSetting[i]);
+            }
+            for (int i = 0; i < astrOption.Length; i++)
+            {
+                pValue[astrSetting.Length + i] = IntAttr(xData, astrOption[i]);
             }
         };
     }

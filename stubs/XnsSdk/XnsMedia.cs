@@ -2,19 +2,10 @@
 // media structures, and what a device does with them: an open stream sends video (I and P
 // frames in GOPs), audio and metadata from the SDK's thread until it is closed or the device
 // is gone; a replay follows media control; talk audio is taken while talk is on. Stream
-// rates and the stream limit come from the device's <Media>, codecs from its cameras
-// (XnsDevices.xml).
+// rates and the stream limit come from the device's <Media> (XnsDevices.xml).
 using System;
 using System.Collections.Generic;
 using System.Text;
-
-public enum xns_codec_tag
-{
-    XNS_CODEC_NONE = 0,
-    XNS_CODEC_H264 = 1,
-    XNS_CODEC_H265,
-    XNS_CODEC_G711 = 20,
-}
 
 public enum XNS_MEDIA_CONTROL
 {
@@ -29,7 +20,6 @@ public unsafe struct xns_video_header2_tag
     public ushort m_nFrameType;
     public ushort m_nGOPSize;
     public ushort m_nPGroupCount;
-    public ushort m_nCodecType;
     public uint m_nSequence;
     public uint m_nTimeStamp;       // ms, the camera's clock
     public uint m_nRecTime;         // time_t of the frame
@@ -41,7 +31,6 @@ public unsafe struct xns_video_header2_tag
 
 public unsafe struct xns_audio_header2_tag
 {
-    public ushort m_nCodecType;
     public uint m_nTimeStamp;
     public uint m_nRecTime;
     public uint m_nReplaySequence;
@@ -217,7 +206,6 @@ internal unsafe partial class XnsDevice
                 return;
             }
             tVideo.m_nFrameType = (ushort)((pStream.m_nFrame++ % nGOP == 0) ? 1 : 2);
-            tVideo.m_nCodecType = Codec(pStream, "codec");
             tVideo.m_nSequence = ++pStream.m_nSequence;
             tVideo.m_nTimeStamp = pStream.m_nTimeStamp;
             tVideo.m_nRecTime = (uint)(pStream.m_nRecTimeMs / 1000);
@@ -233,7 +221,7 @@ internal unsafe partial class XnsDevice
             tVideo.m_pData = pVideo;
             tVideo.m_nDataSize = aVideo.Length;
             Module1.s_OnVideo?.Invoke(pStream.m_nMediaID, &tVideo);
-            xns_audio_header2_tag tAudio = new xns_audio_header2_tag { m_nCodecType = Codec(pStream, "audioCodec"), m_nTimeStamp = tVideo.m_nTimeStamp, m_nRecTime = tVideo.m_nRecTime,
+            xns_audio_header2_tag tAudio = new xns_audio_header2_tag { m_nTimeStamp = tVideo.m_nTimeStamp, m_nRecTime = tVideo.m_nRecTime,
                 m_nReplaySequence = tVideo.m_nReplaySequence, m_bReplay = tVideo.m_bReplay, m_nDataSize = 160, m_pData = pAudio };
             xns_metadata_header_tag tMeta = new xns_metadata_header_tag { m_nTimeStamp = tVideo.m_nTimeStamp, m_nDataSize = aMeta.Length, m_pData = pMeta };
             if (tVideo.m_nSequence % 2 == 1)
@@ -245,12 +233,6 @@ internal unsafe partial class XnsDevice
                 Module1.s_OnMetaData?.Invoke(pStream.m_nMediaID, &tMeta);
             }
         }
-    }
-
-    private static ushort Codec(XnsStream pStream, string strName)
-    {
-        string strCodec = (string)pStream.m_pCamera.m_xData.Attribute(strName);
-        return (ushort)((strCodec == null) ? xns_codec_tag.XNS_CODEC_NONE : (xns_codec_tag)Enum.Parse(typeof(xns_codec_tag), strCodec));
     }
 
     // talk control turns talk on/off on the camera; talk send is taken while it is on

@@ -89,8 +89,6 @@ internal unsafe partial class XnsDevice
         & Register(XNS_CMD.XNS_CMD_PTZ_SET_POSITION_NORMALIZE, Cmd_PtzPosition, true)
         & Register(XNS_CMD.XNS_CMD_PTZIMAGE, Cmd_PtzImage, true);
 
-    // the object a request's body (OID first) names; null, and the answer XNSE_NOT_FOUND,
-    // when the device has no such object
     internal static int IntAttr(XElement xData, string strName)
     {
         return (int?)xData.Attribute(strName) ?? 0;

@@ -44,7 +44,6 @@ public static partial class Module1
     private static readonly object[][] s_aSupported =
     {
         new object[] { "Samsung", "NVR", 1 },
-        new object[] { "Samsung", "DVR", 2 },
         new object[] { "Samsung", "IPCAM", 3 },
     };
     // the ONVIF device names listed under Quavilor (devices DllMediaMan leaves out of a scan)
@@ -81,24 +80,12 @@ internal unsafe partial class XnsDevice
         Register(XNS_CMD.XNS_CMD_DEVICE_AUTOSCAN, Cmd_AutoScan, false)
         & Register(XNS_CMD.XNS_CMD_DEVICE_IPINSTALL, Cmd_IpInstall, false);
 
-    // the device's network settings besides its address and port (<Network mask= gateway= httpPort=
-    // uuid= protocol= ipInstall=/> in the data file)
-    private XElement Network()
-    {
-        XElement xNetwork = m_xData.Element("Network");
-        if (xNetwork == null)
-        {
-            m_xData.Add(xNetwork = new XElement("Network"));
-        }
-        return xNetwork;
-    }
-
     // every device answers the scan with an event of what it is and how it is set
     private static void Cmd_AutoScan(XnsDevice pNone, xns_request_tag* pReq, XnsPacket pRes)
     {
         foreach (XnsDevice pDevice in Devices)
         {
-            XElement xNetwork = pDevice.Network();
+            XElement xNetwork = pDevice.m_xData.Element("Network");
             XnsPacket pEvent = XnsPacket.Event(XNS_EVT.XNS_EVT_DEVICE_AUTOSCAN, pReq->m_nCnxID);
             xns_device_autoscan_tag* pScan = pEvent.Body<xns_device_autoscan_tag>();
             Marshal.Copy(pDevice.m_aMac, 0, (IntPtr)pScan->m_aMac, 6);
@@ -145,7 +132,7 @@ internal unsafe partial class XnsDevice
         }
         else
         {
-            XElement xNetwork = pDevice.Network();
+            XElement xNetwork = pDevice.m_xData.Element("Network");
             pDevice.m_strAddress = XnsPacket.ReadString(pInstall->m_strIPAddress);
             pDevice.m_nPort = pInstall->m_nPort;
             xNetwork.SetAttributeValue("mask", XnsPacket.ReadString(pInstall->m_strSubnetMask));

@@ -98,12 +98,13 @@ public class ControlTests
     }
 
     [Fact]
-    public void SwUpload_ReportsRisingProgressThenItsEnd()
+    public void SwUpload_TheDeviceTakesTheFirmware()
     {
         m_Host.Connect("NVR-1", 830);
-        SwUpload pUpload = new SwUpload { m_nUID = 830, m_strFilePath = Path.GetTempFileName() };
-        Assert.Equal(s_aRising, Progress(REQ_SW_UPLOAD, pUpload, () => pUpload.m_nProgress));
-        File.Delete(pUpload.m_strFilePath);
+        string strPath = Path.GetTempFileName();
+        Assert.Equal(CMD_OK, Send(REQ_SW_UPLOAD, new SwUpload { m_nUID = 830, m_strFilePath = strPath }).m_nResCode);
+        Assert.Equal(Path.GetFileName(strPath), (string)XnsDevice.GetConnected(830).m_xData.Attribute("firmware"));
+        File.Delete(strPath);
     }
 
     [Fact]
@@ -118,6 +119,17 @@ public class ControlTests
         File.Delete(strPath);
         Progress(REQ_CONFIG_EXPORT, new CfgExport { m_nUID = 840, m_strFilePath = strPath }, () => 0);
         Assert.Contains("language=\"Korean\"", File.ReadAllText(strPath));
+        File.Delete(strPath);
+    }
+
+    [Fact]
+    public void ConfigTransfer_TheDeviceCannotComplete_IsAnsweredWithTheError()
+    {
+        m_Host.Connect("NVR-1", 845);
+        string strPath = Path.GetTempFileName(); // empty: not a config
+        Func<RequestObj, RES_CODE?> End = pReq => { m_Host.Request(pReq); return Host.Wait(m_Host.m_lstResponse, r => r == pReq)?.m_nResCode; };
+        Assert.Equal(ID_DEVOBJ_NOT_FOUND, End(new RequestObj { m_nCommand = REQ_CONFIG_EXPORT, m_lstData = { new CfgExport { m_nUID = 845, m_strFilePath = Path.Combine(strPath + ".none", "cfg.xml") } } }));
+        Assert.Equal((RES_CODE)515, End(new RequestObj { m_nCommand = REQ_CONFIG_IMPORT, m_lstData = { new CfgImport { m_nUID = 845, m_strFilePath = strPath } } }));
         File.Delete(strPath);
     }
 

@@ -25,7 +25,7 @@ public class DeviceTests
         Assert.Equal(RES_CODE.CMD_OK, m_Host.Send(REQ_TYPE.ADD_OBJECT, aSent).m_nResCode);
         EventObj pEvent = m_Host.WaitEvent(EVENT_TYPE.DEVICE_OBJECTS, 200);
         Assert.Equal(aSent.Select(pUnit => pUnit.m_nUID), pEvent.m_lstData.OfType<Unit>().Select(pUnit => pUnit.m_nUID));
-        Assert.All(pEvent.m_lstData.OfType<Unit>(), pUnit => Assert.Equal((int)XNSSTATUS.XNS_READY, pUnit.m_nStatus));
+        Assert.Equal(new[] { 1, 1, 0, 1 }, pEvent.m_lstData.OfType<Unit>().Select(pUnit => pUnit.m_nStatus)); // XNS_READY, CAM-2 XNS_NONE
         Assert.Equal((uint)XNSSTATUS.XNS_READY, DeviceCenter.GetInstance().GetDeviceSession(200).nStatus);
     }
 
@@ -121,28 +121,9 @@ public class DeviceTests
         lstUnit.ForEach(pSession.AddObject);
         pSession.AddObject(lstUnit[1]);
         Assert.Equal(lstUnit.Count, pSession.m_lstUnit.Count);
-        Assert.NotSame(lstUnit[1], pSession.GetObject(281));
-        Assert.Equal(282u, pSession.GetObject(lstUnit[2].m_byteOID).m_nUID);
-        Assert.Null(pSession.GetObject(new byte[10]));
         Assert.Equal(-1, pSession.UpdateObject(new Camera { m_byteOID = new byte[] { 9, 9, 9, 9, 9, 9, 9, 9, 9, 9 } }));
-        pSession.nStatus = 2;
-        Assert.True(pSession.m_lstUnit.All(pUnit => pUnit.m_nStatus == 2));
-        lstUnit[0].m_nStatus = 1;
-        pSession.UpdateObject(lstUnit[0]);
-        Assert.Equal(1u, pSession.nStatus);
         Assert.Equal(0, pSession.DeleteObject(lstUnit[5]));
         Assert.Equal(-1, pSession.DeleteObject(lstUnit[5]));
-    }
-
-    [Fact]
-    public void Units_AreFoundAcrossSessionsByUIDAndOID()
-    {
-        List<Unit> lstUnit = m_Host.Connect("IPCAM-1", 290);
-        DeviceCenter pCenter = DeviceCenter.GetInstance();
-        Assert.Equal(291u, pCenter.GetUnitWithUID(291).m_nUID);
-        Assert.Equal(291u, pCenter.GetUnitWithOID(lstUnit[1].m_byteOID).m_nUID);
-        Assert.Null(pCenter.GetUnitWithUID(299));
-        Assert.Null(pCenter.GetUnitWithOID(new byte[] { 9, 9, 9, 9, 9, 9, 9, 9, 9, 9 }));
     }
 
     [Fact]

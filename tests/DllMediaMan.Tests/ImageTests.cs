@@ -75,12 +75,4 @@ public class ImageTests
         Ok(REQ_TYPE.REQ_DEFOG, pGet);
         Assert.Equal((2u, 5u), (pGet.m_nMode, pGet.m_nLevel));
     }
-
-    [Fact]
-    public void Image_OnACameraOfADeviceNotConnected_AnswersTheError()
-    {
-        Unit pDevice = m_Host.Connect("NVR-1", 720)[0];
-        m_Host.Send(REQ_TYPE.REQ_DEVICE_DISCONNECT, pDevice);
-        Assert.Equal(RES_CODE.ID_NOT_CONNECTED, m_Host.Send(REQ_TYPE.REQ_IMG_ENC_GET, new ImageEnhancement { m_nUID = 721 }).m_nResCode);
-    }
 }

@@ -14,18 +14,19 @@ using Xunit;
 [Collection("host")]
 public class MediaTests
 {
-    const uint T0 = 1767225600; // a replay's start
+    const uint T0 = 1767225600;
     readonly Host m_Host;
     public MediaTests(Host pHost) { m_Host = pHost; }
 
     RES_CODE Send(REQ_TYPE nCmd, BaseObj pData) => m_Host.Send(nCmd, pData).m_nResCode;
-    RequestObj Open(Unit pCam, REQ_TYPE nCmd = REQ_TYPE.REQ_MEDIA_OPEN, bool bReplay = false) =>
-        m_Host.Send(nCmd, new MediaReq { m_nParentUID = pCam.m_nParentPID, m_nUID = pCam.m_nUID, m_nVideoUID = pCam.m_nUID, m_nStreamType = STREAM_TYPE.VIDEO_STREAM, m_bReplay = bReplay, m_nStartTime = T0 });
+    RequestObj Open(Unit pCam, REQ_TYPE nCmd = REQ_TYPE.REQ_MEDIA_OPEN, uint nReplayFrom = 0) =>
+        m_Host.Send(nCmd, new MediaReq { m_nParentUID = pCam.m_nParentPID, m_nUID = pCam.m_nUID, m_nVideoUID = pCam.m_nUID, m_nStreamType = STREAM_TYPE.VIDEO_STREAM, m_bReplay = nReplayFrom != 0, m_nStartTime = nReplayFrom });
     static MediaReq M(RequestObj pRes) => (MediaReq)pRes.m_lstData[0];
     RES_CODE Close(RequestObj pOpen, REQ_TYPE nCmd = REQ_TYPE.REQ_MEDIA_CLOSE) => Send(nCmd, M(pOpen));
     RES_CODE Ctrl(RequestObj pOpen, MEDIA_CONTROL nCtrl, int nSpeed = 1, uint nTime = 0) =>
         Send(REQ_TYPE.REQ_MEDIA_CONTROL, new MediaCtrl { m_nParentUID = M(pOpen).m_nParentUID, m_nAgentMID = M(pOpen).m_nAgentMID, m_nControl = nCtrl, m_nSpeed = nSpeed, m_nTime = nTime });
     static ulong Ms(MediaObj p) => p.m_nRecTimeHigh * 1000UL + p.m_nRecTimeLow;
+    static string Text(MediaObj p) => Encoding.ASCII.GetString(p.m_btData);
     static XElement Cam(uint nDev) => XnsDevice.GetConnected((int)nDev).m_lstObject[1].m_xData;
 
     // the frames of a stream, waiting up to 3 s for nCount of them
@@ -59,7 +60,7 @@ public class MediaTests
         List<MediaObj> lst = Frames(pRes, MEDIA_TYPE.VIDEO, 5).Take(5).ToList();
         Assert.Equal(new ushort[] { 1, 2, 3, 4, 5 }, lst.Select(p => p.m_nSequence));
         Assert.Equal(new ushort[] { 1, 2, 2, 2, 2 }, lst.Select(p => p.m_nFrameType));
-        Assert.Equal(("CAM-1 I 1", pCam.m_nUID, 1), (Encoding.ASCII.GetString(lst[0].m_btData), lst[0].m_nUID, lst[0].m_nCodecType));
+        Assert.Equal(("CAM-1 I 1", pCam.m_nUID), (Text(lst[0]), lst[0].m_nUID));
         Assert.InRange(lst[0].m_nRecTimeHigh, DateTimeOffset.Now.ToUnixTimeSeconds() - 2, DateTimeOffset.Now.ToUnixTimeSeconds());
         Assert.True(Enumerable.Range(1, 4).All(i => Ms(lst[i]) > Ms(lst[i - 1])));
         Assert.Equal(RES_CODE.CMD_OK, Close(pRes));
@@ -73,8 +74,8 @@ public class MediaTests
         Camera pCam = (Camera)m_Host.Connect("NVR-1", 510)[1];
         RequestObj pRes = Open(pCam);
         MediaObj pAudio = Frames(pRes, MEDIA_TYPE.AUDIO, 2)[1], pMeta = Frames(pRes, MEDIA_TYPE.METADATA, 2)[1], pVideo = Frames(pRes, MEDIA_TYPE.VIDEO)[0];
-        Assert.Equal((pCam.m_nUID, (ushort)2, 20, 160), (pAudio.m_nUID, pAudio.m_nSequence, pAudio.m_nCodecType, pAudio.m_btData.Length));
-        Assert.Equal("<Metadata seq=\"6\"/>", Encoding.ASCII.GetString(pMeta.m_btData));
+        Assert.Equal((pCam.m_nUID, (ushort)2, 160), (pAudio.m_nUID, pAudio.m_nSequence, pAudio.m_btData.Length));
+        Assert.Equal("<Metadata seq=\"6\"/>", Text(pMeta));
         Assert.True(Ms(pAudio) > Ms(pVideo) && pMeta.m_nRecTimeHigh >= pVideo.m_nRecTimeHigh);
         Camera pOff = pCam.Copy();
         pOff.m_bVideoOn = 0;
@@ -86,19 +87,26 @@ public class MediaTests
     }
 
     [Fact]
-    public void ReplayControl_PauseSeekSpeed_ChangeWhatArrives()
+    public void ReplayOfTheRecorder_PauseSeekSpeed_ChangeWhatArrives_MetaDataFollowsVideo()
     {
-        RequestObj pRes = Open(m_Host.Connect("NVR-1", 530)[1], bReplay: true);
-        Assert.Equal(T0, Frames(pRes, MEDIA_TYPE.VIDEO, 1)[0].m_nRecTimeHigh);
+        const uint T1 = 1709625600; // 2024-03-05 08:00, recorded by S-CAM-1
+        List<Unit> lstUnit = m_Host.Connect("NVR-S", 530);
+        RequestObj pRes = Open(lstUnit[1], nReplayFrom: T1);
+        Assert.Equal(T1, Frames(pRes, MEDIA_TYPE.VIDEO, 1)[0].m_nRecTimeHigh);
         Assert.Equal(RES_CODE.CMD_OK, Ctrl(pRes, MEDIA_CONTROL.PAUSE));
         Stopped(pRes, MEDIA_TYPE.VIDEO);
-        int n = Frames(pRes, MEDIA_TYPE.VIDEO).Count;
-        Ctrl(pRes, MEDIA_CONTROL.SEEK, nTime: T0 + 3600);
+        int n = Frames(pRes, MEDIA_TYPE.VIDEO).Count, nMeta = Frames(pRes, MEDIA_TYPE.METADATA).Count;
+        Ctrl(pRes, MEDIA_CONTROL.SEEK, nTime: T1 + 3600);
         Ctrl(pRes, MEDIA_CONTROL.SPEED, 4);
         Ctrl(pRes, MEDIA_CONTROL.PLAY);
-        List<MediaObj> lst = Frames(pRes, MEDIA_TYPE.VIDEO, n + 3).Skip(n).ToList();
+        List<MediaObj> lstMeta = Frames(pRes, MEDIA_TYPE.METADATA, nMeta + 2).Skip(nMeta).ToList();
+        List<MediaObj> lst = Frames(pRes, MEDIA_TYPE.VIDEO, n + 3);
         Close(pRes);
-        Assert.Equal((T0 + 3600, (ushort)1, 264UL), (lst[0].m_nRecTimeHigh, lst[0].m_nFrameType, Ms(lst[2]) - Ms(lst[1])));
+        m_Host.Send(REQ_TYPE.DELETE_OBJECT, lstUnit[0]); // SearchTests' session keeps the recorder's OIDs
+        Assert.Equal((T1 + 3600, (ushort)1, 264UL), (lst[n].m_nRecTimeHigh, lst[n].m_nFrameType, Ms(lst[n + 2]) - Ms(lst[n + 1])));
+        Assert.NotEmpty(lstMeta);
+        // each metadata frame against the video frame of its sequence
+        Assert.All(lstMeta, pMeta => Assert.InRange((long)Ms(pMeta) - (long)Ms(lst.First(p => Text(p).EndsWith(" " + Text(pMeta).Split('"')[1]))), -999, 999));
     }
 
     [Fact]

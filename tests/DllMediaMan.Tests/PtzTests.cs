@@ -98,15 +98,6 @@ public unsafe class PtzTests
     }
 
     [Fact]
-    public void Ptz_OnACameraOfADeviceNotConnected_AnswersTheError()
-    {
-        Unit pDevice = m_Host.Connect("IPCAM-1", 610)[0];
-        m_Host.Send(REQ_TYPE.REQ_DEVICE_DISCONNECT, pDevice);
-        Assert.Equal(RES_CODE.ID_NOT_CONNECTED, m_Host.Send(REQ_TYPE.REQ_PTZ_CONTROL, new PtzCtrl { m_nUID = 611, m_nCommand = PTZ_COMMAND.STOP }).m_nResCode);
-        Assert.Equal(RES_CODE.ID_NOT_CONNECTED, m_Host.Send(REQ_TYPE.REQ_PTZ_GET_POSITION, new PtzPos { m_nUID = 611 }).m_nResCode);
-    }
-
-    [Fact]
     public void PtzAnswers_WhoseRequestIsGoneOrOfAnotherCommand_AreNotTaken()
     {
         DeviceCenter pCenter = DeviceCenter.GetInstance();

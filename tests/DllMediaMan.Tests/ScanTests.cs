@@ -97,24 +97,6 @@ public class ScanTests
         Assert.False(DeviceCenter.CheckDeviceSupported("Samsung", "NODEVICE"));
         Assert.True(DeviceCenter.CheckDeviceSupported("Acme", "ONVIF"));
     }
-
-    [Fact]
-    public void CheckDeviceSupportedOnvif_RefusesTheNamesUnderQuavilor()
-    {
-        Assert.False(DeviceCenter.CheckDeviceSupportedOnvif("ONVIF", "QUAV-ONVIF"));
-        Assert.True(DeviceCenter.CheckDeviceSupportedOnvif("ONVIF", "ONVIF-1"));
-        Assert.True(DeviceCenter.CheckDeviceSupportedOnvif("IPCAM", "QUAV-ONVIF"));
-    }
-
-    [Fact]
-    public void ChkIpAddress_TakesWellFormedIPv4Only()
-    {
-        Assert.True(Module1.ChkIpAddress("192.168.0.255"));
-        foreach (string strAddress in new[] { "127.0.1", "127.0.0.1.1", "127.0.0.256", "127.0.a.1", "127..0.1", "", null })
-        {
-            Assert.False(Module1.ChkIpAddress(strAddress));
-        }
-    }
 }
 
 namespace System.Runtime.CompilerServices

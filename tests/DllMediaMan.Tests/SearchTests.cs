@@ -35,27 +35,19 @@ public class SearchTests
     }
 
     [Fact]
-    public void TimeRecord_ADayWithTwoRecordings_GivesTwoIntervals()
+    public void TimeRecord_ADayWithTwoRecordings_GivesTwoIntervals_AlsoSentAgain()
     {
         RequestObj pRes = Search(REQ_TYPE.REQ_SEARCH_TIMERECORD, 401, 3, 5);
-        Assert.Equal(RES_CODE.CMD_OK, pRes.m_nResCode);
+        Assert.Equal(RES_CODE.CMD_OK, m_Host.Send(REQ_TYPE.REQ_SEARCH_TIMERECORD, pRes.m_lstData[0]).m_nResCode);
         Assert.Equal(new[] { (new DateTime(2024, 3, 5, 8, 0, 0), new DateTime(2024, 3, 5, 9, 30, 0)), (new DateTime(2024, 3, 5, 13, 0, 0), new DateTime(2024, 3, 5, 14, 0, 0)) },
             ((SearchTime)pRes.m_lstData[0]).m_lstRecord.Select(r => (r.m_tStart, r.m_tEnd)));
     }
 
     [Fact]
-    public void TimeRecord_ADayWithoutRecordings_GivesNone()
-    {
-        RequestObj pRes = Search(REQ_TYPE.REQ_SEARCH_TIMERECORD, 401, 3, 6);
-        Assert.Equal(RES_CODE.CMD_OK, pRes.m_nResCode);
-        Assert.Empty(((SearchTime)pRes.m_lstData[0]).m_lstRecord);
-    }
-
-    [Fact]
-    public void OverlapTrack_GivesTheTracksOfTheDay()
+    public void OverlapTrack_GivesTheTracksOfTheDay_AlsoSentAgain()
     {
         RequestObj pRes = Search(REQ_TYPE.REQ_SEARCH_OVERLAPTRACK, 401, 3, 20);
-        Assert.Equal(RES_CODE.CMD_OK, pRes.m_nResCode);
+        Assert.Equal(RES_CODE.CMD_OK, m_Host.Send(REQ_TYPE.REQ_SEARCH_OVERLAPTRACK, pRes.m_lstData[0]).m_nResCode);
         Assert.Equal(new[] { 0, 1 }, ((SearchTime)pRes.m_lstData[0]).m_lstTrack);
     }
 

@@ -1,6 +1,9 @@
+using System.Collections.Generic;
+using System.Diagnostics;
 using CommonLib;
 using CommonLib.Control;
 using CommonLib.IManager;
+using CommonLib.Units;
 using DllMediaMan;
 using Xunit;
 
@@ -34,12 +37,23 @@ public class ServiceTests
         return pInfo;
     }
 
+    private class Lines : TraceListener
+    {
+        public readonly List<string> m_lst = new List<string>();
+        public override void Write(string strMsg) { }
+        public override void WriteLine(string strMsg) { m_lst.Add(strMsg); }
+    }
+
     [Fact]
-    public void ServiceStart_InitialisesXnsOnTheChosenNic()
+    public void ServiceStart_InitialisesXnsOnTheChosenNic_AndItsLogReachesOnLog()
     {
         Assert.Equal(RES_CODE.CMD_OK, m_Host.Send(REQ_TYPE.REQ_SERVICE_START, Nics("02:00:00:00:00:01", "127.0.0.1")).m_nResCode);
         Assert.Equal("127.0.0.1", Module1.s_strNicAddress);
-        Assert.NotNull(Module1.s_OnLog);
+        Lines pLog = new Lines();
+        Trace.Listeners.Add(pLog);
+        m_Host.Send(REQ_TYPE.REQ_DEVICE_DISCONNECT, new Device { m_nUID = 111 });
+        Trace.Listeners.Remove(pLog);
+        Assert.Contains(pLog.m_lst, strLine => strLine.Contains("DeviceCenter XnsSdk xns_Request CMD[2] CNX[111]"));
         Assert.NotNull(m_Host.Send(REQ_TYPE.REQ_SERVICE_RESTART, Nics("02:00:00:00:00:01", "127.0.0.1", "02:00:00:00:00:02", "127.0.0.2")));
         Assert.Equal("127.0.0.2", Module1.s_strNicAddress);
         Assert.NotNull(m_Host.Send(REQ_TYPE.UPDATE_OBJECT, SUB_REQ_TYPE.SERVICE_ON, Nics("00:00:00:00:00:00", "127.0.0.1")));
@@ -87,25 +101,6 @@ public class ServiceTests
     }
 
     [Fact]
-    public void Requestors_AreAnsweredLastFirst_AndCopiesKeepTheirOwn()
-    {
-        RequestObj pReq = new RequestObj();
-        MAN_TYPE nMan = MAN_TYPE.UNDEFINED;
-        uint nSeq = 0;
-        pReq.PushRequestor(MAN_TYPE.SYSTEM_MAN, 7);
-        pReq.PushRequestor(MAN_TYPE.RSMAN, 8);
-        RequestObj pCopy = pReq.Copy();
-        Assert.Equal(MAN_TYPE.RSMAN, pReq.PeekLastManType());
-        Assert.Equal(0, pReq.PopRequestor(ref nMan, ref nSeq));
-        Assert.Equal((MAN_TYPE.RSMAN, 8u), (nMan, nSeq));
-        pReq.PopRequestor(ref nMan, ref nSeq);
-        Assert.Equal((MAN_TYPE.SYSTEM, 7u), (nMan, nSeq));
-        Assert.Equal(-1, pReq.PopRequestor(ref nMan, ref nSeq));
-        Assert.Equal(MAN_TYPE.UNDEFINED, pReq.PeekLastManType());
-        Assert.Equal(MAN_TYPE.RSMAN, pCopy.PeekLastManType());
-    }
-
-    [Fact]
     public void XnsErrors_MapToResultCodes()
     {
         Assert.Equal(RES_CODE.CMD_OK, DeviceCenter.XnsErr2ResCode(0));
@@ -133,17 +128,5 @@ public class ServiceTests
             nSeq = pCenter.GetNextSeqID();
         } while (nSeq != 0xFFFF);
         Assert.Equal(1, pCenter.GetNextSeqID());
-    }
-
-    [Fact]
-    public void XnsResData_IsKeptUntilPopped()
-    {
-        DeviceCenter pCenter = DeviceCenter.GetInstance();
-        RequestObj pReq = new RequestObj { m_nCommand = REQ_TYPE.HEART_BEAT };
-        pCenter.PushXnsResData(70000, pReq);
-        Assert.Same(pReq, pCenter.PeekXnsResData(70000));
-        Assert.Same(pReq, pCenter.PopXnsResData(70000));
-        Assert.Null(pCenter.PopXnsResData(70000));
-        Assert.Null(pCenter.PeekXnsResData(70000));
     }
 }

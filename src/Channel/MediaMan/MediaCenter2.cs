@@ -36,7 +36,6 @@ namespace DllMediaMan
                 mobj = NewMediaObj(pSession, pSession.m_nUID, MEDIA_TYPE.VIDEO, BMO, nRecTimeHigh, nRecTimeLow);
                 mobj.m_nFrameType = pVideo->m_nFrameType;
                 mobj.m_nSequence = ++pSession.m_nVideoSequence;
-                mobj.m_nCodecType = pVideo->m_nCodecType;
             }
             BMO.Clear();
             return mobj;
@@ -55,7 +54,6 @@ namespace DllMediaMan
             {
                 mobj = NewMediaObj(pSession, pSession.m_nUID, MEDIA_TYPE.AUDIO, BMO, nRecTimeHigh, nRecTimeLow);
                 mobj.m_nSequence = ++pSession.m_nAudioSequence;
-                mobj.m_nCodecType = pAudio->m_nCodecType;
             }
             BMO.Clear();
             return mobj;

@@ -213,6 +213,7 @@ namespace DllMediaMan
                     m_nStartCamTimeStamp = nRecTime;
                     m_nStartTimeStamp = nTimeStamp;
                     m_nCalibrationValue = 0;
+                    m_nStartRecTimeMeta = 0;
                 }
 
                 nValue = ((long)m_nStartRecTime * 1000) + nTimeStamp - m_nStartTimeStamp + m_nCalibrationValue;

@@ -10,6 +10,9 @@ namespace DllMediaMan
 
     unsafe partial class DeviceCenter
     {
+        protected int m_nAgentMID;
+        private static readonly DateTime m_tTimeBase = new DateTime(1970, 1, 1);
+
         public static void Release()
         {
             m_Instance.Dispose();
@@ -33,9 +36,6 @@ namespace DllMediaMan
             Module1.xns_SetLogger(OnLogSink);
         }
 
-        // Sends an XNS request for the connection nCnxID (a device's UID). ReqObj waits in
-        // m_lstXnsResData until the answer of that sequence id; when the SDK refuses the
-        // request at once, ReqObj is answered with the error now.
         public int XnsRequest(uint nCnxID, XNS_CMD nCmd, XNS_REQ_XET nReqType, void* pBody, RequestObj ReqObj)
         {
             xns_request_tag tReq = new xns_request_tag();
@@ -58,7 +58,14 @@ namespace DllMediaMan
             return nErr;
         }
 
-        // the XNS SDK's answers, each to the Res_ of its command
+        // sends a request for the unit nUID to its device, with the unit's OID at the start of pBody
+        public int XnsCtrlRequest(uint nUID, XNS_CMD nCmd, XNS_REQ_XET nReqType, void* pBody, RequestObj ReqObj)
+        {
+            uint nCnxID = GetCnxIDOfUnit(nUID, (byte*)pBody);
+            NVRUtil.OutputDebugString(5, this, Utility.NiwFormat("[REQ] DeviceCenter::XnsCtrlRequest() CMD[{0}] UID[{1}] XNS_CMD[{2}]", new object[] { ReqObj.m_nCommand, nUID, nCmd }));
+            return XnsRequest(nCnxID, nCmd, nReqType, pBody, ReqObj);
+        }
+
         public int OnResponse(xns_request_tag* pReq)
         {
             try
@@ -105,8 +112,6 @@ namespace DllMediaMan
                     return Res_AlarmOut(pReq);
                 case XNS_CMD.XNS_CMD_RESTART_POWER:
                     return Res_RestartDevicePower(pReq);
-                case XNS_CMD.XNS_CMD_SW_UPLOAD:
-                    return Res_SwUpload(pReq);
                 case XNS_CMD.XNS_CMD_CFG_IMPORT:
                     return Res_ConfigImport(pReq);
                 case XNS_CMD.XNS_CMD_CFG_EXPORT:
@@ -144,7 +149,6 @@ namespace DllMediaMan
             }
         }
 
-        // an answer that carries only its result
         public int Res_Default(xns_request_tag* pReq)
         {
             RequestObj pReqObj = PopXnsResData(pReq->m_nXnsSeqID);
@@ -199,21 +203,18 @@ namespace DllMediaMan
             return XnsRequest(pDevice.m_nUID, XNS_CMD.XNS_CMD_DEVICE_DELETE, XNS_REQ_XET.XNS_REQ_EXECUTE, null, null);
         }
 
-        // the device answers with its object list event (103, Evt_ObjectList)
         public int Req_ObjectList(RequestObj ReqObj)
         {
             Unit pDevice = (Unit)ReqObj.m_lstData[0];
             return XnsRequest(pDevice.m_nUID, XNS_CMD.XNS_CMD_OBJECT_LIST, XNS_REQ_XET.XNS_REQ_GET, null, null);
         }
 
-        // the SDK scans on the NIC of XnsInit; each device found comes as event 107 (Evt_DeviceAutoScan)
         public int Req_DeviceAutoScan(RequestObj ReqObj)
         {
             NVRUtil.OutputDebugString(5, this, Utility.NiwFormat("[REQ] DeviceCenter::Req_DeviceAutoScan() NIC[{0}]", new object[] { m_strNicAddress }));
             return XnsRequest(0, XNS_CMD.XNS_CMD_DEVICE_AUTOSCAN, XNS_REQ_XET.XNS_REQ_EXECUTE, null, ReqObj);
         }
 
-        // the device with that MAC gets the new settings; its result comes as event 108 (Evt_DeviceIPInstall)
         public int Req_DeviceIpInstall(RequestObj ReqObj)
         {
             DeviceIpInstall pInstall = (DeviceIpInstall)ReqObj.m_lstData[0];
@@ -236,11 +237,9 @@ namespace DllMediaMan
             return XnsRequest(0, XNS_CMD.XNS_CMD_DEVICE_IPINSTALL, XNS_REQ_XET.XNS_REQ_SET, &tInstall, ReqObj);
         }
 
-        protected int m_nAgentMID;
-
         public int Req_MediaOpen(RequestObj ReqObj)
         {
-            // REQ_MEDIA_OPEN_FORCE opens as REQ_MEDIA_OPEN and is answered as one (Res_MediaOpen)
+            // REQ_MEDIA_OPEN_FORCE is answered as REQ_MEDIA_OPEN
             ReqObj.m_nCommand = REQ_TYPE.eMEDIA_OPEN;
             MediaReq pMedia = (MediaReq)ReqObj.m_lstData[0];
             pMedia.m_nAgentMID = (uint)Interlocked.Increment(ref m_nAgentMID);
@@ -282,7 +281,7 @@ namespace DllMediaMan
 
         public int Req_MediaClose(RequestObj ReqObj)
         {
-            // REQ_MEDIA_CLOSE_FORCE closes as REQ_MEDIA_CLOSE and is answered as one (Res_MediaClose)
+            // REQ_MEDIA_CLOSE_FORCE is answered as REQ_MEDIA_CLOSE
             ReqObj.m_nCommand = REQ_TYPE.eMEDIA_CLOSE;
             MediaReq pMedia = (MediaReq)ReqObj.m_lstData[0];
             MediaCenter.GetInstance().DeleteMediaSession(pMedia.m_nAgentMID);
@@ -326,7 +325,6 @@ namespace DllMediaMan
             return XnsRequest(pTalk.m_nParentUID, XNS_CMD.XNS_CMD_TALK_CONTROL, XNS_REQ_XET.XNS_REQ_EXECUTE, &tTalk, ReqObj);
         }
 
-        // answered by Res_Default
         public int Req_MediaTalkSend(RequestObj ReqObj)
         {
             MediaTalkCtrl pTalk = (MediaTalkCtrl)ReqObj.m_lstData[0];
@@ -340,7 +338,6 @@ namespace DllMediaMan
             }
         }
 
-        // answered by Res_Default
         public int Req_MediaMultiTalkSend(RequestObj ReqObj)
         {
             MediaMultiTalkCtrl pTalk = (MediaMultiTalkCtrl)ReqObj.m_lstData[0];
@@ -362,7 +359,7 @@ namespace DllMediaMan
 
         public int Req_SetDigitalAutoTracking(RequestObj ReqObj)
         {
-            // REQ_MEDIA_TALK_SEND's third branch comes here too and is answered as this (Res_SetDigitalAutoTracking)
+            // REQ_MEDIA_TALK_SEND's third branch comes here too
             ReqObj.m_nCommand = REQ_TYPE.eMEDIA_EXECUTE_TRACK;
             DigitalAutoTrackingCtrl pCtrl = (DigitalAutoTrackingCtrl)ReqObj.m_lstData[0];
             xns_digital_auto_tracking_tag tSet = new xns_digital_auto_tracking_tag();
@@ -371,8 +368,7 @@ namespace DllMediaMan
             return XnsRequest(pCtrl.m_nParentUID, XNS_CMD.XNS_CMD_DIGITAL_AUTO_TRACKING, XNS_REQ_XET.XNS_REQ_SET, &tSet, ReqObj);
         }
 
-        // the SDK's media callbacks (its thread): its header and frame are copied, as it frees them
-        // when the callback returns, and queued for MediaCenter.SendMediaProc
+        // the SDK frees its header and frame when the callback returns
         public int OnVideo(uint nMediaID, xns_video_header2_tag* pHeader)
         {
             MediaHeader BMO = new MediaHeader();
@@ -397,7 +393,6 @@ namespace DllMediaMan
             return QueueMedia(BMO, nMediaID, pHeader->m_pData, pHeader->m_nDataSize);
         }
 
-        // freed by MediaHeader.Clear
         private static T* CopyHeader<T>(T* pHeader) where T : unmanaged
         {
             T* pCopy = (T*)Marshal.AllocHGlobal(sizeof(T));
@@ -417,26 +412,20 @@ namespace DllMediaMan
             return 0;
         }
 
-        // a search of the SearchTime's camera (its OID) on its device's connection
         protected int Req_Search(RequestObj ReqObj, XNS_CMD nCmd)
         {
             SearchTime pSearch = (SearchTime)ReqObj.m_lstData[0];
             xns_search_query_tag tQuery = new xns_search_query_tag();
-            uint nCnxID = GetCnxIDOfUnit(pSearch.m_nUID, tQuery.m_aOID);
             tQuery.m_nYear = pSearch.m_nYear;
             tQuery.m_nMonth = pSearch.m_nMonth;
             tQuery.m_nDay = pSearch.m_nDay;
-            NVRUtil.OutputDebugString(5, this, Utility.NiwFormat("[REQ] DeviceCenter::Req_Search() CMD[{0}] UID[{1}] {2}-{3}-{4}", new object[] { ReqObj.m_nCommand, pSearch.m_nUID, pSearch.m_nYear, pSearch.m_nMonth, pSearch.m_nDay }));
-            return XnsRequest(nCnxID, nCmd, XNS_REQ_XET.XNS_REQ_GET, &tQuery, ReqObj);
+            return XnsCtrlRequest(pSearch.m_nUID, nCmd, XNS_REQ_XET.XNS_REQ_GET, &tQuery, ReqObj);
         }
 
-        // a request for the unit's camera(s) (a camera, or a device's cameras); the data comes as events
         protected int Req_CameraInfo(RequestObj ReqObj, XNS_CMD nCmd)
         {
-            Unit pUnit = (Unit)ReqObj.m_lstData[0];
             xns_taget_tag tTarget = new xns_taget_tag();
-            NVRUtil.OutputDebugString(5, this, Utility.NiwFormat("[REQ] DeviceCenter::Req_CameraInfo() CMD[{0}] UID[{1}]", new object[] { nCmd, pUnit.m_nUID }));
-            return XnsRequest(GetCnxIDOfUnit(pUnit.m_nUID, tTarget.m_aOID), nCmd, XNS_REQ_XET.XNS_REQ_GET, &tTarget, ReqObj);
+            return XnsCtrlRequest(((Unit)ReqObj.m_lstData[0]).m_nUID, nCmd, XNS_REQ_XET.XNS_REQ_GET, &tTarget, ReqObj);
         }
 
         public int Req_SearchCalendar(RequestObj ReqObj)
@@ -454,19 +443,16 @@ namespace DllMediaMan
             return Req_Search(ReqObj, XNS_CMD.XNS_CMD_SEARCH_OVERLAPTRACK);
         }
 
-        // answered by its result alone: CMD_OK when the device's user may search the camera
         public int Req_SearchAuthority(RequestObj ReqObj)
         {
             return Req_Search(ReqObj, XNS_CMD.XNS_CMD_SEARCH_AUTHORITY);
         }
 
-        // GET_OBJECT/UPDATE_OBJECT with XNAS_VIDEO_INFO; each camera's info comes as event 110
         public int Req2_VideoInfo(RequestObj ReqObj)
         {
             return Req_CameraInfo(ReqObj, XNS_CMD.XNS_CMD_VIDEO_INFO);
         }
 
-        // each camera's IV rules come as event 111
         public int Req_IVRuleInfo(RequestObj ReqObj)
         {
             return Req_CameraInfo(ReqObj, XNS_CMD.XNS_CMD_IV_RULE_INFO);
@@ -481,6 +467,7 @@ namespace DllMediaMan
             }
             var pXnsRes = (xns_search_query_tag*)(pReq->m_unResBody.ptr);
             var pSearchTime = (SearchTime)(pReqObj.m_lstData[0]);
+            pSearchTime.m_lstRecord.Clear();
             for (int n = 0; n < pXnsRes->m_unResults.timerecords.m_nCount; n++)
             {
                 xns_search_timerecord_tag* pRecord = pXnsRes->m_unResults.timerecords.m_pRecords + n;
@@ -499,6 +486,7 @@ namespace DllMediaMan
             }
             var pXnsRes = (xns_search_query_tag*)(pReq->m_unResBody.ptr);
             var pSearchTime = (SearchTime)(pReqObj.m_lstData[0]);
+            pSearchTime.m_lstTrack.Clear();
             for (int n = 0; n < pXnsRes->m_unResults.tracks.m_nCount; n++)
             {
                 pSearchTime.m_lstTrack.Add(pXnsRes->m_unResults.tracks.m_pTrackIDs[n]);
@@ -547,9 +535,7 @@ namespace DllMediaMan
             return MediaMan.GetInstance().OnEventEx(pMyEvent);
         }
 
-        // the UID of the device whose connection reaches the unit nUID (a camera, or a video of
-        // one), and the unit's OID into pOID; 0 when no session has the unit, which the SDK
-        // refuses as not connected
+        // the UID of the device whose connection reaches the unit nUID, and the unit's OID into pOID
         public uint GetCnxIDOfUnit(uint nUID, byte* pOID)
         {
             Unit pUnit = GetUnitWithUID(nUID);
@@ -569,41 +555,35 @@ namespace DllMediaMan
         {
             var pCtrl = (PtzCtrl)(ReqObj.m_lstData[0]);
             xns_ptz_control_tag tCtrl = new xns_ptz_control_tag();
-            uint nCnxID = GetCnxIDOfUnit(pCtrl.m_nUID, tCtrl.m_aOID);
             tCtrl.m_nCommand = (int)pCtrl.m_nCommand;
             tCtrl.m_nPan = pCtrl.m_nPan;
             tCtrl.m_nTilt = pCtrl.m_nTilt;
             tCtrl.m_nZoom = pCtrl.m_nZoom;
             tCtrl.m_nIndex = (int)pCtrl.m_nIndex;
             StrCopy(pCtrl.m_strName, tCtrl.m_strName, 32);
-            NVRUtil.OutputDebugString(5, this, Utility.NiwFormat("[REQ] DeviceCenter::Req_PtzControl() UID[{0}] PTZ[{1}]", new object[] { pCtrl.m_nUID, pCtrl.m_nCommand }));
-            return XnsRequest(nCnxID, XNS_CMD.XNS_CMD_PTZ_CONTROL, XNS_REQ_XET.XNS_REQ_EXECUTE, &tCtrl, ReqObj);
+            return XnsCtrlRequest(pCtrl.m_nUID, XNS_CMD.XNS_CMD_PTZ_CONTROL, XNS_REQ_XET.XNS_REQ_EXECUTE, &tCtrl, ReqObj);
         }
 
         protected int Req_PtzPos(RequestObj ReqObj, XNS_CMD nCmd, XNS_REQ_XET nReqType)
         {
             var pPos = (PtzPos)(ReqObj.m_lstData[0]);
             xns_ptz_position_tag tPos = new xns_ptz_position_tag();
-            uint nCnxID = GetCnxIDOfUnit(pPos.m_nUID, tPos.m_aOID);
             tPos.m_nPan = pPos.m_nPan;
             tPos.m_nTilt = pPos.m_nTilt;
             tPos.m_nZoom = pPos.m_nZoom;
             tPos.m_nSpeed = pPos.m_nSpeed;
-            NVRUtil.OutputDebugString(5, this, Utility.NiwFormat("[REQ] DeviceCenter::Req_PtzPos() UID[{0}] XNS_CMD[{1}]", new object[] { pPos.m_nUID, nCmd }));
-            return XnsRequest(nCnxID, nCmd, nReqType, &tPos, ReqObj);
+            return XnsCtrlRequest(pPos.m_nUID, nCmd, nReqType, &tPos, ReqObj);
         }
 
         protected int Req_PtzPosNormalize(RequestObj ReqObj, XNS_CMD nCmd, XNS_REQ_XET nReqType)
         {
             var pPos = (PtzPosNormalize)(ReqObj.m_lstData[0]);
             xns_ptz_position_normalize_tag tPos = new xns_ptz_position_normalize_tag();
-            uint nCnxID = GetCnxIDOfUnit(pPos.m_nUID, tPos.m_aOID);
             tPos.m_nPan = pPos.m_nPan;
             tPos.m_nTilt = pPos.m_nTilt;
             tPos.m_nZoom = pPos.m_nZoom;
             tPos.m_nSpeed = pPos.m_nSpeed;
-            NVRUtil.OutputDebugString(5, this, Utility.NiwFormat("[REQ] DeviceCenter::Req_PtzPosNormalize() UID[{0}] XNS_CMD[{1}]", new object[] { pPos.m_nUID, nCmd }));
-            return XnsRequest(nCnxID, nCmd, nReqType, &tPos, ReqObj);
+            return XnsCtrlRequest(pPos.m_nUID, nCmd, nReqType, &tPos, ReqObj);
         }
 
         public int Req_PtzGetPos(RequestObj ReqObj)
@@ -636,17 +616,14 @@ namespace DllMediaMan
             return Req_PtzPosNormalize(ReqObj, XNS_CMD.XNS_CMD_PTZ_SET_POSITION_NORMALIZE, XNS_REQ_XET.XNS_REQ_SET);
         }
 
-        // REQ_PTZIMAGE_GET and REQ_PTZIMAGE_SET
         public int Req_PtzImageGet(RequestObj ReqObj)
         {
             var pImage = (PtzImage)(ReqObj.m_lstData[0]);
             xns_ptz_image_tag tImage = new xns_ptz_image_tag();
-            uint nCnxID = GetCnxIDOfUnit(pImage.m_nUID, tImage.m_aOID);
             XNS_REQ_XET nReqType = (ReqObj.m_nCommand == REQ_TYPE.REQ_PTZIMAGE_SET) ? XNS_REQ_XET.XNS_REQ_SET : XNS_REQ_XET.XNS_REQ_GET;
             tImage.m_nFlip = pImage.m_nFlip;
             tImage.m_nDigitalZoom = pImage.m_nDigitalZoom;
-            NVRUtil.OutputDebugString(5, this, Utility.NiwFormat("[REQ] DeviceCenter::Req_PtzImageGet() UID[{0}] {1}", new object[] { pImage.m_nUID, nReqType }));
-            return XnsRequest(nCnxID, XNS_CMD.XNS_CMD_PTZIMAGE, nReqType, &tImage, ReqObj);
+            return XnsCtrlRequest(pImage.m_nUID, XNS_CMD.XNS_CMD_PTZIMAGE, nReqType, &tImage, ReqObj);
         }
 
         public int Res_PtzImage(xns_request_tag* pReq)
@@ -671,18 +648,6 @@ namespace DllMediaMan
             return -1;
         }
 
-        // device control and the device's events: alarm out, restart, firmware upload, config
-        // import/export, external controls, time sync, day/night, download cancel
-        private static readonly DateTime m_tTimeBase = new DateTime(1970, 1, 1);
-
-        // sends a request for the unit nUID to its device, with the unit's OID at the start of pBody
-        public int XnsCtrlRequest(uint nUID, XNS_CMD nCmd, XNS_REQ_XET nReqType, void* pBody, RequestObj ReqObj)
-        {
-            uint nCnxID = GetCnxIDOfUnit(nUID, (byte*)pBody);
-            NVRUtil.OutputDebugString(5, this, Utility.NiwFormat("[REQ] DeviceCenter::XnsCtrlRequest() CMD[{0}] UID[{1}] XNS_CMD[{2}]", new object[] { ReqObj.m_nCommand, nUID, nCmd }));
-            return XnsRequest(nCnxID, nCmd, nReqType, pBody, ReqObj);
-        }
-
         // ReqObj.m_nParam: the status the alarm out takes
         public int Req_AlarmOut(RequestObj ReqObj)
         {
@@ -691,7 +656,6 @@ namespace DllMediaMan
             return XnsCtrlRequest(((Unit)ReqObj.m_lstData[0]).m_nUID, XNS_CMD.XNS_CMD_ALARM_OUT, XNS_REQ_XET.XNS_REQ_SET, &tAlarmOut, ReqObj);
         }
 
-        // ReqObj.m_nParam: the seconds the alarm out stays on once switched on (0: until switched off)
         public int Req_AlarmOutSetup(RequestObj ReqObj)
         {
             xns_alarm_out_tag tAlarmOut = new xns_alarm_out_tag();
@@ -747,7 +711,6 @@ namespace DllMediaMan
             return XnsCtrlRequest(pCtrl.m_nUID, XNS_CMD.XNS_CMD_EXTERNAL_CONTROL, XNS_REQ_XET.XNS_REQ_SET, &tCtrl, ReqObj);
         }
 
-        // REQ_TIMESYNC_GET and REQ_TIMESYNC_SET (eUDEV_TIMESYNC_SET)
         public int Req_TimeSyncGet(RequestObj ReqObj)
         {
             TimeSync pTimeSync = (TimeSync)ReqObj.m_lstData[0];
@@ -775,8 +738,7 @@ namespace DllMediaMan
             return XnsCtrlRequest(pDayNight.m_nUID, XNS_CMD.XNS_CMD_DAY_NIGHT_SET, XNS_REQ_XET.XNS_REQ_SET, &tDayNight, ReqObj);
         }
 
-        // REQ_DEVICE_CONTROL (eUDEV_CONTROL) with a Device, from Req_DeviceConnect; a download
-        // cancel is never answered by the device: Proc_ResDataTimeOut answers it after 40 s
+        // a download cancel is never answered by the device: Proc_ResDataTimeOut answers it after 40 s
         public int Req_DeviceControl(RequestObj ReqObj)
         {
             xns_taget_tag tTarget = new xns_taget_tag();
@@ -790,22 +752,6 @@ namespace DllMediaMan
             }
         }
 
-        // answers with XNSE_DATA_NOT_EXIST97 are progress: the request stays, the host gets a copy
-        public int Res_SwUpload(xns_request_tag* pReq)
-        {
-            RequestObj pReqObj;
-            bool bProgress = (pReq->m_xnserr == (int)XNSError.XNSE_DATA_NOT_EXIST97);
-            pReqObj = bProgress ? PeekXnsResData(pReq->m_nXnsSeqID) : PopXnsResData(pReq->m_nXnsSeqID);
-            if ((pReqObj != null) && (pReqObj.m_nCommand == REQ_TYPE.REQ_SW_UPLOAD))
-            {
-                ((SwUpload)pReqObj.m_lstData[0]).m_nProgress = (uint)((xns_cfg_import*)pReq->m_unResBody.ptr)->m_nProgress;
-                pReqObj.m_nResCode = XnsErr2ResCode((uint)pReq->m_xnserr);
-                return MediaMan.GetInstance().OnResponse(bProgress ? pReqObj.Copy() : pReqObj);
-            }
-            return -1;
-        }
-
-        // a get carries the device clock to the host; a set is answered by Res_TimeSyncSet
         public int Res_TimeSync(xns_request_tag* pReq)
         {
             if (pReq->m_nReqType == (int)XNS_REQ_XET.XNS_REQ_SET)
@@ -832,7 +778,6 @@ namespace DllMediaMan
             return Evt_UnitEvent(pEvent, EVENT_TYPE.MEDIA_EVENT);
         }
 
-        // the event of the unit at +12 of xns_device_event_tag, with its event type
         private int Evt_UnitEvent(xns_event_tag* pEvent, EVENT_TYPE nCommand)
         {
             var pMyEvent = new EventObj();
@@ -848,18 +793,13 @@ namespace DllMediaMan
             return MediaMan.GetInstance().OnEventEx(pMyEvent);
         }
 
-        // options, get and set of a camera's image settings: one XNS command a family, the
-        // request type telling which
-
         protected int Req_ImageEnhancement(RequestObj ReqObj, XNS_REQ_XET nReqType)
         {
             var pImage = (ImageEnhancement)(ReqObj.m_lstData[0]);
             xns_image_enhancement_tag tImage = new xns_image_enhancement_tag();
-            uint nCnxID = GetCnxIDOfUnit(pImage.m_nUID, tImage.m_aOID);
             tImage.m_nContrast = pImage.m_nContrast;
             tImage.m_nSharpness = pImage.m_nSharpness;
-            NVRUtil.OutputDebugString(5, this, Utility.NiwFormat("[REQ] DeviceCenter::Req_ImageEnhancement() UID[{0}] {1}", new object[] { pImage.m_nUID, nReqType }));
-            return XnsRequest(nCnxID, XNS_CMD.XNS_CMD_IMAGE_ENHANCEMENT, nReqType, &tImage, ReqObj);
+            return XnsCtrlRequest(pImage.m_nUID, XNS_CMD.XNS_CMD_IMAGE_ENHANCEMENT, nReqType, &tImage, ReqObj);
         }
 
         public int Req_ImageEnhancementOptions(RequestObj ReqObj)
@@ -881,11 +821,9 @@ namespace DllMediaMan
         {
             var pImage = (ImageCamera)(ReqObj.m_lstData[0]);
             xns_image_camera_tag tImage = new xns_image_camera_tag();
-            uint nCnxID = GetCnxIDOfUnit(pImage.m_nUID, tImage.m_aOID);
             tImage.m_nWhiteBalance = pImage.m_nWhiteBalance;
             tImage.m_nShutter = pImage.m_nShutter;
-            NVRUtil.OutputDebugString(5, this, Utility.NiwFormat("[REQ] DeviceCenter::Req_ImageCamera() UID[{0}] {1}", new object[] { pImage.m_nUID, nReqType }));
-            return XnsRequest(nCnxID, XNS_CMD.XNS_CMD_IMAGE_CAMERA, nReqType, &tImage, ReqObj);
+            return XnsCtrlRequest(pImage.m_nUID, XNS_CMD.XNS_CMD_IMAGE_CAMERA, nReqType, &tImage, ReqObj);
         }
 
         public int Req_ImageCameraOptions(RequestObj ReqObj)
@@ -907,11 +845,9 @@ namespace DllMediaMan
         {
             var pTracking = (Autotracking)(ReqObj.m_lstData[0]);
             xns_autotracking_tag tTracking = new xns_autotracking_tag();
-            uint nCnxID = GetCnxIDOfUnit(pTracking.m_nUID, tTracking.m_aOID);
             tTracking.m_nEnable = pTracking.m_nEnable;
             tTracking.m_nSensitivity = pTracking.m_nSensitivity;
-            NVRUtil.OutputDebugString(5, this, Utility.NiwFormat("[REQ] DeviceCenter::Req_Autotracking() UID[{0}] {1}", new object[] { pTracking.m_nUID, nReqType }));
-            return XnsRequest(nCnxID, XNS_CMD.XNS_CMD_AUTOTRACKING, nReqType, &tTracking, ReqObj);
+            return XnsCtrlRequest(pTracking.m_nUID, XNS_CMD.XNS_CMD_AUTOTRACKING, nReqType, &tTracking, ReqObj);
         }
 
         public int Req_AutotrackingOptions(RequestObj ReqObj)
@@ -933,21 +869,17 @@ namespace DllMediaMan
         {
             var pTracking = (Autotracking)(ReqObj.m_lstData[0]);
             xns_autotracking_control_tag tControl = new xns_autotracking_control_tag();
-            uint nCnxID = GetCnxIDOfUnit(pTracking.m_nUID, tControl.m_aOID);
             tControl.m_nControl = pTracking.m_nControl;
-            NVRUtil.OutputDebugString(5, this, Utility.NiwFormat("[REQ] DeviceCenter::Req_AutotrackingControl() UID[{0}] Control[{1}]", new object[] { pTracking.m_nUID, pTracking.m_nControl }));
-            return XnsRequest(nCnxID, XNS_CMD.XNS_CMD_AUTOTRACKING_CONTROL, XNS_REQ_XET.XNS_REQ_EXECUTE, &tControl, ReqObj);
+            return XnsCtrlRequest(pTracking.m_nUID, XNS_CMD.XNS_CMD_AUTOTRACKING_CONTROL, XNS_REQ_XET.XNS_REQ_EXECUTE, &tControl, ReqObj);
         }
 
         protected int Req_ImageFocus(RequestObj ReqObj, XNS_REQ_XET nReqType)
         {
             var pFocus = (ImageFocus)(ReqObj.m_lstData[0]);
             xns_image_focus_tag tFocus = new xns_image_focus_tag();
-            uint nCnxID = GetCnxIDOfUnit(pFocus.m_nUID, tFocus.m_aOID);
             tFocus.m_nMode = pFocus.m_nMode;
             tFocus.m_nPosition = pFocus.m_nPosition;
-            NVRUtil.OutputDebugString(5, this, Utility.NiwFormat("[REQ] DeviceCenter::Req_ImageFocus() UID[{0}] {1}", new object[] { pFocus.m_nUID, nReqType }));
-            return XnsRequest(nCnxID, XNS_CMD.XNS_CMD_IMAGE_FOCUS, nReqType, &tFocus, ReqObj);
+            return XnsCtrlRequest(pFocus.m_nUID, XNS_CMD.XNS_CMD_IMAGE_FOCUS, nReqType, &tFocus, ReqObj);
         }
 
         public int Req_ImageFocusOptions(RequestObj ReqObj)
@@ -960,48 +892,18 @@ namespace DllMediaMan
             return Req_ImageFocus(ReqObj, XNS_REQ_XET.XNS_REQ_EXECUTE);
         }
 
-        // DefogCtrl.m_bGet: get, else set
         public int Req_Defog(RequestObj ReqObj)
         {
             var pCtrl = (DefogCtrl)(ReqObj.m_lstData[0]);
             xns_defog_tag tDefog = new xns_defog_tag();
-            uint nCnxID = GetCnxIDOfUnit(pCtrl.m_nUID, tDefog.m_aOID);
             tDefog.m_nMode = (int)pCtrl.m_nMode;
             tDefog.m_nLevel = (int)pCtrl.m_nLevel;
-            NVRUtil.OutputDebugString(5, this, Utility.NiwFormat("[REQ] DeviceCenter::Req_Defog() UID[{0}] Get[{1}]", new object[] { pCtrl.m_nUID, pCtrl.m_bGet }));
-            return XnsRequest(nCnxID, XNS_CMD.XNS_CMD_DEFOG, pCtrl.m_bGet ? XNS_REQ_XET.XNS_REQ_GET : XNS_REQ_XET.XNS_REQ_SET, &tDefog, ReqObj);
+            return XnsCtrlRequest(pCtrl.m_nUID, XNS_CMD.XNS_CMD_DEFOG, pCtrl.m_bGet ? XNS_REQ_XET.XNS_REQ_GET : XNS_REQ_XET.XNS_REQ_SET, &tDefog, ReqObj);
         }
 
         public int Res_ImageEnhancement(xns_request_tag* pReq)
         {
-            switch (pReq->m_nReqType)
-            {
-            case (int)XNS_REQ_XET.XNS_REQ_SET:
-                return Res_ImageEnhancementSet(pReq);
-            case (int)XNS_REQ_XET.XNS_REQ_OPTIONS:
-                return Res_ImageEnhancementOptions(pReq);
-            default:
-                return Res_ImageEnhancementGet(pReq);
-            }
-        }
-
-        public int Res_ImageEnhancementOptions(xns_request_tag* pReq)
-        {
-            RequestObj pReqObj = PopXnsResData(pReq->m_nXnsSeqID);
-            var pXnsRes = (xns_image_enhancement_tag*)(pReq->m_unResBody.ptr);
-            if (pReqObj == null)
-            {
-                NVRUtil.OutputDebugString("[ERROR] DeviceCenter::Res_ImageEnhancementOptions() - ResObj == nullptr");
-                return -1;
-            }
-            if (pXnsRes != null)
-            {
-                var pImage = (ImageEnhancement)(pReqObj.m_lstData[0]);
-                pImage.m_nLevelMin = pXnsRes->m_nLevelMin;
-                pImage.m_nLevelMax = pXnsRes->m_nLevelMax;
-            }
-            pReqObj.m_nResCode = XnsErr2ResCode((uint)pReq->m_xnserr);
-            return MediaMan.GetInstance().OnResponseEx(pReqObj);
+            return (pReq->m_nReqType == (int)XNS_REQ_XET.XNS_REQ_SET) ? Res_ImageEnhancementSet(pReq) : Res_ImageEnhancementGet(pReq);
         }
 
         public int Res_ImageEnhancementGet(xns_request_tag* pReq)
@@ -1018,6 +920,8 @@ namespace DllMediaMan
                 var pImage = (ImageEnhancement)(pReqObj.m_lstData[0]);
                 pImage.m_nContrast = pXnsRes->m_nContrast;
                 pImage.m_nSharpness = pXnsRes->m_nSharpness;
+                pImage.m_nLevelMin = pXnsRes->m_nLevelMin;
+                pImage.m_nLevelMax = pXnsRes->m_nLevelMax;
             }
             pReqObj.m_nResCode = XnsErr2ResCode((uint)pReq->m_xnserr);
             return MediaMan.GetInstance().OnResponseEx(pReqObj);
@@ -1025,35 +929,7 @@ namespace DllMediaMan
 
         public int Res_ImageCamera(xns_request_tag* pReq)
         {
-            switch (pReq->m_nReqType)
-            {
-            case (int)XNS_REQ_XET.XNS_REQ_SET:
-                return Res_ImageCameraSet(pReq);
-            case (int)XNS_REQ_XET.XNS_REQ_OPTIONS:
-                return Res_ImageCameraOptions(pReq);
-            default:
-                return Res_ImageCameraGet(pReq);
-            }
-        }
-
-        public int Res_ImageCameraOptions(xns_request_tag* pReq)
-        {
-            RequestObj pReqObj = PopXnsResData(pReq->m_nXnsSeqID);
-            var pXnsRes = (xns_image_camera_tag*)(pReq->m_unResBody.ptr);
-            if (pReqObj == null)
-            {
-                NVRUtil.OutputDebugString("[ERROR] DeviceCenter::Res_ImageCameraOptions() - ResObj == nullptr");
-                return -1;
-            }
-            if (pXnsRes != null)
-            {
-                var pImage = (ImageCamera)(pReqObj.m_lstData[0]);
-                pImage.m_nWhiteBalanceModes = pXnsRes->m_nWhiteBalanceModes;
-                pImage.m_nShutterMin = pXnsRes->m_nShutterMin;
-                pImage.m_nShutterMax = pXnsRes->m_nShutterMax;
-            }
-            pReqObj.m_nResCode = XnsErr2ResCode((uint)pReq->m_xnserr);
-            return MediaMan.GetInstance().OnResponseEx(pReqObj);
+            return (pReq->m_nReqType == (int)XNS_REQ_XET.XNS_REQ_SET) ? Res_ImageCameraSet(pReq) : Res_ImageCameraGet(pReq);
         }
 
         public int Res_ImageCameraGet(xns_request_tag* pReq)
@@ -1070,6 +946,9 @@ namespace DllMediaMan
                 var pImage = (ImageCamera)(pReqObj.m_lstData[0]);
                 pImage.m_nWhiteBalance = pXnsRes->m_nWhiteBalance;
                 pImage.m_nShutter = pXnsRes->m_nShutter;
+                pImage.m_nWhiteBalanceModes = pXnsRes->m_nWhiteBalanceModes;
+                pImage.m_nShutterMin = pXnsRes->m_nShutterMin;
+                pImage.m_nShutterMax = pXnsRes->m_nShutterMax;
             }
             pReqObj.m_nResCode = XnsErr2ResCode((uint)pReq->m_xnserr);
             return MediaMan.GetInstance().OnResponseEx(pReqObj);
@@ -1077,34 +956,7 @@ namespace DllMediaMan
 
         public int Res_Autotracking(xns_request_tag* pReq)
         {
-            switch (pReq->m_nReqType)
-            {
-            case (int)XNS_REQ_XET.XNS_REQ_SET:
-                return Res_AutotrackingSet(pReq);
-            case (int)XNS_REQ_XET.XNS_REQ_OPTIONS:
-                return Res_AutotrackingOptions(pReq);
-            default:
-                return Res_AutotrackingGet(pReq);
-            }
-        }
-
-        public int Res_AutotrackingOptions(xns_request_tag* pReq)
-        {
-            RequestObj pReqObj = PopXnsResData(pReq->m_nXnsSeqID);
-            var pXnsRes = (xns_autotracking_tag*)(pReq->m_unResBody.ptr);
-            if (pReqObj == null)
-            {
-                NVRUtil.OutputDebugString("[ERROR] DeviceCenter::Res_AutotrackingOptions() - ResObj == nullptr");
-                return -1;
-            }
-            if (pXnsRes != null)
-            {
-                var pTracking = (Autotracking)(pReqObj.m_lstData[0]);
-                pTracking.m_nSensitivityMin = pXnsRes->m_nSensitivityMin;
-                pTracking.m_nSensitivityMax = pXnsRes->m_nSensitivityMax;
-            }
-            pReqObj.m_nResCode = XnsErr2ResCode((uint)pReq->m_xnserr);
-            return MediaMan.GetInstance().OnResponseEx(pReqObj);
+            return (pReq->m_nReqType == (int)XNS_REQ_XET.XNS_REQ_SET) ? Res_AutotrackingSet(pReq) : Res_AutotrackingGet(pReq);
         }
 
         public int Res_AutotrackingGet(xns_request_tag* pReq)
@@ -1121,6 +973,8 @@ namespace DllMediaMan
                 var pTracking = (Autotracking)(pReqObj.m_lstData[0]);
                 pTracking.m_nEnable = pXnsRes->m_nEnable;
                 pTracking.m_nSensitivity = pXnsRes->m_nSensitivity;
+                pTracking.m_nSensitivityMin = pXnsRes->m_nSensitivityMin;
+                pTracking.m_nSensitivityMax = pXnsRes->m_nSensitivityMax;
             }
             pReqObj.m_nResCode = XnsErr2ResCode((uint)pReq->m_xnserr);
             return MediaMan.GetInstance().OnResponseEx(pReqObj);
@@ -1128,13 +982,7 @@ namespace DllMediaMan
 
         public int Res_ImageFocus(xns_request_tag* pReq)
         {
-            switch (pReq->m_nReqType)
-            {
-            case (int)XNS_REQ_XET.XNS_REQ_OPTIONS:
-                return Res_ImageFocusOptions(pReq);
-            default:
-                return Res_ImageFocusControl(pReq);
-            }
+            return (pReq->m_nReqType == (int)XNS_REQ_XET.XNS_REQ_OPTIONS) ? Res_ImageFocusOptions(pReq) : Res_ImageFocusControl(pReq);
         }
 
         public int Res_ImageFocusOptions(xns_request_tag* pReq)
