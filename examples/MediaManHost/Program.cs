@@ -19,6 +19,7 @@ static class Program
     static readonly BlockingCollection<RequestObj> s_quResponse = new BlockingCollection<RequestObj>();
     static readonly BlockingCollection<EventObj> s_quEvent = new BlockingCollection<EventObj>();
     static readonly BlockingCollection<MediaObj> s_quMedia = new BlockingCollection<MediaObj>();
+    static uint s_nSeqID;
 
     static int Main(string[] args)
     {
@@ -70,7 +71,7 @@ static class Program
 
     static void Send(IManInput pInput, REQ_TYPE nCommand, BaseObj pData)
     {
-        RequestObj pReq = new RequestObj { m_nCommand = nCommand, m_nSeqID = (uint)s_quResponse.Count + 1 };
+        RequestObj pReq = new RequestObj { m_nCommand = nCommand, m_nSeqID = ++s_nSeqID };
         if (pData != null)
         {
             pReq.m_lstData.Add(pData);
@@ -78,7 +79,11 @@ static class Program
         pReq.PushRequestor(MAN_TYPE.SYSTEM_MAN, pReq.m_nSeqID);
         pInput.Sink.Request(pReq);
         RequestObj pRes;
-        Console.WriteLine(s_quResponse.TryTake(out pRes, 5000) ? string.Format("Response {0}: {1}", pRes.m_nCommand, pRes.m_nResCode) : "No response to " + nCommand);
+        // an answer to an earlier request that came too late is passed over
+        while (s_quResponse.TryTake(out pRes, 5000) && pRes.m_nSeqID != pReq.m_nSeqID)
+        {
+        }
+        Console.WriteLine(pRes != null ? string.Format("Response {0}: {1}", pRes.m_nCommand, pRes.m_nResCode) : "No response to " + nCommand);
     }
 
     static byte[] ParseOID(string strOID)

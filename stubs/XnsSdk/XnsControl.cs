@@ -259,9 +259,14 @@ internal unsafe partial class XnsDevice
         AuxUnit(pObject, xAux, pUnit);
     }
 
-    // the device clock runs from what the last set gave it
+    // the device clock runs from what the last set gave it; an object the device does not
+    // have is answered with the error only
     private static void Cmd_TimeSync(XnsDevice pDevice, xns_request_tag* pReq, XnsPacket pRes)
     {
+        if (pDevice.GetObject((byte*)pReq->m_unReqBody.ptr, 0, pRes) == null)
+        {
+            return;
+        }
         xns_timesync_tag* pTime = pRes.Body<xns_timesync_tag>();
         *pTime = *(xns_timesync_tag*)pReq->m_unReqBody.ptr;
         long nNow = DateTimeOffset.UtcNow.ToUnixTimeSeconds();

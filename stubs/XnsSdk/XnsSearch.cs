@@ -93,8 +93,14 @@ internal unsafe partial class XnsDevice
         return (pCamera == null) ? new List<XElement>() : pCamera.m_xData.Elements("Record").Where(x => (DateTime)x.Attribute("start") < tTo && (DateTime)x.Attribute("end") > tFrom).ToList();
     }
 
-    private static xns_search_query_tag* Answer(xns_request_tag* pReq, XnsPacket pRes)
+    // the answer to a search: none, only the error, for a camera the user may not search
+    private static xns_search_query_tag* Answer(XnsDevice pDevice, xns_request_tag* pReq, XnsPacket pRes)
     {
+        Cmd_SearchAuthority(pDevice, pReq, pRes);
+        if (pRes.m_nErr != (int)XNSError.XNSE_OK)
+        {
+            return null;
+        }
         xns_search_query_tag* pQuery = pRes.Body<xns_search_query_tag>();
         *pQuery = *(xns_search_query_tag*)pReq->m_unReqBody.ptr;
         return pQuery;
@@ -102,7 +108,11 @@ internal unsafe partial class XnsDevice
 
     private static void Cmd_SearchCalendar(XnsDevice pDevice, xns_request_tag* pReq, XnsPacket pRes)
     {
-        xns_search_query_tag* pQuery = Answer(pReq, pRes);
+        xns_search_query_tag* pQuery = Answer(pDevice, pReq, pRes);
+        if (pQuery == null)
+        {
+            return;
+        }
         DateTime tMonth = new DateTime(pQuery->m_nYear, pQuery->m_nMonth, 1);
         foreach (XElement xRecord in Records(pDevice, pQuery, tMonth, tMonth.AddMonths(1)))
         {
@@ -118,7 +128,11 @@ internal unsafe partial class XnsDevice
 
     private static void Cmd_SearchTimeRecord(XnsDevice pDevice, xns_request_tag* pReq, XnsPacket pRes)
     {
-        xns_search_query_tag* pQuery = Answer(pReq, pRes);
+        xns_search_query_tag* pQuery = Answer(pDevice, pReq, pRes);
+        if (pQuery == null)
+        {
+            return;
+        }
         DateTime tDay = new DateTime(pQuery->m_nYear, pQuery->m_nMonth, pQuery->m_nDay);
         List<XElement> lstRecord = Records(pDevice, pQuery, tDay, tDay.AddDays(1));
         pQuery->m_unResults.timerecords.m_nCount = lstRecord.Count;
@@ -134,7 +148,11 @@ internal unsafe partial class XnsDevice
     // the tracks the day's recordings are on: more than one where the clock was set back
     private static void Cmd_SearchOverlapTrack(XnsDevice pDevice, xns_request_tag* pReq, XnsPacket pRes)
     {
-        xns_search_query_tag* pQuery = Answer(pReq, pRes);
+        xns_search_query_tag* pQuery = Answer(pDevice, pReq, pRes);
+        if (pQuery == null)
+        {
+            return;
+        }
         DateTime tDay = new DateTime(pQuery->m_nYear, pQuery->m_nMonth, pQuery->m_nDay);
         List<int> lstTrack = Records(pDevice, pQuery, tDay, tDay.AddDays(1)).Select(x => (int)x.Attribute("track")).Distinct().ToList();
         pQuery->m_unResults.tracks.m_nCount = lstTrack.Count;

@@ -146,9 +146,11 @@ public class ControlTests
     }
 
     [Fact]
-    public void TimeSync_GetReturnsWhatSetGave()
+    public void TimeSync_GetReturnsWhatSetGave_AndAnObjectTheDeviceHasNotGetsTheError()
     {
         m_Host.Connect("NVR-1", 860);
+        m_Host.Send(ADD_OBJECT, new Camera { m_nUID = 869, m_nParentPID = 860, m_byteOID = new byte[] { 1, 9, 0, 0, 0, 0, 0, 0, 0, 0 } });
+        Assert.Equal(ID_DEVOBJ_NOT_FOUND, Send(REQ_TIMESYNC_GET, new TimeSync { m_nUID = 869 })?.m_nResCode);
         DateTime tSet = new DateTime(2020, 1, 2, 3, 4, 5);
         Assert.Equal(CMD_OK, Send(REQ_TIMESYNC_SET, new TimeSync { m_nUID = 860, m_tTime = tSet }).m_nResCode);
         Assert.InRange(((TimeSync)Send(REQ_TIMESYNC_GET, new TimeSync { m_nUID = 860 }).m_lstData[0]).m_tTime, tSet, tSet.AddSeconds(3));

@@ -89,7 +89,7 @@ public class DeviceTests
     }
 
     [Fact]
-    public void GetObject_ListsTheDevicesChildUnits()
+    public void GetObject_ListsTheDevicesChildUnits_ADeviceWithoutSessionIsNotFound()
     {
         List<Unit> lstUnit = m_Host.Connect("NVR-1", 260);
         RequestObj pReq = new RequestObj { m_nCommand = REQ_TYPE.GET_OBJECT, m_nParam = 2 };
@@ -98,6 +98,9 @@ public class DeviceTests
         pReq = new RequestObj { m_nCommand = REQ_TYPE.GET_OBJECT, m_nParam = 9 };
         pReq.m_lstData.Add(lstUnit[0]);
         Assert.Equal(RES_CODE.RES_INVALID_PARAM, m_Host.Request(pReq).m_nResCode);
+        pReq = new RequestObj { m_nCommand = REQ_TYPE.GET_OBJECT, m_nParam = 2 };
+        pReq.m_lstData.Add(new Device { m_nUID = 269 });
+        Assert.Equal(RES_CODE.ID_DEVOBJ_NOT_FOUND, m_Host.Request(pReq).m_nResCode);
     }
 
     [Fact]

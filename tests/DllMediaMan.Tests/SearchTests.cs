@@ -25,8 +25,9 @@ public class SearchTests
     }
 
     [Fact]
-    public void Calendar_SetsExactlyTheRecordedDays()
+    public void Calendar_SetsExactlyTheRecordedDays_ARefusedSearchIsAnswered()
     {
+        Assert.Equal((RES_CODE)768, Search(REQ_TYPE.REQ_SEARCH_CALENDAR, 402, 3)?.m_nResCode); // S-CAM-2 may not be searched
         RequestObj pRes = Search(REQ_TYPE.REQ_SEARCH_CALENDAR, 401, 3);
         Assert.Equal(RES_CODE.CMD_OK, pRes.m_nResCode);
         byte[] aCalendar = ((SearchTime)pRes.m_lstData[0]).m_aCalendar;
@@ -35,8 +36,9 @@ public class SearchTests
     }
 
     [Fact]
-    public void TimeRecord_ADayWithTwoRecordings_GivesTwoIntervals_AlsoSentAgain()
+    public void TimeRecord_ADayWithTwoRecordings_GivesTwoIntervals_AlsoSentAgain_ARefusedSearchIsAnswered()
     {
+        Assert.Equal((RES_CODE)768, Search(REQ_TYPE.REQ_SEARCH_TIMERECORD, 402, 3, 5)?.m_nResCode);
         RequestObj pRes = Search(REQ_TYPE.REQ_SEARCH_TIMERECORD, 401, 3, 5);
         Assert.Equal(RES_CODE.CMD_OK, m_Host.Send(REQ_TYPE.REQ_SEARCH_TIMERECORD, pRes.m_lstData[0]).m_nResCode);
         Assert.Equal(new[] { (new DateTime(2024, 3, 5, 8, 0, 0), new DateTime(2024, 3, 5, 9, 30, 0)), (new DateTime(2024, 3, 5, 13, 0, 0), new DateTime(2024, 3, 5, 14, 0, 0)) },
@@ -44,8 +46,9 @@ public class SearchTests
     }
 
     [Fact]
-    public void OverlapTrack_GivesTheTracksOfTheDay_AlsoSentAgain()
+    public void OverlapTrack_GivesTheTracksOfTheDay_AlsoSentAgain_ARefusedSearchIsAnswered()
     {
+        Assert.Equal((RES_CODE)768, Search(REQ_TYPE.REQ_SEARCH_OVERLAPTRACK, 402, 3, 20)?.m_nResCode);
         RequestObj pRes = Search(REQ_TYPE.REQ_SEARCH_OVERLAPTRACK, 401, 3, 20);
         Assert.Equal(RES_CODE.CMD_OK, m_Host.Send(REQ_TYPE.REQ_SEARCH_OVERLAPTRACK, pRes.m_lstData[0]).m_nResCode);
         Assert.Equal(new[] { 0, 1 }, ((SearchTime)pRes.m_lstData[0]).m_lstTrack);

@@ -948,6 +948,7 @@ namespace DllMediaMan
                         NVRUtil.OutputDebugString(1, this, Utility.NiwFormat("[ERROR] [RES] CMD[{0}],SUB_CMD[{1}],SEQ[{2}],ReqMan[{3}],SID[{4}]", strDbg10032)
                             //뒤에 다른 포맷 추가 
                             + Utility.NiwFormat(" : MID[{0}],AMID[{1}],XNS_RES[{2}]", strDbg10030));
+                        Req_MediaClose(pReq);
                     }
                     break;
                 }
@@ -1024,7 +1025,7 @@ namespace DllMediaMan
 
             var pSearchTime = (SearchTime)(pReqObj.m_lstData[0]);
 
-            for (n = 0; n < 31; n++)
+            for (n = 0; pXnsRes != null && n < 31; n++)
             {
                 pSearchTime.m_aCalendar[n] = (byte)((pXnsRes->m_unResults.bitfield.calendar >> n) & 1);
             }
@@ -1449,6 +1450,11 @@ namespace DllMediaMan
 
             pXnsRes = (xns_defog_tag*)(pReq->m_unResBody.ptr);
             pReqObj = PopXnsResData(pReq->m_nXnsSeqID);
+            if (pReqObj == null)
+            {
+                NVRUtil.OutputDebugString("[ERROR] DeviceCenter::Res_Defog() - ResObj == nullptr");
+                return -1;
+            }
             pCtrl = (DefogCtrl)(pReqObj.m_lstData[0]);
 
             pCtrl.m_nMode = (uint)pXnsRes->m_nMode;

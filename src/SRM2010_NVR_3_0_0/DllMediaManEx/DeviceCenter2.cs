@@ -468,7 +468,7 @@ namespace DllMediaMan
             var pXnsRes = (xns_search_query_tag*)(pReq->m_unResBody.ptr);
             var pSearchTime = (SearchTime)(pReqObj.m_lstData[0]);
             pSearchTime.m_lstRecord.Clear();
-            for (int n = 0; n < pXnsRes->m_unResults.timerecords.m_nCount; n++)
+            for (int n = 0; pXnsRes != null && n < pXnsRes->m_unResults.timerecords.m_nCount; n++)
             {
                 xns_search_timerecord_tag* pRecord = pXnsRes->m_unResults.timerecords.m_pRecords + n;
                 pSearchTime.m_lstRecord.Add(new TimeRecord { m_nTrackID = pRecord->m_nTrackID, m_tStart = new DateTime(1970, 1, 1).AddSeconds(pRecord->m_tStart), m_tEnd = new DateTime(1970, 1, 1).AddSeconds(pRecord->m_tEnd) });
@@ -487,7 +487,7 @@ namespace DllMediaMan
             var pXnsRes = (xns_search_query_tag*)(pReq->m_unResBody.ptr);
             var pSearchTime = (SearchTime)(pReqObj.m_lstData[0]);
             pSearchTime.m_lstTrack.Clear();
-            for (int n = 0; n < pXnsRes->m_unResults.tracks.m_nCount; n++)
+            for (int n = 0; pXnsRes != null && n < pXnsRes->m_unResults.tracks.m_nCount; n++)
             {
                 pSearchTime.m_lstTrack.Add(pXnsRes->m_unResults.tracks.m_pTrackIDs[n]);
             }
@@ -761,7 +761,10 @@ namespace DllMediaMan
             RequestObj pReqObj = PopXnsResData(pReq->m_nXnsSeqID);
             if ((pReqObj != null) && (pReqObj.m_nCommand == REQ_TYPE.REQ_TIMESYNC_GET))
             {
-                ((TimeSync)pReqObj.m_lstData[0]).m_tTime = m_tTimeBase.AddSeconds(((xns_timesync_tag*)pReq->m_unResBody.ptr)->m_nTime);
+                if (pReq->m_unResBody.ptr != null)
+                {
+                    ((TimeSync)pReqObj.m_lstData[0]).m_tTime = m_tTimeBase.AddSeconds(((xns_timesync_tag*)pReq->m_unResBody.ptr)->m_nTime);
+                }
                 pReqObj.m_nResCode = XnsErr2ResCode((uint)pReq->m_xnserr);
                 return MediaMan.GetInstance().OnResponse(pReqObj);
             }

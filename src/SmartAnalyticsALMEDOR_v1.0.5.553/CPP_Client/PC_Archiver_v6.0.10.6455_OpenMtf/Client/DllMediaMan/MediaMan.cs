@@ -5,6 +5,7 @@ using CommonLib.Units;
 using System;
 using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
+using System.Runtime.Remoting.Messaging;
 using System.Threading;
 
 namespace DllMediaMan
@@ -364,6 +365,14 @@ namespace DllMediaMan
 		public void AC_OnResponse(IAsyncResult ar)
 		{
 			_ = (RequestObj)ar.AsyncState;
+			try
+			{
+				((OnResponseHandler)((AsyncResult)ar).AsyncDelegate).EndInvoke(ar);
+			}
+			catch (Exception Exp)
+			{
+				NVRUtil.OutputDebugString(2, this, "[EXCEPTION] MediaMan::AC_OnResponse() : " + Exp.Message);
+			}
 		}
 
 		public override int StartService()
@@ -731,6 +740,11 @@ namespace DllMediaMan
 					if (unit.GetType() == typeof(Device))
 					{
 						DeviceSession deviceSession = DeviceCenter.GetInstance().GetDeviceSession(unit.m_nUID);
+						if (deviceSession == null)
+						{
+							ReqObj.m_nResCode = RES_CODE.ID_DEVOBJ_NOT_FOUND;
+							break;
+						}
 						Monitor.Enter(deviceSession.m_lstUnit);
 						foreach (Unit item in deviceSession.m_lstUnit)
 						{
@@ -765,11 +779,8 @@ namespace DllMediaMan
 		{
 			m_DevCenter.Req_DeviceAutoScan(ReqObj);
 			m_nAutoScanIterator = 2;
-			if (m_hAutoScanTimer == null)
-			{
-				m_hAutoScanTimer = new System.Threading.Timer(OnTimer_AutoScan, ReqObj.m_lstData[0], 4000, 0);
-			}
-			m_hAutoScanTimer.Change(4000, 0);
+			m_hAutoScanTimer?.Dispose();
+			m_hAutoScanTimer = new System.Threading.Timer(OnTimer_AutoScan, ReqObj.m_lstData[0], 4000, 0);
 			return 0;
 		}
 		protected int Res_TimeSyncSet(RequestObj ReqObj)
@@ -786,8 +797,6 @@ namespace DllMediaMan
 				requestObj.m_nCommand = REQ_TYPE.REQ_DEVICE_AUTOSCAN;
 				requestObj.m_lstData.Add((DeviceIpScan)state);
 				m_DevCenter.Req_DeviceAutoScan(requestObj);
-
-				this.m_nAutoScanIterator--;
 				return;
 			}
 			catch (Exception)
@@ -795,6 +804,7 @@ namespace DllMediaMan
 			}
 			finally
 			{
+				this.m_nAutoScanIterator--;
 				System.Threading.Timer hAutoScanTimer = this.m_hAutoScanTimer;
 				if (hAutoScanTimer != null && this.m_nAutoScanIterator > 0)
 				{
