@@ -89,8 +89,7 @@ internal unsafe partial class XnsDevice
     // the recordings of the query's camera that touch the day tFrom.. (a day, or the month's days)
     private static List<XElement> Records(XnsDevice pDevice, xns_search_query_tag* pQuery, DateTime tFrom, DateTime tTo)
     {
-        XnsObject pCamera = pDevice.GetObject(pQuery->m_aOID);
-        return (pCamera == null) ? new List<XElement>() : pCamera.m_xData.Elements("Record").Where(x => (DateTime)x.Attribute("start") < tTo && (DateTime)x.Attribute("end") > tFrom).ToList();
+        return pDevice.GetObject(pQuery->m_aOID).m_xData.Elements("Record").Where(x => (DateTime)x.Attribute("start") < tTo && (DateTime)x.Attribute("end") > tFrom).ToList();
     }
 
     // the answer to a search: none, only the error, for a camera the user may not search
