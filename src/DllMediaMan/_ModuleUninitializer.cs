@@ -5,7 +5,7 @@ using System.Security;
 using System.Runtime.ConstrainedExecution;
 using System.Threading;
 
-namespace b
+namespace DllMediaMan
 {
     [Serializable]
     internal class OpenMPWithMultipleAppdomainsException : Exception
