@@ -27,14 +27,6 @@ namespace CommonLib
         }
     }
 
-    public static class Utility
-    {
-        public static string NiwFormat(string strFormat, object[] aArgs)
-        {
-            return string.Format(strFormat, aArgs);
-        }
-    }
-
     public static class DEF_NETWORK
     {
         // where the XNS SDK's installation lists the vendors and models it supports (under HKLM)

@@ -26,7 +26,7 @@ namespace DllMediaMan
             OnVideoSink = new Dele_OnVideo(OnVideo);
             OnAudioSink = new Dele_OnAudio(OnAudio);
             OnMetaDataSink = new Dele_OnMetaData(OnMetaData);
-            NVRUtil.OutputDebugString(3, this, Utility.NiwFormat("[INFO] XnsInit NIC[{0}]", new object[] { strNicAddress }));
+            NVRUtil.OutputDebugString(3, this, String.Format("[INFO] XnsInit NIC[{0}]", new object[] { strNicAddress }));
             return Module1.xns_Init(strNicAddress, OnResponseSink, OnEventSink, OnVideoSink, OnAudioSink, OnMetaDataSink);
         }
 
@@ -51,7 +51,7 @@ namespace DllMediaMan
             int nErr = Module1.xns_Request(&tReq);
             if (nErr != (int)XNSError.XNSE_OK && ReqObj != null && PopXnsResData(tReq.m_nXnsSeqID) != null)
             {
-                NVRUtil.OutputDebugString(1, this, Utility.NiwFormat("[ERROR] [REQ] CMD[{0}],XNS_CMD[{1}],ERR[{2}]", new object[] { ReqObj.m_nCommand, nCmd, nErr }));
+                NVRUtil.OutputDebugString(1, this, String.Format("[ERROR] [REQ] CMD[{0}],XNS_CMD[{1}],ERR[{2}]", new object[] { ReqObj.m_nCommand, nCmd, nErr }));
                 ReqObj.m_nResCode = XnsErr2ResCode((uint)nErr);
                 MediaMan.GetInstance().OnResponse(ReqObj);
             }
@@ -62,7 +62,7 @@ namespace DllMediaMan
         public int XnsCtrlRequest(uint nUID, XNS_CMD nCmd, XNS_REQ_XET nReqType, void* pBody, RequestObj ReqObj)
         {
             uint nCnxID = GetCnxIDOfUnit(nUID, (byte*)pBody);
-            NVRUtil.OutputDebugString(5, this, Utility.NiwFormat("[REQ] DeviceCenter::XnsCtrlRequest() CMD[{0}] UID[{1}] XNS_CMD[{2}]", new object[] { ReqObj.m_nCommand, nUID, nCmd }));
+            NVRUtil.OutputDebugString(5, this, String.Format("[REQ] DeviceCenter::XnsCtrlRequest() CMD[{0}] UID[{1}] XNS_CMD[{2}]", new object[] { ReqObj.m_nCommand, nUID, nCmd }));
             return XnsRequest(nCnxID, nCmd, nReqType, pBody, ReqObj);
         }
 
@@ -144,7 +144,7 @@ namespace DllMediaMan
             }
             catch (Exception Exp)
             {
-                NVRUtil.OutputDebugString(2, this, Utility.NiwFormat("[EXCEPTION] DeviceCenter::OnResponse() : {0}", new object[] { Exp.Message }));
+                NVRUtil.OutputDebugString(2, this, String.Format("[EXCEPTION] DeviceCenter::OnResponse() : {0}", new object[] { Exp.Message }));
                 return -1;
             }
         }
@@ -187,7 +187,7 @@ namespace DllMediaMan
             StrCopy(pDevice.m_strUserID, tLogin.m_strUser, 64);
             StrCopy(pDevice.m_strPassword, tLogin.m_strPassword, 64);
             tLogin.m_nPort = pDevice.m_nPort;
-            NVRUtil.OutputDebugString(5, this, Utility.NiwFormat("[REQ] DeviceCenter::Req_DeviceConnect() {0} {1}:{2}", new object[] { pDevice.m_strName, pDevice.m_strIPAddress, pDevice.m_nPort }));
+            NVRUtil.OutputDebugString(5, this, String.Format("[REQ] DeviceCenter::Req_DeviceConnect() {0} {1}:{2}", new object[] { pDevice.m_strName, pDevice.m_strIPAddress, pDevice.m_nPort }));
             return XnsRequest(pDevice.m_nUID, XNS_CMD.XNS_CMD_DEVICE_CONNECT, XNS_REQ_XET.XNS_REQ_EXECUTE, &tLogin, ReqObj);
         }
 
@@ -211,7 +211,7 @@ namespace DllMediaMan
 
         public int Req_DeviceAutoScan(RequestObj ReqObj)
         {
-            NVRUtil.OutputDebugString(5, this, Utility.NiwFormat("[REQ] DeviceCenter::Req_DeviceAutoScan() NIC[{0}]", new object[] { m_strNicAddress }));
+            NVRUtil.OutputDebugString(5, this, String.Format("[REQ] DeviceCenter::Req_DeviceAutoScan() NIC[{0}]", new object[] { m_strNicAddress }));
             return XnsRequest(0, XNS_CMD.XNS_CMD_DEVICE_AUTOSCAN, XNS_REQ_XET.XNS_REQ_EXECUTE, null, ReqObj);
         }
 
@@ -233,7 +233,7 @@ namespace DllMediaMan
             StrCopy(pInstall.m_strPassword, tInstall.m_strPassword, 32);
             tInstall.m_nPort = pInstall.m_nPort;
             tInstall.m_nHttpPort = pInstall.m_nHttpPort;
-            NVRUtil.OutputDebugString(5, this, Utility.NiwFormat("[REQ] DeviceCenter::Req_DeviceIpInstall() MAC[{0}] {1}:{2}", new object[] { pInstall.m_strMACAddress, pInstall.m_strIPAddress, pInstall.m_nPort }));
+            NVRUtil.OutputDebugString(5, this, String.Format("[REQ] DeviceCenter::Req_DeviceIpInstall() MAC[{0}] {1}:{2}", new object[] { pInstall.m_strMACAddress, pInstall.m_strIPAddress, pInstall.m_nPort }));
             return XnsRequest(0, XNS_CMD.XNS_CMD_DEVICE_IPINSTALL, XNS_REQ_XET.XNS_REQ_SET, &tInstall, ReqObj);
         }
 
@@ -270,7 +270,7 @@ namespace DllMediaMan
             tOpen.m_nStreamType = (int)pMedia.m_nStreamType;
             tOpen.m_bReplay = (byte)(pMedia.m_bReplay ? 1 : 0);
             tOpen.m_nStartTime = pMedia.m_nStartTime;
-            NVRUtil.OutputDebugString(3, this, Utility.NiwFormat("[REQ] DeviceCenter::Req_MediaOpen() UID[{0}],AMID[{1}],REPLAY[{2}]", new object[] { pMedia.m_nUID, pMedia.m_nAgentMID, pMedia.m_bReplay }));
+            NVRUtil.OutputDebugString(3, this, String.Format("[REQ] DeviceCenter::Req_MediaOpen() UID[{0}],AMID[{1}],REPLAY[{2}]", new object[] { pMedia.m_nUID, pMedia.m_nAgentMID, pMedia.m_bReplay }));
             int nErr = XnsRequest(pMedia.m_nParentUID, XNS_CMD.XNS_CMD_MEDIA_OPEN, XNS_REQ_XET.XNS_REQ_EXECUTE, &tOpen, ReqObj);
             if (nErr != (int)XNSError.XNSE_OK)
             {
@@ -288,7 +288,7 @@ namespace DllMediaMan
 
             xns_media_control_tag tClose = new xns_media_control_tag();
             tClose.m_nMediaID = pMedia.m_nAgentMID;
-            NVRUtil.OutputDebugString(3, this, Utility.NiwFormat("[REQ] DeviceCenter::Req_MediaClose() UID[{0}],AMID[{1}]", new object[] { pMedia.m_nUID, pMedia.m_nAgentMID }));
+            NVRUtil.OutputDebugString(3, this, String.Format("[REQ] DeviceCenter::Req_MediaClose() UID[{0}],AMID[{1}]", new object[] { pMedia.m_nUID, pMedia.m_nAgentMID }));
             return XnsRequest(pMedia.m_nParentUID, XNS_CMD.XNS_CMD_MEDIA_CLOSE, XNS_REQ_XET.XNS_REQ_EXECUTE, &tClose, ReqObj);
         }
 
@@ -300,7 +300,7 @@ namespace DllMediaMan
             tCtrl.m_nControl = (int)pCtrl.m_nControl;
             tCtrl.m_nSpeed = pCtrl.m_nSpeed;
             tCtrl.m_nTime = pCtrl.m_nTime;
-            NVRUtil.OutputDebugString(3, this, Utility.NiwFormat("[REQ] DeviceCenter::Req_MediaControl() AMID[{0}],CTRL[{1}],SPEED[{2}],TIME[{3}]", new object[] { pCtrl.m_nAgentMID, pCtrl.m_nControl, pCtrl.m_nSpeed, pCtrl.m_nTime }));
+            NVRUtil.OutputDebugString(3, this, String.Format("[REQ] DeviceCenter::Req_MediaControl() AMID[{0}],CTRL[{1}],SPEED[{2}],TIME[{3}]", new object[] { pCtrl.m_nAgentMID, pCtrl.m_nControl, pCtrl.m_nSpeed, pCtrl.m_nTime }));
             return XnsRequest(pCtrl.m_nParentUID, XNS_CMD.XNS_CMD_MEDIA_CONTROL, XNS_REQ_XET.XNS_REQ_EXECUTE, &tCtrl, ReqObj);
         }
 
@@ -310,7 +310,7 @@ namespace DllMediaMan
             if ((pReqObj != null) && (pReqObj.m_nCommand == REQ_TYPE.REQ_MEDIA_CONTROL))
             {
                 pReqObj.m_nResCode = XnsErr2ResCode((uint)pReq->m_xnserr);
-                NVRUtil.OutputDebugString(3, this, Utility.NiwFormat("[RES] DeviceCenter::Res_MediaControl() SEQ[{0}],RES[{1}]", new object[] { pReqObj.m_nSeqID, pReqObj.m_nResCode }));
+                NVRUtil.OutputDebugString(3, this, String.Format("[RES] DeviceCenter::Res_MediaControl() SEQ[{0}],RES[{1}]", new object[] { pReqObj.m_nSeqID, pReqObj.m_nResCode }));
                 return MediaMan.GetInstance().OnResponse(pReqObj);
             }
             return -1;

@@ -290,7 +290,7 @@ namespace DllMediaMan
             }
             try
             {
-                strRegName = Utility.NiwFormat("{0}\\Vendor\\{1}", new object[] { DEF_NETWORK.XNS_REG_SHORT_PATH, strVendor });
+                strRegName = String.Format("{0}\\Vendor\\{1}", new object[] { DEF_NETWORK.XNS_REG_SHORT_PATH, strVendor });
                 regVendor = Registry.LocalMachine.OpenSubKey(strRegName);
                 if (regVendor == null)
                 {
@@ -315,7 +315,7 @@ namespace DllMediaMan
             }
             catch (Exception Exp)
             {
-                NVRUtil.OutputDebugString(2, m_Instance, Utility.NiwFormat("[EXCEPTION] DeviceCenter::CheckDeviceSupported() : {0}", new object[] { Exp.Message }));
+                NVRUtil.OutputDebugString(2, m_Instance, String.Format("[EXCEPTION] DeviceCenter::CheckDeviceSupported() : {0}", new object[] { Exp.Message }));
                 return false;
             }
             finally
@@ -437,7 +437,7 @@ namespace DllMediaMan
                 if (Win32API.GetTickDiff(pReqData.m_tRegTime, ulCurTime) > 1800000)
                 {
                     var strDbgParam = new object[] { pReqData.m_ReqObj.m_nCommand };
-                    NVRUtil.OutputDebugString(1, this, Utility.NiwFormat("[ERROR] Timeout ({0})", strDbgParam));
+                    NVRUtil.OutputDebugString(1, this, String.Format("[ERROR] Timeout ({0})", strDbgParam));
                     m_lstXnsResData.Remove(pReqData);
                     break;
                 }
@@ -571,7 +571,7 @@ namespace DllMediaMan
                     }
                     catch (Exception e)
                     {
-                        NVRUtil.OutputDebugString(2, this, new StackFrame(true), Utility.NiwFormat("[Exception] : {0}", new object[1] { e }));
+                        NVRUtil.OutputDebugString(2, this, new StackFrame(true), String.Format("[Exception] : {0}", new object[1] { e }));
                     }
                     finally
                     {
@@ -581,7 +581,7 @@ namespace DllMediaMan
             }
             catch (Exception e)
             {
-                NVRUtil.OutputDebugString(2, this, new StackFrame(true), Utility.NiwFormat("[Exception] : {0}", new object[1] { e }));
+                NVRUtil.OutputDebugString(2, this, new StackFrame(true), String.Format("[Exception] : {0}", new object[1] { e }));
             }
             finally
             {
@@ -643,7 +643,7 @@ namespace DllMediaMan
                     }
                     catch (Exception e)
                     {
-                        NVRUtil.OutputDebugString(2, this, new StackFrame(true), Utility.NiwFormat("[Exception] : {0}", new object[1] { e }));
+                        NVRUtil.OutputDebugString(2, this, new StackFrame(true), String.Format("[Exception] : {0}", new object[1] { e }));
                     }
                     finally
                     {
@@ -653,7 +653,7 @@ namespace DllMediaMan
             }
             catch (Exception e)
             {
-                NVRUtil.OutputDebugString(2, this, new StackFrame(true), Utility.NiwFormat("[Exception] : {0}", new object[1] { e }));
+                NVRUtil.OutputDebugString(2, this, new StackFrame(true), String.Format("[Exception] : {0}", new object[1] { e }));
             }
             finally
             {
@@ -751,7 +751,7 @@ namespace DllMediaMan
             catch (Exception Exp)
             {
                 astObject = new object[1] { Exp.Message };
-                NVRUtil.OutputDebugString(2, this, Utility.NiwFormat("[EXCEPTION] DeviceCenter::OnEvent() : {0}", astObject));
+                NVRUtil.OutputDebugString(2, this, String.Format("[EXCEPTION] DeviceCenter::OnEvent() : {0}", astObject));
                 nRes = -1;
             }
 
@@ -856,7 +856,7 @@ namespace DllMediaMan
             {
                 pDevice = (Unit)(pReqObj.m_lstData[0]);
                 strDbgParam = new object[2] { pDevice.m_strName, pDevice.m_nStatus };
-                NVRUtil.OutputDebugString(5, this, Utility.NiwFormat("[XYZ-2010/11/18] DeviceCenter::Res_DeviceDisConnect() {0} {1} ", strDbgParam));
+                NVRUtil.OutputDebugString(5, this, String.Format("[XYZ-2010/11/18] DeviceCenter::Res_DeviceDisConnect() {0} {1} ", strDbgParam));
                 pDevice.m_nStatus = 0;
                 foreach (BaseObj pObj in pReqObj.m_lstData)
                 {
@@ -882,7 +882,7 @@ namespace DllMediaMan
                 return 0;
             }
             strDbgParam = new object[0];
-            NVRUtil.OutputDebugString(1, this, Utility.NiwFormat("[XYZ-2010/11/18] DeviceCenter::Res_DeviceDisConnect() UnHandled 1", strDbgParam));
+            NVRUtil.OutputDebugString(1, this, String.Format("[XYZ-2010/11/18] DeviceCenter::Res_DeviceDisConnect() UnHandled 1", strDbgParam));
             return -1;
         }
 
@@ -918,9 +918,9 @@ namespace DllMediaMan
                     strDbg10034[2] = pReqObj.m_nSeqID;
                     strDbg10034[3] = pReqObj.PeekLastManType();
                     strDbg10034[4] = pReqObj.m_lSessionID;
-                    NVRUtil.OutputDebugString(3, this, Utility.NiwFormat("6--- [RES] CMD[{0}],SUB_CMD[{1}],SEQ[{2}],ReqMan[{3}],SID[{4}]", strDbg10034)
+                    NVRUtil.OutputDebugString(3, this, String.Format("6--- [RES] CMD[{0}],SUB_CMD[{1}],SEQ[{2}],ReqMan[{3}],SID[{4}]", strDbg10034)
                         //뒤에 다른 포맷 추가 
-                        + Utility.NiwFormat(" : MID[{0}],AMID[{1}],XNS_RES[{2}],NAME[{3}]", strDbg10032));
+                        + String.Format(" : MID[{0}],AMID[{1}],XNS_RES[{2}],NAME[{3}]", strDbg10032));
                 }
 
                 nRes = MediaMan.GetInstance().OnResponse(pReqObj);
@@ -945,9 +945,9 @@ namespace DllMediaMan
                         strDbg10032[2] = pReqObj.m_nSeqID;
                         strDbg10032[3] = pReqObj.PeekLastManType();
                         strDbg10032[4] = pReqObj.m_lSessionID;
-                        NVRUtil.OutputDebugString(1, this, Utility.NiwFormat("[ERROR] [RES] CMD[{0}],SUB_CMD[{1}],SEQ[{2}],ReqMan[{3}],SID[{4}]", strDbg10032)
+                        NVRUtil.OutputDebugString(1, this, String.Format("[ERROR] [RES] CMD[{0}],SUB_CMD[{1}],SEQ[{2}],ReqMan[{3}],SID[{4}]", strDbg10032)
                             //뒤에 다른 포맷 추가 
-                            + Utility.NiwFormat(" : MID[{0}],AMID[{1}],XNS_RES[{2}]", strDbg10030));
+                            + String.Format(" : MID[{0}],AMID[{1}],XNS_RES[{2}]", strDbg10030));
                         Req_MediaClose(pReq);
                     }
                     break;
@@ -962,7 +962,7 @@ namespace DllMediaMan
             }
 
             strDbgParam_0 = new object[0];
-            NVRUtil.OutputDebugString(1, this, new StackFrame(true), Utility.NiwFormat("[ERROR] [XYZ-2010/11/18] DeviceCenter::Res_MediaOpen() Unhandled 1", strDbgParam_0));
+            NVRUtil.OutputDebugString(1, this, new StackFrame(true), String.Format("[ERROR] [XYZ-2010/11/18] DeviceCenter::Res_MediaOpen() Unhandled 1", strDbgParam_0));
             return -1;
         }
 
@@ -988,14 +988,14 @@ namespace DllMediaMan
                     strDbg10135[5] = pReqObj.m_nSeqID;
                     strDbg10135[6] = pMedia.m_nAgentMID;
                     strDbg10135[7] = pReqObj.m_nResCode;
-                    NVRUtil.OutputDebugString(3, this, Utility.NiwFormat("[RES]-4--- CMD[{0}],SUB_CMD[{1}],UID[{2}],NAME[{3}],MID[{4}],Seq[{5}],AMID[{6}],RES[{7}],DeviceCenter", strDbg10135));
+                    NVRUtil.OutputDebugString(3, this, String.Format("[RES]-4--- CMD[{0}],SUB_CMD[{1}],UID[{2}],NAME[{3}],MID[{4}],Seq[{5}],AMID[{6}],RES[{7}],DeviceCenter", strDbg10135));
                 }
 
                 return MediaMan.GetInstance().OnResponse(pReqObj);
             }
 
             var strDbgParam = new object[0];
-            NVRUtil.OutputDebugString(1, this, Utility.NiwFormat("[XYZ-2010/11/18] DeviceCenter::Res_MediaClose() Unhandled 1", strDbgParam));
+            NVRUtil.OutputDebugString(1, this, String.Format("[XYZ-2010/11/18] DeviceCenter::Res_MediaClose() Unhandled 1", strDbgParam));
             return -1;
         }
 
@@ -1490,7 +1490,7 @@ namespace DllMediaMan
             {
                 strDbg13535 = new object[1];
                 strDbg13535[0] = (uint)pEvent->m_nCnxID;
-                NVRUtil.OutputDebugString(1, this, Utility.NiwFormat("[XYZ-2010/11/18] DeviceCenter::Evt_DeviceConnect() pEvent->m_nCnxID[{0}] ERR_NO_OBJECT 1", strDbg13535));
+                NVRUtil.OutputDebugString(1, this, String.Format("[XYZ-2010/11/18] DeviceCenter::Evt_DeviceConnect() pEvent->m_nCnxID[{0}] ERR_NO_OBJECT 1", strDbg13535));
                 return (int)RES_CODE.ID_DEVOBJ_NOT_FOUND;
             }
 
@@ -1508,7 +1508,7 @@ namespace DllMediaMan
                         pMyReq.m_lstData.Add(pUnit);
                         strDbg13539 = new object[] { pUnit.m_strName };
                         NVRUtil.OutputDebugString(5,
-                            this, Utility.NiwFormat(
+                            this, String.Format(
                                 "[XYZ-2010/11/18] DeviceCenter::Evt_DeviceConnect() {0}"
                                                 , strDbg13539));
                         break;
@@ -1520,7 +1520,7 @@ namespace DllMediaMan
             {
                 strDbgParam = new object[1];
                 strDbgParam[0] = (uint)pEvent->m_nCnxID;
-                NVRUtil.OutputDebugString(1, this, Utility.NiwFormat("[XYZ-2010/11/18] DeviceCenter::Evt_DeviceConnect() pEvent->m_nCnxID[{0}] ERR_NO_DEVICE 2", strDbgParam));
+                NVRUtil.OutputDebugString(1, this, String.Format("[XYZ-2010/11/18] DeviceCenter::Evt_DeviceConnect() pEvent->m_nCnxID[{0}] ERR_NO_DEVICE 2", strDbgParam));
                 return (int)RES_CODE.ID_DEVOBJ_NOT_FOUND;
             }
 
@@ -1542,7 +1542,7 @@ namespace DllMediaMan
                 strDbgParam[0] = (uint)pEvent->m_nCmd;
                 strDbgParam[1] = (uint)pEvent->m_nCnxID;
                 strDbgParam[2] = (uint)pEvent->m_nReserved;
-                NVRUtil.OutputDebugString(1, this, Utility.NiwFormat("[ERROR] [EVT] CMD[{0}],CNX[{1}],RES[{2}]", strDbgParam));
+                NVRUtil.OutputDebugString(1, this, String.Format("[ERROR] [EVT] CMD[{0}],CNX[{1}],RES[{2}]", strDbgParam));
                 return -1;
             }
 
@@ -1552,14 +1552,14 @@ namespace DllMediaMan
             if (pXnsSess == null)
             {
                 strDbg13744 = new object[0];
-                NVRUtil.OutputDebugString(1, this, Utility.NiwFormat("[XYZ-2010/11/18] DeviceCenter::Evt_DeviceDisConnect() UnHandled 1", strDbg13744));
+                NVRUtil.OutputDebugString(1, this, String.Format("[XYZ-2010/11/18] DeviceCenter::Evt_DeviceDisConnect() UnHandled 1", strDbg13744));
                 return -1;
             }
 
             if (pXnsSess.m_lstUnit.Count > 0)
             {
                 strDbg13742 = new object[1] { pXnsSess.m_lstUnit[0].m_strName };
-                NVRUtil.OutputDebugString(5, this, Utility.NiwFormat("DeviceCenter::Evt_DeviceConnect(Received XNS_EVT_DEVICE_DISCONNECT) {0}", strDbg13742));
+                NVRUtil.OutputDebugString(5, this, String.Format("DeviceCenter::Evt_DeviceConnect(Received XNS_EVT_DEVICE_DISCONNECT) {0}", strDbg13742));
             }
 
             pXnsSess.nStatus = (uint)XNSSTATUS.XNS_NONE;
@@ -1597,7 +1597,7 @@ namespace DllMediaMan
             if (pXnsSess == null)
             {
                 object[] strDbgParam_0 = new object[0];
-                NVRUtil.OutputDebugString(1, this, Utility.NiwFormat("[XYZ-2010/11/18] DeviceCenter::Evt_ObjectList() Unhandled 1", strDbgParam_0));
+                NVRUtil.OutputDebugString(1, this, String.Format("[XYZ-2010/11/18] DeviceCenter::Evt_ObjectList() Unhandled 1", strDbgParam_0));
                 return -1;
             }
 
@@ -1618,7 +1618,7 @@ namespace DllMediaMan
                     strDbgParam = new object[2];
                     strDbgParam[0] = strName;
                     strDbgParam[1] = *((sbyte*)pXnsDev + 82);
-                    NVRUtil.OutputDebugString(Utility.NiwFormat("[XYZ-2010/11/18] DeviceCenter::Evt_ObjectList() {0} {1}", strDbgParam));
+                    NVRUtil.OutputDebugString(String.Format("[XYZ-2010/11/18] DeviceCenter::Evt_ObjectList() {0} {1}", strDbgParam));
                     pUnit = pXnsSess.GetObject(aOID);
                     if (pUnit != null)
                     {
@@ -1648,7 +1648,7 @@ namespace DllMediaMan
             strDbgParam[3] = pXnsEvent->m_aMac[3];
             strDbgParam[4] = pXnsEvent->m_aMac[4];
             strDbgParam[5] = pXnsEvent->m_aMac[5];
-            pScanInfo.m_strMACAddress = Utility.NiwFormat("{0:x02}:{1:x02}:{2:x02}:{3:x02}:{4:x02}:{5:x02}", strDbgParam);
+            pScanInfo.m_strMACAddress = String.Format("{0:x02}:{1:x02}:{2:x02}:{3:x02}:{4:x02}:{5:x02}", strDbgParam);
             NVRUtil.ConvertCharToString((sbyte*)(pXnsEvent->m_strVendorName), ref pScanInfo.m_strVendorName);
             NVRUtil.ConvertCharToString((sbyte*)(pXnsEvent->m_strModelName), ref pScanInfo.m_strModelName);
             NVRUtil.ConvertCharToString((sbyte*)(pXnsEvent->m_strDeviceName), ref pScanInfo.m_strDeviceName);
@@ -1716,7 +1716,7 @@ namespace DllMediaMan
             strDbgParam[3] = pXnsEvent->m_aMac[3];
             strDbgParam[4] = pXnsEvent->m_aMac[4];
             strDbgParam[5] = pXnsEvent->m_aMac[5];
-            pIpInstallInfo.m_strMACAddress = Utility.NiwFormat("{0:x02}:{1:x02}:{2:x02}:{3:x02}:{4:x02}:{5:x02}", strDbgParam);
+            pIpInstallInfo.m_strMACAddress = String.Format("{0:x02}:{1:x02}:{2:x02}:{3:x02}:{4:x02}:{5:x02}", strDbgParam);
             NVRUtil.ConvertCharToString((sbyte*)(pXnsEvent->m_strVendorName), ref pIpInstallInfo.m_strVendorName);
             NVRUtil.ConvertCharToString((sbyte*)(pXnsEvent->m_strModelName), ref pIpInstallInfo.m_strModelName);
             NVRUtil.ConvertCharToString((sbyte*)(pXnsEvent->m_strDeviceName), ref pIpInstallInfo.m_strDeviceName);
@@ -1798,21 +1798,21 @@ namespace DllMediaMan
             if (pXnsSess == null)
             {
                 strDbgParam13 = new object[0];
-                NVRUtil.OutputDebugString(1, this, Utility.NiwFormat("[XYZ-2010/11/18] DeviceCenter::Evt_ConnectFail() UnHandled 1", strDbgParam13));
+                NVRUtil.OutputDebugString(1, this, String.Format("[XYZ-2010/11/18] DeviceCenter::Evt_ConnectFail() UnHandled 1", strDbgParam13));
                 return -1;
             }
 
             if (pXnsSess.m_lstUnit.Count > 0)
             {
                 strDbgParam = new object[] { pXnsSess.m_lstUnit[0].m_strName };
-                NVRUtil.OutputDebugString(1, this, Utility.NiwFormat("DeviceCenter::Evt_ConnectFail(Received XNS_EVT_CONNECT_FAIL) {0}", strDbgParam));
+                NVRUtil.OutputDebugString(1, this, String.Format("DeviceCenter::Evt_ConnectFail(Received XNS_EVT_CONNECT_FAIL) {0}", strDbgParam));
             }
 
             uint nReserved = (uint)pEvent->m_nReserved;
             if (nReserved != (uint)XNSError.XNSE_LOGIN_NOT_ALLOWED)
             {
                 strDbgParam = new object[] { nReserved };
-                NVRUtil.OutputDebugString(1, this, Utility.NiwFormat(
+                NVRUtil.OutputDebugString(1, this, String.Format(
                         "Connect Fail Event - pEvent->m_nErrCode != XNSE_ERR_LOGIN_NOT_ALLOWED , ERR_CODE is {0}"
                                                               , strDbgParam));
                 return -1;

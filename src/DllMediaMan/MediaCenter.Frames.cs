@@ -91,7 +91,7 @@ namespace DllMediaMan
                 int tCurTime = (int)DateTimeOffset.Now.ToUnixTimeSeconds();
                 if ((m_tCurTimePre != 0) && (Math.Abs(tCurTime - m_tCurTimePre - (int)(nElapsed / 1000)) > 2))
                 {
-                    NVRUtil.OutputDebugString(3, this, Utility.NiwFormat("[INFO] MediaCenter::OnTimer() PC time changed {0} -> {1}", new object[] { m_tCurTimePre, tCurTime }));
+                    NVRUtil.OutputDebugString(3, this, String.Format("[INFO] MediaCenter::OnTimer() PC time changed {0} -> {1}", new object[] { m_tCurTimePre, tCurTime }));
                     Monitor.Enter(m_lstMedia);
                     foreach (MediaSession pSession in m_lstMedia)
                     {
