@@ -881,8 +881,7 @@ namespace DllMediaMan
                 }
                 return 0;
             }
-            strDbgParam = new object[0];
-            NVRUtil.OutputDebugString(1, this, String.Format("[XYZ-2010/11/18] DeviceCenter::Res_DeviceDisConnect() UnHandled 1", strDbgParam));
+            NVRUtil.OutputDebugString(1, this, "[XYZ-2010/11/18] DeviceCenter::Res_DeviceDisConnect() UnHandled 1");
             return -1;
         }
 
@@ -890,10 +889,9 @@ namespace DllMediaMan
         {
             RequestObj pReqObj = PopXnsResData(pXnsReq->m_nXnsSeqID);
             int nRes;
-            object[] strDbg10030, strDbg10032, strDbg10034;
+            object[] strDbgMedia, strDbgReq;
             MediaReq pMediaUnit;
             Unit pUnit;
-            object[] strDbgParam_0;
             RequestObj pReq;
             if ((pReqObj != null) && (pReqObj.m_nCommand == REQ_TYPE.eMEDIA_OPEN))
             {
@@ -907,20 +905,20 @@ namespace DllMediaMan
                 pUnit = GetUnitWithUID(pMediaUnit.m_nUID);
                 if (pUnit != null)
                 {
-                    strDbg10032 = new object[4];
-                    strDbg10032[0] = pMediaUnit.m_nMediaID;
-                    strDbg10032[1] = pMediaUnit.m_nAgentMID;
-                    strDbg10032[2] = pReqObj.m_nResCode;
-                    strDbg10032[3] = pUnit.m_strName;
-                    strDbg10034 = new object[5];
-                    strDbg10034[0] = pReqObj.m_nCommand;
-                    strDbg10034[1] = pReqObj.m_nSubCommand;
-                    strDbg10034[2] = pReqObj.m_nSeqID;
-                    strDbg10034[3] = pReqObj.PeekLastManType();
-                    strDbg10034[4] = pReqObj.m_lSessionID;
-                    NVRUtil.OutputDebugString(3, this, String.Format("6--- [RES] CMD[{0}],SUB_CMD[{1}],SEQ[{2}],ReqMan[{3}],SID[{4}]", strDbg10034)
+                    strDbgMedia = new object[4];
+                    strDbgMedia[0] = pMediaUnit.m_nMediaID;
+                    strDbgMedia[1] = pMediaUnit.m_nAgentMID;
+                    strDbgMedia[2] = pReqObj.m_nResCode;
+                    strDbgMedia[3] = pUnit.m_strName;
+                    strDbgReq = new object[5];
+                    strDbgReq[0] = pReqObj.m_nCommand;
+                    strDbgReq[1] = pReqObj.m_nSubCommand;
+                    strDbgReq[2] = pReqObj.m_nSeqID;
+                    strDbgReq[3] = pReqObj.PeekLastManType();
+                    strDbgReq[4] = pReqObj.m_lSessionID;
+                    NVRUtil.OutputDebugString(3, this, String.Format("6--- [RES] CMD[{0}],SUB_CMD[{1}],SEQ[{2}],ReqMan[{3}],SID[{4}]", strDbgReq)
                         //뒤에 다른 포맷 추가 
-                        + String.Format(" : MID[{0}],AMID[{1}],XNS_RES[{2}],NAME[{3}]", strDbg10032));
+                        + String.Format(" : MID[{0}],AMID[{1}],XNS_RES[{2}],NAME[{3}]", strDbgMedia));
                 }
 
                 nRes = MediaMan.GetInstance().OnResponse(pReqObj);
@@ -935,19 +933,19 @@ namespace DllMediaMan
                         pReq.m_nCommand = REQ_TYPE.eMEDIA_CLOSE;
                         pReq.m_nSeqID = GetNextSeqID();
                         pReq.m_lstData.Add(pMediaUnit);
-                        strDbg10030 = new object[3];
-                        strDbg10030[0] = pMediaUnit.m_nMediaID;
-                        strDbg10030[1] = pMediaUnit.m_nAgentMID;
-                        strDbg10030[2] = pReqObj.m_nResCode;
-                        strDbg10032 = new object[5];
-                        strDbg10032[0] = pReqObj.m_nCommand;
-                        strDbg10032[1] = pReqObj.m_nSubCommand;
-                        strDbg10032[2] = pReqObj.m_nSeqID;
-                        strDbg10032[3] = pReqObj.PeekLastManType();
-                        strDbg10032[4] = pReqObj.m_lSessionID;
-                        NVRUtil.OutputDebugString(1, this, String.Format("[ERROR] [RES] CMD[{0}],SUB_CMD[{1}],SEQ[{2}],ReqMan[{3}],SID[{4}]", strDbg10032)
+                        strDbgMedia = new object[3];
+                        strDbgMedia[0] = pMediaUnit.m_nMediaID;
+                        strDbgMedia[1] = pMediaUnit.m_nAgentMID;
+                        strDbgMedia[2] = pReqObj.m_nResCode;
+                        strDbgReq = new object[5];
+                        strDbgReq[0] = pReqObj.m_nCommand;
+                        strDbgReq[1] = pReqObj.m_nSubCommand;
+                        strDbgReq[2] = pReqObj.m_nSeqID;
+                        strDbgReq[3] = pReqObj.PeekLastManType();
+                        strDbgReq[4] = pReqObj.m_lSessionID;
+                        NVRUtil.OutputDebugString(1, this, String.Format("[ERROR] [RES] CMD[{0}],SUB_CMD[{1}],SEQ[{2}],ReqMan[{3}],SID[{4}]", strDbgReq)
                             //뒤에 다른 포맷 추가 
-                            + String.Format(" : MID[{0}],AMID[{1}],XNS_RES[{2}]", strDbg10030));
+                            + String.Format(" : MID[{0}],AMID[{1}],XNS_RES[{2}]", strDbgMedia));
                         Req_MediaClose(pReq);
                     }
                     break;
@@ -961,15 +959,14 @@ namespace DllMediaMan
                 return nRes;
             }
 
-            strDbgParam_0 = new object[0];
-            NVRUtil.OutputDebugString(1, this, new StackFrame(true), String.Format("[ERROR] [XYZ-2010/11/18] DeviceCenter::Res_MediaOpen() Unhandled 1", strDbgParam_0));
+            NVRUtil.OutputDebugString(1, this, new StackFrame(true), "[ERROR] [XYZ-2010/11/18] DeviceCenter::Res_MediaOpen() Unhandled 1");
             return -1;
         }
 
         public int Res_MediaClose(xns_request_tag* pReq)
         {
             RequestObj pReqObj = PopXnsResData(pReq->m_nXnsSeqID);
-            object[] strDbg10135;
+            object[] strDbgParam;
             MediaReq pMedia;
             Unit pUnit;
             if ((pReqObj != null) && (pReqObj.m_nCommand == REQ_TYPE.eMEDIA_CLOSE))
@@ -979,23 +976,22 @@ namespace DllMediaMan
                 pUnit = GetUnitWithUID(pMedia.m_nUID);
                 if (pUnit != null)
                 {
-                    strDbg10135 = new object[8];
-                    strDbg10135[0] = pReqObj.m_nCommand;
-                    strDbg10135[1] = pReqObj.m_nSubCommand;
-                    strDbg10135[2] = pUnit.m_nUID;
-                    strDbg10135[3] = pUnit.m_strName;
-                    strDbg10135[4] = pMedia.m_nMediaID;
-                    strDbg10135[5] = pReqObj.m_nSeqID;
-                    strDbg10135[6] = pMedia.m_nAgentMID;
-                    strDbg10135[7] = pReqObj.m_nResCode;
-                    NVRUtil.OutputDebugString(3, this, String.Format("[RES]-4--- CMD[{0}],SUB_CMD[{1}],UID[{2}],NAME[{3}],MID[{4}],Seq[{5}],AMID[{6}],RES[{7}],DeviceCenter", strDbg10135));
+                    strDbgParam = new object[8];
+                    strDbgParam[0] = pReqObj.m_nCommand;
+                    strDbgParam[1] = pReqObj.m_nSubCommand;
+                    strDbgParam[2] = pUnit.m_nUID;
+                    strDbgParam[3] = pUnit.m_strName;
+                    strDbgParam[4] = pMedia.m_nMediaID;
+                    strDbgParam[5] = pReqObj.m_nSeqID;
+                    strDbgParam[6] = pMedia.m_nAgentMID;
+                    strDbgParam[7] = pReqObj.m_nResCode;
+                    NVRUtil.OutputDebugString(3, this, String.Format("[RES]-4--- CMD[{0}],SUB_CMD[{1}],UID[{2}],NAME[{3}],MID[{4}],Seq[{5}],AMID[{6}],RES[{7}],DeviceCenter", strDbgParam));
                 }
 
                 return MediaMan.GetInstance().OnResponse(pReqObj);
             }
 
-            var strDbgParam = new object[0];
-            NVRUtil.OutputDebugString(1, this, String.Format("[XYZ-2010/11/18] DeviceCenter::Res_MediaClose() Unhandled 1", strDbgParam));
+            NVRUtil.OutputDebugString(1, this, "[XYZ-2010/11/18] DeviceCenter::Res_MediaClose() Unhandled 1");
             return -1;
         }
 
@@ -1483,14 +1479,14 @@ namespace DllMediaMan
         {
             RequestObj pMyReq;
             DeviceSession pXnsSess;
-            object[] strDbg13535, strDbg13539, strDbgParam;
+            object[] strDbgCnxID, strDbgName, strDbgParam;
             pXnsSess = GetDeviceSession((uint)pEvent->m_nCnxID);
 
             if (pXnsSess == null)
             {
-                strDbg13535 = new object[1];
-                strDbg13535[0] = (uint)pEvent->m_nCnxID;
-                NVRUtil.OutputDebugString(1, this, String.Format("[XYZ-2010/11/18] DeviceCenter::Evt_DeviceConnect() pEvent->m_nCnxID[{0}] ERR_NO_OBJECT 1", strDbg13535));
+                strDbgCnxID = new object[1];
+                strDbgCnxID[0] = (uint)pEvent->m_nCnxID;
+                NVRUtil.OutputDebugString(1, this, String.Format("[XYZ-2010/11/18] DeviceCenter::Evt_DeviceConnect() pEvent->m_nCnxID[{0}] ERR_NO_OBJECT 1", strDbgCnxID));
                 return (int)RES_CODE.ID_DEVOBJ_NOT_FOUND;
             }
 
@@ -1506,11 +1502,11 @@ namespace DllMediaMan
                     if (pUnit.GetType() == typeof(Device))
                     {
                         pMyReq.m_lstData.Add(pUnit);
-                        strDbg13539 = new object[] { pUnit.m_strName };
+                        strDbgName = new object[] { pUnit.m_strName };
                         NVRUtil.OutputDebugString(5,
                             this, String.Format(
                                 "[XYZ-2010/11/18] DeviceCenter::Evt_DeviceConnect() {0}"
-                                                , strDbg13539));
+                                                , strDbgName));
                         break;
                     }
                 }
@@ -1532,8 +1528,7 @@ namespace DllMediaMan
         {
             DeviceSession pXnsSess;
             EventObj pMyEvent;
-            object[] strDbg13742;
-            object[] strDbg13744;
+            object[] strDbgName;
             object[] strDbgParam;
 
             if (pEvent->m_nReserved == (int)XNSError.XNSE_BUFFER_SIZE_SHORT)
@@ -1551,15 +1546,14 @@ namespace DllMediaMan
 
             if (pXnsSess == null)
             {
-                strDbg13744 = new object[0];
-                NVRUtil.OutputDebugString(1, this, String.Format("[XYZ-2010/11/18] DeviceCenter::Evt_DeviceDisConnect() UnHandled 1", strDbg13744));
+                NVRUtil.OutputDebugString(1, this, "[XYZ-2010/11/18] DeviceCenter::Evt_DeviceDisConnect() UnHandled 1");
                 return -1;
             }
 
             if (pXnsSess.m_lstUnit.Count > 0)
             {
-                strDbg13742 = new object[1] { pXnsSess.m_lstUnit[0].m_strName };
-                NVRUtil.OutputDebugString(5, this, String.Format("DeviceCenter::Evt_DeviceConnect(Received XNS_EVT_DEVICE_DISCONNECT) {0}", strDbg13742));
+                strDbgName = new object[1] { pXnsSess.m_lstUnit[0].m_strName };
+                NVRUtil.OutputDebugString(5, this, String.Format("DeviceCenter::Evt_DeviceConnect(Received XNS_EVT_DEVICE_DISCONNECT) {0}", strDbgName));
             }
 
             pXnsSess.nStatus = (uint)XNSSTATUS.XNS_NONE;
@@ -1596,8 +1590,7 @@ namespace DllMediaMan
 
             if (pXnsSess == null)
             {
-                object[] strDbgParam_0 = new object[0];
-                NVRUtil.OutputDebugString(1, this, String.Format("[XYZ-2010/11/18] DeviceCenter::Evt_ObjectList() Unhandled 1", strDbgParam_0));
+                NVRUtil.OutputDebugString(1, this, "[XYZ-2010/11/18] DeviceCenter::Evt_ObjectList() Unhandled 1");
                 return -1;
             }
 
@@ -1792,13 +1785,12 @@ namespace DllMediaMan
             RequestObj pMyReqObj;
             var pMyEvent = new EventObj();
             Device pDevice;
-            object[] strDbgParam13, strDbgParam;
+            object[] strDbgParam;
             pXnsSess = GetDeviceSession((uint)pEvent->m_nCnxID);
 
             if (pXnsSess == null)
             {
-                strDbgParam13 = new object[0];
-                NVRUtil.OutputDebugString(1, this, String.Format("[XYZ-2010/11/18] DeviceCenter::Evt_ConnectFail() UnHandled 1", strDbgParam13));
+                NVRUtil.OutputDebugString(1, this, "[XYZ-2010/11/18] DeviceCenter::Evt_ConnectFail() UnHandled 1");
                 return -1;
             }
 
