@@ -85,7 +85,7 @@ namespace CommonLib.IManager
             return pSink.OnResponse(ResObj);
         }
 
-        protected virtual void Dispose(bool t)
+        protected virtual void Dispose(bool disposing)
         {
         }
 

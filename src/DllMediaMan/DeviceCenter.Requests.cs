@@ -180,7 +180,7 @@ namespace DllMediaMan
             {
                 return Req_DeviceControl(ReqObj);
             }
-            AddDeviceSesssion(ReqObj);
+            AddDeviceSession(ReqObj);
             Device pDevice = (Device)ReqObj.m_lstData[0];
             xns_login_tag tLogin = new xns_login_tag();
             StrCopy(pDevice.m_strIPAddress, tLogin.m_strAddress, 64);
@@ -498,7 +498,7 @@ namespace DllMediaMan
         public int Evt_VideoInfo(xns_event_tag* pEvent)
         {
             var pXnsEvent = (xns_video_info_tag*)(pEvent->m_unEvtBody.ptr);
-            Unit pUnit = GetUnitWithOID2(pXnsEvent->m_aOID);
+            Unit pUnit = GetUnitWithOID(pXnsEvent->m_aOID);
             if (pUnit == null)
             {
                 return -1;
@@ -518,7 +518,7 @@ namespace DllMediaMan
         public int Evt_IVRuleInfo(xns_event_tag* pEvent)
         {
             var pXnsEvent = (xns_iv_rule_info_tag*)(pEvent->m_unEvtBody.ptr);
-            Unit pUnit = GetUnitWithOID2(pXnsEvent->m_aOID);
+            Unit pUnit = GetUnitWithOID(pXnsEvent->m_aOID);
             if (pUnit == null)
             {
                 return -1;
@@ -785,7 +785,7 @@ namespace DllMediaMan
         {
             var pMyEvent = new EventObj();
             var pXnsEvent = (xns_device_event_tag*)(pEvent->m_unEvtBody.ptr);
-            Unit pUnit = GetUnitWithOID2((byte*)pXnsEvent + 12);
+            Unit pUnit = GetUnitWithOID((byte*)pXnsEvent + 12);
             if (pUnit == null)
             {
                 return -1;

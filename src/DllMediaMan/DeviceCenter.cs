@@ -103,7 +103,7 @@ namespace DllMediaMan
             return -1;
         }
 
-        public static int CompareOID2(byte[] btOID, byte* ucOID)
+        public static int CompareOID(byte[] btOID, byte* ucOID)
         {
             if (btOID.Length != 10)
             {
@@ -591,7 +591,7 @@ namespace DllMediaMan
             return pRes;
         }
 
-        public Unit GetUnitWithOID2(byte* ucOID)
+        public Unit GetUnitWithOID(byte* ucOID)
         {
             Unit pRes = null;
             Monitor.Enter(m_lstDevice);
@@ -634,7 +634,7 @@ namespace DllMediaMan
                             {
                                 continue;
                             }
-                            if (CompareOID2(aOID, ucOID) == 0)
+                            if (CompareOID(aOID, ucOID) == 0)
                             {
                                 pRes = pUnit;
                                 break;
@@ -783,7 +783,7 @@ namespace DllMediaMan
             return null;
         }
 
-        public DeviceSession AddDeviceSesssion(RequestObj ReqObj)
+        public DeviceSession AddDeviceSession(RequestObj ReqObj)
         {
             DeviceSession pRes;
             Unit pMyUnit = (Device)(ReqObj.m_lstData[0]);
@@ -1732,7 +1732,7 @@ namespace DllMediaMan
             var pMyEvent = new EventObj();
             var pXnsEvent = (xns_device_event_tag*)(pEvent->m_unEvtBody.ptr);
 
-            pUnit = GetUnitWithOID2((byte*)pXnsEvent + 12);
+            pUnit = GetUnitWithOID((byte*)pXnsEvent + 12);
             if (pUnit == null)
             {
                 return -1;
@@ -1749,7 +1749,7 @@ namespace DllMediaMan
             var pMyEvent = new EventObj();
             var pXnsEvent = (xns_device_event_tag*)(pEvent->m_unEvtBody.ptr);
 
-            pUnit = GetUnitWithOID2((byte*)pXnsEvent + 12);
+            pUnit = GetUnitWithOID((byte*)pXnsEvent + 12);
             if ((pUnit != null) && (pUnit.GetType() == typeof(AlarmOut)))
             {
                 pMyEvent.m_nUID = pUnit.m_nUID;
@@ -1767,7 +1767,7 @@ namespace DllMediaMan
             var pMyEvent = new EventObj();
             var pXnsEvent = (xns_area_zoom_moving_tag*)(pEvent->m_unEvtBody.ptr);
 
-            pUnit = GetUnitWithOID2((byte*)pXnsEvent);
+            pUnit = GetUnitWithOID((byte*)pXnsEvent);
             if (pUnit == null)
             {
                 return -1;

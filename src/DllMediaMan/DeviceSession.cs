@@ -401,9 +401,9 @@ namespace DllMediaMan
         #endregion
 
         // IDisposable
-        protected virtual void Dispose([MarshalAsAttribute(UnmanagedType.U1)] bool t)
+        protected virtual void Dispose([MarshalAsAttribute(UnmanagedType.U1)] bool disposing)
         {
-            if (t)
+            if (disposing)
             {
                 m_aOID = null;
                 m_lstUnit = null;

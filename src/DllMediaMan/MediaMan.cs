@@ -26,7 +26,7 @@ namespace DllMediaMan
 
 		private MediaMan()
 		{
-			bool flag = false;
+			bool bConstructed = false;
 			try
 			{
 				m_nManType = MAN_TYPE.MEDIA_MAN;
@@ -39,18 +39,18 @@ namespace DllMediaMan
 				// Auto Scan.
 				m_hAutoScanTimer = null;
 				m_nAutoScanIterator = 0;
-				flag = true;
+				bConstructed = true;
 			}
 			finally
 			{
-				if (!flag)
+				if (!bConstructed)
 				{
 					base.Dispose(true);
 				}
 			}
 		}
 
-		private void fh()
+		private void Destroy()
 		{
 			NVRUtil.OutputDebugString("[ENTER] MediaMan::~MediaMan()");
 			lock (m_lstInputSink)
@@ -308,14 +308,14 @@ namespace DllMediaMan
 			int result;
 			try
 			{
-				MAN_TYPE mAN_TYPE = MAN_TYPE.UNDEFINED;
-				uint num = 0u;
-				if (ResObj.PopRequestor(ref mAN_TYPE, ref num) < 0)
+				MAN_TYPE nManType = MAN_TYPE.UNDEFINED;
+				uint nSeqID = 0u;
+				if (ResObj.PopRequestor(ref nManType, ref nSeqID) < 0)
 				{
 					result = 1;
 					return result;
 				}
-				IManInputSink inputSink = base.GetInputSink(mAN_TYPE);
+				IManInputSink inputSink = base.GetInputSink(nManType);
 				if (inputSink == null)
 				{
 					result = 1311;
@@ -618,59 +618,59 @@ namespace DllMediaMan
 						if (deviceSession != null)
 						{
 							deviceSession.UpdateObject(unit);
-							uint nUID;
+							uint nLiveUID;
 							if (((Camera)unit).m_LiveVideoSource != VIDEO_SOURCE.NONE)
 							{
-								nUID = ((Camera)unit).m_nLiveVideoSourceUID;
+								nLiveUID = ((Camera)unit).m_nLiveVideoSourceUID;
 							}
 							else
 							{
-								nUID = ((Camera)unit).m_nUID;
+								nLiveUID = ((Camera)unit).m_nUID;
 							}
-							uint nUID2;
+							uint nLive2UID;
 							if (((Camera)unit).m_LiveVideoSource2 != VIDEO_SOURCE.NONE)
 							{
-								nUID2 = ((Camera)unit).m_nLiveVideoSource2UID;
+								nLive2UID = ((Camera)unit).m_nLiveVideoSource2UID;
 							}
 							else
 							{
-								nUID2 = ((Camera)unit).m_nUID;
+								nLive2UID = ((Camera)unit).m_nUID;
 							}
-							uint nUID3;
+							uint nRecordUID;
 							if (((Camera)unit).m_nRecordVideoSourceUID != 0)
 							{
-								nUID3 = ((Camera)unit).m_nRecordVideoSourceUID;
+								nRecordUID = ((Camera)unit).m_nRecordVideoSourceUID;
 							}
 							else
 							{
-								nUID3 = ((Camera)unit).m_nUID;
+								nRecordUID = ((Camera)unit).m_nUID;
 							}
-							uint nUID4;
+							uint nMobileUID;
 							if (((Camera)unit).m_MobileVideoSource != VIDEO_SOURCE.NONE)
 							{
-								nUID4 = ((Camera)unit).m_nMobileVideoSourceUID;
+								nMobileUID = ((Camera)unit).m_nMobileVideoSourceUID;
 							}
 							else
 							{
-								nUID4 = ((Camera)unit).m_nUID;
+								nMobileUID = ((Camera)unit).m_nUID;
 							}
-							MediaSession mediaSession = MediaCenter.GetInstance().GetMediaSession(nUID, STREAM_TYPE.VIDEO_STREAM);
+							MediaSession mediaSession = MediaCenter.GetInstance().GetMediaSession(nLiveUID, STREAM_TYPE.VIDEO_STREAM);
 							if (mediaSession != null)
 							{
 								mediaSession.m_bCovert = ((((Camera)unit).m_bCovert != 0) ? 1 : 0) != 0;
 								mediaSession.m_bVideoOn = ((((Camera)unit).m_bVideoOn != 0) ? 1 : 0) != 0;
 								mediaSession.m_bAudioOn = ((((Camera)unit).m_bAudioOn != 0) ? 1 : 0) != 0;
 							}
-							MediaSession mediaSession2 = MediaCenter.GetInstance().GetMediaSession(nUID2, STREAM_TYPE.VIDEO_STREAM);
+							MediaSession mediaSession2 = MediaCenter.GetInstance().GetMediaSession(nLive2UID, STREAM_TYPE.VIDEO_STREAM);
 							if (mediaSession2 != null)
 							{
 								mediaSession2.m_bCovert = ((((Camera)unit).m_bCovert != 0) ? 1 : 0) != 0;
 								mediaSession2.m_bVideoOn = ((((Camera)unit).m_bVideoOn != 0) ? 1 : 0) != 0;
 								mediaSession2.m_bAudioOn = ((((Camera)unit).m_bAudioOn != 0) ? 1 : 0) != 0;
 							}
-							if (nUID != nUID3)
+							if (nLiveUID != nRecordUID)
 							{
-								mediaSession2 = MediaCenter.GetInstance().GetMediaSession(nUID3, STREAM_TYPE.VIDEO_STREAM);
+								mediaSession2 = MediaCenter.GetInstance().GetMediaSession(nRecordUID, STREAM_TYPE.VIDEO_STREAM);
 								if (mediaSession2 != null)
 								{
 									mediaSession2.m_bCovert = ((((Camera)unit).m_bCovert != 0) ? 1 : 0) != 0;
@@ -678,7 +678,7 @@ namespace DllMediaMan
 									mediaSession2.m_bAudioOn = ((((Camera)unit).m_bAudioOn != 0) ? 1 : 0) != 0;
 								}
 							}
-							MediaSession mediaSession3 = MediaCenter.GetInstance().GetMediaSession(nUID4, STREAM_TYPE.VIDEO_STREAM);
+							MediaSession mediaSession3 = MediaCenter.GetInstance().GetMediaSession(nMobileUID, STREAM_TYPE.VIDEO_STREAM);
 							if (mediaSession3 != null)
 							{
 								mediaSession3.m_bCovert = ((((Camera)unit).m_bCovert != 0) ? 1 : 0) != 0;
@@ -816,21 +816,21 @@ namespace DllMediaMan
 
 
 		[HandleProcessCorruptedStateExceptions]
-		protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool t)
+		protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			if (t)
+			if (disposing)
 			{
 				try
 				{
-					fh();
+					Destroy();
 					return;
 				}
 				finally
 				{
-					base.Dispose(t: true);
+					base.Dispose(disposing: true);
 				}
 			}
-			base.Dispose(t: false);
+			base.Dispose(disposing: false);
 		}
 	}
 }
