@@ -838,7 +838,7 @@ namespace DllMediaMan
                 pReq.m_nCommand = REQ_TYPE.eUDEV_DELETE;
                 pReq.m_nSeqID = GetNextSeqID();
                 pReq.m_lstData.Add(pDev);
-                ((Unit)pDev).m_nUID = pXnsSess.m_nUID;
+                pDev.m_nUID = pXnsSess.m_nUID;
                 Req_DeviceDisConnect(pReq);
             }
 

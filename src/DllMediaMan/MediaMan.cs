@@ -364,7 +364,6 @@ namespace DllMediaMan
 
 		public void AC_OnResponse(IAsyncResult ar)
 		{
-			_ = (RequestObj)ar.AsyncState;
 			try
 			{
 				((OnResponseHandler)((AsyncResult)ar).AsyncDelegate).EndInvoke(ar);
@@ -601,8 +600,7 @@ namespace DllMediaMan
 							requestObj.m_nCommand = REQ_TYPE.REQ_DEVICE_DISCONNECT;
 							foreach (var item2 in ReqObj.m_lstData)
 							{
-								BaseObj value = item2;
-								requestObj.m_lstData.Add(value);
+								requestObj.m_lstData.Add(item2);
 							}
 							m_DevCenter.Req_DeviceDisConnect(requestObj);
 							m_DevCenter.PushWaitXnsReqData(117u, ReqObj);
@@ -657,33 +655,33 @@ namespace DllMediaMan
 							MediaSession mediaSession = MediaCenter.GetInstance().GetMediaSession(nLiveUID, STREAM_TYPE.VIDEO_STREAM);
 							if (mediaSession != null)
 							{
-								mediaSession.m_bCovert = ((((Camera)unit).m_bCovert != 0) ? 1 : 0) != 0;
-								mediaSession.m_bVideoOn = ((((Camera)unit).m_bVideoOn != 0) ? 1 : 0) != 0;
-								mediaSession.m_bAudioOn = ((((Camera)unit).m_bAudioOn != 0) ? 1 : 0) != 0;
+								mediaSession.m_bCovert = ((Camera)unit).m_bCovert != 0;
+								mediaSession.m_bVideoOn = ((Camera)unit).m_bVideoOn != 0;
+								mediaSession.m_bAudioOn = ((Camera)unit).m_bAudioOn != 0;
 							}
 							MediaSession mediaSession2 = MediaCenter.GetInstance().GetMediaSession(nLive2UID, STREAM_TYPE.VIDEO_STREAM);
 							if (mediaSession2 != null)
 							{
-								mediaSession2.m_bCovert = ((((Camera)unit).m_bCovert != 0) ? 1 : 0) != 0;
-								mediaSession2.m_bVideoOn = ((((Camera)unit).m_bVideoOn != 0) ? 1 : 0) != 0;
-								mediaSession2.m_bAudioOn = ((((Camera)unit).m_bAudioOn != 0) ? 1 : 0) != 0;
+								mediaSession2.m_bCovert = ((Camera)unit).m_bCovert != 0;
+								mediaSession2.m_bVideoOn = ((Camera)unit).m_bVideoOn != 0;
+								mediaSession2.m_bAudioOn = ((Camera)unit).m_bAudioOn != 0;
 							}
 							if (nLiveUID != nRecordUID)
 							{
 								mediaSession2 = MediaCenter.GetInstance().GetMediaSession(nRecordUID, STREAM_TYPE.VIDEO_STREAM);
 								if (mediaSession2 != null)
 								{
-									mediaSession2.m_bCovert = ((((Camera)unit).m_bCovert != 0) ? 1 : 0) != 0;
-									mediaSession2.m_bVideoOn = ((((Camera)unit).m_bVideoOn != 0) ? 1 : 0) != 0;
-									mediaSession2.m_bAudioOn = ((((Camera)unit).m_bAudioOn != 0) ? 1 : 0) != 0;
+									mediaSession2.m_bCovert = ((Camera)unit).m_bCovert != 0;
+									mediaSession2.m_bVideoOn = ((Camera)unit).m_bVideoOn != 0;
+									mediaSession2.m_bAudioOn = ((Camera)unit).m_bAudioOn != 0;
 								}
 							}
 							MediaSession mediaSession3 = MediaCenter.GetInstance().GetMediaSession(nMobileUID, STREAM_TYPE.VIDEO_STREAM);
 							if (mediaSession3 != null)
 							{
-								mediaSession3.m_bCovert = ((((Camera)unit).m_bCovert != 0) ? 1 : 0) != 0;
-								mediaSession3.m_bVideoOn = ((((Camera)unit).m_bVideoOn != 0) ? 1 : 0) != 0;
-								mediaSession3.m_bAudioOn = ((((Camera)unit).m_bAudioOn != 0) ? 1 : 0) != 0;
+								mediaSession3.m_bCovert = ((Camera)unit).m_bCovert != 0;
+								mediaSession3.m_bVideoOn = ((Camera)unit).m_bVideoOn != 0;
+								mediaSession3.m_bAudioOn = ((Camera)unit).m_bAudioOn != 0;
 							}
 						}
 					}
