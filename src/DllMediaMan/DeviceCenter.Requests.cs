@@ -471,7 +471,7 @@ namespace DllMediaMan
             for (int n = 0; pXnsRes != null && n < pXnsRes->m_unResults.timerecords.m_nCount; n++)
             {
                 xns_search_timerecord_tag* pRecord = pXnsRes->m_unResults.timerecords.m_pRecords + n;
-                pSearchTime.m_lstRecord.Add(new TimeRecord { m_nTrackID = pRecord->m_nTrackID, m_tStart = new DateTime(1970, 1, 1).AddSeconds(pRecord->m_tStart), m_tEnd = new DateTime(1970, 1, 1).AddSeconds(pRecord->m_tEnd) });
+                pSearchTime.m_lstRecord.Add(new TimeRecord { m_nTrackID = pRecord->m_nTrackID, m_tStart = m_tTimeBase.AddSeconds(pRecord->m_tStart), m_tEnd = m_tTimeBase.AddSeconds(pRecord->m_tEnd) });
             }
             pReqObj.m_nResCode = XnsErr2ResCode((uint)pReq->m_xnserr);
             return MediaMan.GetInstance().OnResponse(pReqObj);

@@ -403,13 +403,13 @@ namespace DllMediaMan
                 }
                 switch (pReqData.m_nXnsCmd)
                 {
-                case 5:
+                case (uint)XNS_CMD.XNS_CMD_OBJECT_LIST:
                     Req_ObjectList(pReqData.m_ReqObj);
                     break;
-                case 117:
+                case (uint)XNS_CMD.XNS_CMD_DEVICE_CONNECT:
                     Req_DeviceConnect(pReqData.m_ReqObj);
                     break;
-                case 3:
+                case (uint)XNS_CMD.XNS_CMD_DEVICE_DELETE:
                     Req_DeviceDelete(pReqData.m_ReqObj);
                     break;
                 default:
@@ -688,10 +688,10 @@ namespace DllMediaMan
                 {
                     switch (pEvent->m_nCmd)
                     {
-                    case 107:
+                    case (int)XNS_EVT.XNS_EVT_DEVICE_AUTOSCAN:
                         nRes = Evt_DeviceAutoScan(pEvent);
                         break;
-                    case 108:
+                    case (int)XNS_EVT.XNS_EVT_DEVICE_IPINSTALL:
                         nRes = Evt_DeviceIPInstall(pEvent);
                         break;
                     default:
@@ -703,43 +703,43 @@ namespace DllMediaMan
                 {
                     switch (pEvent->m_nCmd)
                     {
-                    case 101:
+                    case (int)XNS_EVT.XNS_EVT_DEVICE_CONNECT:
                         nRes = Evt_DeviceConnect(pEvent);
                         break;
-                    case 102:
+                    case (int)XNS_EVT.XNS_EVT_DEVICE_DISCONNECT:
                         nRes = Evt_DeviceDisConnect(pEvent);
                         break;
-                    case 103:
+                    case (int)XNS_EVT.XNS_EVT_OBJECT_LIST:
                         nRes = Evt_ObjectList(pEvent);
                         break;
-                    case 104:
+                    case (int)XNS_EVT.XNS_EVT_DEVICE_EVENT:
                         nRes = Evt_DeviceEvent(pEvent);
                         break;
-                    case 105:
+                    case (int)XNS_EVT.XNS_EVT_MEDIA_EVENT:
                         nRes = Evt_MediaEvent(pEvent);
                         break;
-                    case 106:
+                    case (int)XNS_EVT.XNS_EVT_ALARM_OUT:
                         nRes = Evt_AlarmOut(pEvent);
                         break;
-                    case 107:
+                    case (int)XNS_EVT.XNS_EVT_DEVICE_AUTOSCAN:
                         nRes = Evt_DeviceAutoScan(pEvent);
                         break;
-                    case 108:
+                    case (int)XNS_EVT.XNS_EVT_DEVICE_IPINSTALL:
                         nRes = Evt_DeviceIPInstall(pEvent);
                         break;
-                    case 109:
+                    case (int)XNS_EVT.XNS_EVT_ALARM_IN:
                         nRes = Evt_AlarmIn(pEvent);
                         break;
-                    case 110:
+                    case (int)XNS_EVT.XNS_EVT_VIDEO_INFO:
                         nRes = Evt_VideoInfo(pEvent);
                         break;
-                    case 111:
+                    case (int)XNS_EVT.XNS_EVT_IV_RULE_INFO:
                         nRes = Evt_IVRuleInfo(pEvent);
                         break;
-                    case 113:
+                    case (int)XNS_EVT.XNS_EVT_PTZ_AREA_ZOOM:
                         nRes = Evt_PTZ_AREA_ZOOM(pEvent);
                         break;
-                    case 143:
+                    case (int)XNS_EVT.XNS_EVT_CONNECT_FAIL:
                         nRes = Evt_ConnectFail(pEvent);
                         break;
                     default:
@@ -872,7 +872,7 @@ namespace DllMediaMan
                     pReqObj.m_nResCode = RES_CODE.CMD_OK;
                     MediaMan.GetInstance().OnResponse(pReqObj);
                     DeleteDeviceSession(pDevice.m_nUID);
-                    PushWaitXnsReqData(3, pReqObj);
+                    PushWaitXnsReqData((uint)XNS_CMD.XNS_CMD_DEVICE_DELETE, pReqObj);
                 }
                 else
                 {
@@ -1520,7 +1520,7 @@ namespace DllMediaMan
                 return (int)RES_CODE.ID_DEVOBJ_NOT_FOUND;
             }
 
-            PushWaitXnsReqData(5, pMyReq);
+            PushWaitXnsReqData((uint)XNS_CMD.XNS_CMD_OBJECT_LIST, pMyReq);
             return 0;
         }
 

@@ -325,7 +325,7 @@ namespace DllMediaMan
 			}
 			catch (Exception)
 			{
-				result = 65535;
+				result = (int)RES_CODE.RES_UNKNOWN;
 				return result;
 			}
 			result = 0;
@@ -603,7 +603,7 @@ namespace DllMediaMan
 								requestObj.m_lstData.Add(item2);
 							}
 							m_DevCenter.Req_DeviceDisConnect(requestObj);
-							m_DevCenter.PushWaitXnsReqData(117u, ReqObj);
+							m_DevCenter.PushWaitXnsReqData((uint)XNS_CMD.XNS_CMD_DEVICE_CONNECT, ReqObj);
 							result = 0;
 							return result;
 						}
