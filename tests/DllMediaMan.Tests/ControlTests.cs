@@ -14,7 +14,7 @@ using static CommonLib.RES_CODE;
 using static CommonLib.REQ_TYPE;
 using static XNS_EVT;
 
-// G: device control and device events. NVR-1's units: device, CAM-1, CAM-2, video, alarm in, alarm out
+// Device control and device events. NVR-1's units: device, CAM-1, CAM-2, video, alarm in, alarm out
 [Collection("host")]
 public class ControlTests
 {

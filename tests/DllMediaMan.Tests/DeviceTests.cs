@@ -6,7 +6,7 @@ using CommonLib.Units;
 using DllMediaMan;
 using Xunit;
 
-// B: devices and their objects
+// Devices and their objects
 [Collection("host")]
 public class DeviceTests
 {

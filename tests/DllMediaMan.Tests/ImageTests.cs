@@ -3,7 +3,7 @@ using CommonLib.Control;
 using CommonLib.Units;
 using Xunit;
 
-// H: image settings of the simulated camera CAM-1 (NVR-1)
+// Image settings of the simulated camera CAM-1 (NVR-1)
 [Collection("host")]
 public class ImageTests
 {

@@ -10,7 +10,7 @@ using CommonLib.Units;
 using DllMediaMan;
 using Xunit;
 
-// D: media through MediaMan against the simulated NVR-1 (UIDs 500-599), then the rules
+// Media through MediaMan against the simulated NVR-1 (UIDs 500-599), then the rules
 [Collection("host")]
 public class MediaTests
 {

@@ -5,7 +5,7 @@ using CommonLib.Units;
 using DllMediaMan;
 using Xunit;
 
-// F: PTZ of the simulated PTZ camera PTZ-1 (IPCAM-1)
+// PTZ of the simulated PTZ camera PTZ-1 (IPCAM-1)
 [Collection("host")]
 public unsafe class PtzTests
 {

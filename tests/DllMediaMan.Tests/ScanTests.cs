@@ -7,7 +7,7 @@ using DllMediaMan;
 using Microsoft.Win32;
 using Xunit;
 
-// C: discovery (auto scan, IP install) and the rules its events rest on
+// Discovery (auto scan, IP install) and the rules its events rest on
 [Collection("host")]
 public class ScanTests
 {

@@ -6,7 +6,7 @@ using CommonLib.Control;
 using CommonLib.Units;
 using Xunit;
 
-// E: search and analytics on the recorder NVR-S of XnsDevices.xml (UID 400, cameras 401, 402)
+// Search and analytics on the recorder NVR-S of XnsDevices.xml (UID 400, cameras 401, 402)
 [Collection("host")]
 public class SearchTests
 {

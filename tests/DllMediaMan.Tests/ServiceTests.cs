@@ -7,7 +7,7 @@ using CommonLib.Units;
 using DllMediaMan;
 using Xunit;
 
-// A: the service, and the rules of requests and their answers it rests on
+// The service, and the rules of requests and their answers it rests on
 [Collection("host")]
 public class ServiceTests
 {
